@@ -1,0 +1,9 @@
+using System.Net.Http;  
+using Microsoft.Win32.TaskScheduler;  
+
+namespace ESDC
+{
+    public class AutoUpdater
+    {
+    }
+}

@@ -1,0 +1,2116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using ESDC.models;
+using ESDC.TaxCoreApi;
+using ESDC.TaxCoreApi.models;
+using LibreHardwareMonitor.Hardware;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Win32;
+using Microsoft.Win32.TaskScheduler;
+using Newtonsoft.Json;
+using CYRERO;
+using TELVANOR;
+using System.Diagnostics;
+using System.Management;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+
+namespace ESDC.Controllers
+{
+    using Payment = CYRERO.Payment;
+
+    [ApiController]
+    [Route("api/[controller]")]
+    [Consumes("application/json")]
+    public class ImportCommandsFileController : Controller
+    {
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("CardUsage")]
+        public IActionResult GetCardUsage() //info application
+        {
+            Serilog.Log.Information("-----------------------------Card usage-----------------------------");
+
+            SaleLimit sl = APDUCommands.GetStatusAmount();
+            double iSale = sl.sale;
+            double iLimit = sl.limit;
+
+            Serilog.Log.Information("+Sale: " + iSale.ToString() + " /Limit: " + iLimit.ToString());
+
+            Serilog.Log.Information("-----------------------------Card usage-----------------------------");
+            return Ok(sl);
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("PendingPackages")]
+        public IActionResult PendingPackages() //info application
+        {
+            Serilog.Log.Information("-----------------------------Pending packages-----------------------------");
+
+            int packages = Audit.PendingPackages();
+
+            Serilog.Log.Information("-----------------------------Pending packages-----------------------------");
+            return Ok(packages);
+        }
+
+        [HttpPost]
+        [Route("LocalAudit")]
+        public async Task<IActionResult> DoLocalAudit()
+        {
+            try
+            {
+                Serilog.Log.Information("-----------------------------" + "Local audit" + "-----------------------------");
+                string strPin = PinManager.Instance.StoredPin;
+
+                Serilog.Log.Information("+Local audit");
+                var auditResult = await doLocalAudit();
+
+                Serilog.Log.Information("-----------------------------" + "Local audit" + "-----------------------------");
+                return Ok(auditResult);
+
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Information(ex.Message);
+                Serilog.Log.Information("-----------------------------" + "Local audit exception" + "-----------------------------");
+
+                return StatusCode(500, "Internal server error: " + ex.Message);
+            }
+        }
+
+
+        [HttpPost]
+        [Route("importCommands")]
+        public async Task<IActionResult> ImportCommands()
+        {
+            try
+            {
+                Serilog.Log.Information("-----------------------------" + "Import commands" + "-----------------------------");
+
+                Serilog.Log.Information("+Import commands");
+                var resultImportCommands = await importCommandsFileF();
+
+                Serilog.Log.Information("-----------------------------" + "Import commands" + "-----------------------------");
+                return Ok(resultImportCommands);
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Information("-----------------------------" + "Import commands exception" + "-----------------------------");
+
+                return StatusCode(500, "Internal server error: " + ex.Message);
+            }
+        }
+
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpPost]
+        [Route("getCertificateData")]
+        public async Task<IActionResult> getCertificateData()
+        {
+            Serilog.Log.Information("-----------------------------" + "Get certificate data" + "-----------------------------");
+
+            CertificateInfoModel certInfo = await getCertData();
+
+            Serilog.Log.Information("-----------------------------" + "Get certificate data" + "-----------------------------");
+            return Ok(certInfo);
+        }
+
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpPost]
+        [Route("daily")]
+        public IActionResult getReportDailyOrPeriodic([FromQuery] bool CloseDay)
+        {
+            Serilog.Log.Information("-----------------------------" + "Get report daily or periodic" + "-----------------------------");
+            var result = reportDailyOrPeriodicAsync(CloseDay);
+            Serilog.Log.Information("-----------------------------" + "Get report daily or periodic" + "-----------------------------");
+            return Ok(result);
+        }
+
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpPost]
+        [Route("periodic")]
+        public IActionResult getReportPeriodic([FromQuery] DateTime from, [FromQuery] DateTime to)
+        {
+            Serilog.Log.Information("-----------------------------" + "Periodic" + "-----------------------------");
+            var result = reportDailyOrPeriodicAsync(false, from, to);
+            Serilog.Log.Information("-----------------------------" + "Periodic" + "-----------------------------");
+            return Ok(result);
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpPost]
+        [Route("SetPrinterConfiguration")]
+        public IActionResult SetPrinterConfiguration(CYRERO.PrinterSettings printerSettings) //info application
+        {
+            Serilog.Log.Information("-----------------------------" + "Set printer configuration" + "-----------------------------");
+            SetPrinterF(printerSettings);
+            Serilog.Log.Information("-----------------------------" + "Set printer configuration" + "-----------------------------");
+            return Ok();
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("GetPrinterConfiguration")]
+        public IActionResult GetPrinterConfiguration() //info application
+        {
+            return Ok(GetPrinterConfigurationF());
+        }
+
+        [HttpGet("status-codes")]
+        public IActionResult GetStatusCodes()
+        {
+            return Ok("0100\tINFO\t\tPin OK\r\n0210\tINFO\t\tInternet Available\r\n0220\tINFO\t\tInternet Unavailable\r\n1300\tWARNING\t\tSmart Card is not inserted in the E-SDC smart card reader\r\n1400\tWARNING\t\tTotal Sale and Refund amount reached 75% of the SE limit. It is time to perform the audit\r\n1500\tWARNING\t\tPIN code is required\r\n2100\tERROR\t\tInvalid PIN code\r\n2210\tERROR\t\tSecure Element is locked. No additional invoices can be signed before the audit is completed\r\n2220\tERROR\t\tE-SDC cannot connect to the Secure Element applet\r\n2310\tERROR\t\tTax Labels sent by the POS are not defined\r\n2400\tERROR\t\tE-SDC is not fully configured for invoice signing\r\n2800\tERROR\t\tMandatory field is missing\r\n2801\tERROR\t\tThe length of the field value is longer than expected\r\n2802\tERROR\t\tThe length of the field value is shorter than expected\r\n2803\tERROR\t\tThe length of the field value is shorter or longer than expected\r\n2804\tERROR\t\tField value is out of expected range\r\n2805\tERROR\t\tField contains an invalid value\r\n2806\tERROR\t\tThe data format is invalid");
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("getAllInvoices")]
+        public IActionResult GetAllInvoices([FromQuery] DateTime from, [FromQuery] DateTime to)
+        {
+            return Ok(GetAllInvoicesF(from, to));
+        }
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("getLicenseInfo")]
+        public IActionResult GetLicenseInfo()
+        {
+            return Ok(getLicenseInfoF());
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("getFullInformation")]
+        public async Task<IActionResult> GetFullInformation()
+        {
+            var status = StatusService.GetStatusAsync().Result;
+            var licenseInfo = getLicenseInfoF().Result;
+            var sl = APDUCommands.GetStatusAmount();
+            var invoicesCount = StoreInvoices.ReadFromDBTest("");
+            var auditInform = invoicesCount == null ? new InvoiceResult() : invoicesCount;
+            int pendingPackages = Audit.PendingPackages();
+            var result = new { statusModel = status,
+                licenseInfoTime = licenseInfo,
+                statusAmount = sl,
+                auditResult = auditInform,
+                pendingPackages = pendingPackages
+            };
+            return Ok(result);
+        }
+
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("ResetCartReaderDriver")]
+        public async Task<IActionResult> ResetCartReaderDriver()
+        {
+            return Ok(TELVANOR.ResetCardRider.Reset());
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("PrinterDeleteAllJobs")]
+        public async Task<IActionResult> PrinterDeleteAllJobs()
+        {
+            List<string> josbs = new List<string>();
+            try
+            {
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
+                {
+                    foreach (ManagementObject job in searcher.Get())
+                    {
+                        Console.WriteLine($"Brisanje dokumenta: {job["Document"]}");
+                        josbs.Add($"Brisanje dokumenta: {job["Document"]}");
+                        job.Delete();
+                    }
+                }
+
+                Console.WriteLine("Svi print poslovi su obrisani.");
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Greška: " + ex.Message);
+                return NotFound("Error: " + ex.Message);
+            }
+
+            await GetPCInfoFAsync();
+            return Ok(josbs);
+        }
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpGet("getPCInfo")]
+        public async Task<IActionResult> GetPCInfo()
+        {
+            PCInfoVM pcInfo = await GetPCInfoFAsync();
+
+            return Ok(pcInfo);
+        }
+
+        private async Task<PCInfoVM> GetPCInfoFAsync()
+        {
+
+            Process proces = Process.GetCurrentProcess();
+            PCInfoVM pCInfo = new PCInfoVM();
+            pCInfo.ListHDDInfoVM = new List<ListHDDInfoVM>();
+            var cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
+            cpuCounter.NextValue(); // First call initializes the counter
+
+            // Sačekajte sekund pre nego što pročitate vrednost
+            Thread.Sleep(1000);
+
+            int brojac = 3;
+            double maks = 0;
+            // Nakon trosekundnog merenja, dobijamo tačan rezultat
+            while (brojac != 0)
+            {
+                float trenutnaUpotreba = cpuCounter.NextValue();
+                if (maks <= trenutnaUpotreba)
+                {
+                    maks = trenutnaUpotreba;
+                }
+                brojac--;
+                Thread.Sleep(1000);
+            }
+            Console.WriteLine("--------------------------------PC INFO--------------------------------");
+            Console.WriteLine($"Prosečno zauzeće procesora: {maks:F2} %");
+            pCInfo.CPUUsage = $"{maks:F2} %";
+            //----------------------------------------------------
+
+            // Broj logičkih procesora
+            int logicalCores = Environment.ProcessorCount;
+            Console.WriteLine($"Broj logičkih procesora: {logicalCores}");
+            pCInfo.CPUCores = logicalCores.ToString();
+            //----------------------------------
+            // Kreiranje objekta za pristup senzorima temperature
+            Computer computer = new Computer { IsCpuEnabled = true };
+            computer.Open();
+
+            // Var to hold the total temperature and count of valid readings
+            float totalTemperature = 0;
+            int count = 0;
+
+            // Loop through all available sensors
+            foreach (var hardware in computer.Hardware)
+            {
+                if (hardware.HardwareType == HardwareType.Cpu)
+                {
+                    hardware.Update(); // Update hardware information
+
+                    foreach (var sensor in hardware.Sensors)
+                    {
+                        if (sensor.SensorType == SensorType.Temperature)
+                        {
+                            if (sensor.Value.HasValue)
+                            {
+                                totalTemperature += sensor.Value.Value;
+                                count++;
+                            }
+                        }
+                    }
+                }
+            }
+
+            computer.Close();
+
+            // Check if we found valid temperature sensors
+            if (count > 0)
+            {
+                // Calculate average temperature
+                float averageTemperature = totalTemperature / count;
+                Console.WriteLine($"Prosečna temperatura procesora: {averageTemperature:F2} °C");
+                pCInfo.CPUTemperature = $"{averageTemperature:F2} °C";
+
+            }
+            else
+            {
+                Console.WriteLine("Nijedan senzor za temperaturu nije pronađen.");
+                pCInfo.CPUTemperature = $"x °C";
+            }
+            //--------------------------------------------
+            foreach (var drive in System.IO.DriveInfo.GetDrives())
+            {
+                if (drive.IsReady)
+                {
+                    Console.WriteLine("Disk: " + drive.Name);
+                    Console.WriteLine($"Tip: {drive.DriveType}");
+                    Console.WriteLine("Format: " + drive.DriveFormat);
+                    Console.WriteLine($"Ukupan prostor: {drive.TotalSize / (1024 * 1024 * 1024)} GB");
+                    Console.WriteLine($"Slobodan prostor: {drive.AvailableFreeSpace / (1024 * 1024 * 1024)} GB");
+                    Console.WriteLine("-----------------------------");
+                    pCInfo.ListHDDInfoVM.Add(new ListHDDInfoVM()
+                    {
+                        Disk = drive.Name,
+                        Format = drive.DriveType.ToString(),
+                        TotalSpace = $"{drive.TotalSize / (1024 * 1024 * 1024)} GB",
+                        FreeSpace = $"{drive.AvailableFreeSpace / (1024 * 1024 * 1024)} GB"
+
+                    });
+                }
+            }
+
+            //----------------------------------
+            // Kveri za dobijanje informacija o memoriji
+            ObjectQuery objectQuery = new ObjectQuery("SELECT TotalVisibleMemorySize, FreePhysicalMemory FROM Win32_OperatingSystem");
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(objectQuery);
+
+            foreach (ManagementObject obj in searcher.Get())
+            {
+                ulong totalMemoryInKB = Convert.ToUInt64(obj["TotalVisibleMemorySize"]);
+                ulong freeMemoryInKB = Convert.ToUInt64(obj["FreePhysicalMemory"]);
+                ulong usedMemoryInKB = totalMemoryInKB - freeMemoryInKB;
+
+                // Konvertovanje iz KB u GB
+                double totalMemoryInGB = totalMemoryInKB / 1024.0 / 1024.0;
+                double freeMemoryInGB = freeMemoryInKB / 1024.0 / 1024.0;
+                double usedMemoryInGB = usedMemoryInKB / 1024.0 / 1024.0;
+
+                Console.WriteLine($"Ukupna RAM memorija: {totalMemoryInGB:F2} GB");
+                Console.WriteLine($"Slobodna RAM memorija: {freeMemoryInGB:F2} GB");
+                Console.WriteLine($"Zauzeta RAM memorija: {usedMemoryInGB:F2} GB");
+
+                pCInfo.RamInstaled = $"{totalMemoryInGB:F2} GB";
+                pCInfo.RamFree = $"{freeMemoryInGB:F2} GB";
+                pCInfo.RamUsed = $"{usedMemoryInGB:F2} GB";
+            }
+            //----------------------------------
+            long tickCount = Environment.TickCount64; // Vreme od pokretanja sistema u milisekundama
+
+            TimeSpan uptime = TimeSpan.FromMilliseconds(tickCount);
+            Console.WriteLine($"Sistem je upaljen: {uptime.Days} dana, {uptime.Hours} sati, {uptime.Minutes} minuta, {uptime.Seconds} sekundi.");
+
+            pCInfo.PCRun = $"Sistem on: {uptime.Days} days, {uptime.Hours} hours, {uptime.Minutes} minutes, {uptime.Seconds} seconds.";
+
+            //---------------
+
+            List<PrinterInfoVM> printerInfoVM = new List<PrinterInfoVM>();
+
+            using (ManagementObjectSearcher printerSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+            {
+                foreach (ManagementObject printer in printerSearcher.Get())
+                {
+                    bool isOffline = Convert.ToBoolean(printer["WorkOffline"]) || Convert.ToInt32(printer["PrinterStatus"]) == 7;
+                    printerInfoVM.Add(new PrinterInfoVM()
+                    {
+                        Name = printer["Name"]?.ToString(),
+                        Status = GetPrinterStatusString(Convert.ToInt32(printer["PrinterStatus"])),
+                        IsDefault = (bool)printer["Default"],
+                        IsConnected = !isOffline
+                    });
+
+                    Console.WriteLine("Printer: " + printer["Name"]?.ToString() + " Status: " + GetPrinterStatusString(Convert.ToInt32(printer["PrinterStatus"]))
+                        + " Is default:" + ((bool)printer["Default"]).ToString() + " Is connected: " + (!isOffline).ToString());
+                }
+            }
+
+            pCInfo.PrinterInfoVM = new List<PrinterInfoVM>();
+            pCInfo.PrinterInfoVM.AddRange(printerInfoVM);
+
+
+            //Provera dokumenata pokusao da stampa
+            int totalPendingJobs = 0;
+            pCInfo.DocumentPrinterStatusVM = new List<DocumentPrinterStatusVM>();
+            using (ManagementObjectSearcher jobSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
+            {
+                foreach (ManagementObject job in jobSearcher.Get())
+                {
+                    totalPendingJobs++;
+                    Console.WriteLine($"Dokument: {job["Document"]}, Printer: {job["Name"]}, Status: {job["Status"]}");
+
+                    pCInfo.DocumentPrinterStatusVM.Add(new DocumentPrinterStatusVM()
+                    {
+                        Document = job["Document"].ToString(),
+                        Printer = job["Name"].ToString(),
+                        Status = job["Status"].ToString()
+
+                    });
+                }
+            }
+
+            Console.WriteLine($"Ukupan broj dokumenata u redu za štampanje: {totalPendingJobs}");
+            var jid = await StatusService.GetStatusAsync().
+                    ConfigureAwait(false);
+            pCInfo.JID = jid.uid;
+
+            Console.WriteLine("--------------------------------PC INFO--------------------------------");
+
+
+
+            pCInfo.Created = DateTime.Now;
+
+
+
+            HttpClientHandler httpClientHandler = new HttpClientHandler
+            {
+                ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
+                {
+                    return true; // Uvek prihvata sertifikat, čak i samopotpisani
+                }
+            };
+            HttpClient httpClient = new HttpClient(httpClientHandler);
+
+            string json = JsonConvert.SerializeObject(pCInfo);
+
+            var content = new StringContent(json, Encoding.UTF8, "application/json");
+
+            HttpResponseMessage response = await httpClient.PostAsync(TELVANOR.LicenseURL.IP + "/api/PCInfo", content);
+
+            if (response.IsSuccessStatusCode)
+            {
+                Serilog.Log.Information("+PC info: " + json);
+            }
+
+            return pCInfo;
+        }
+
+
+        private static string GetPrinterStatusString(int statusCode)
+        {
+            switch (statusCode)
+            {
+                case 1:
+                    return "Other";
+                case 2:
+                    return "Unknown";
+                case 3:
+                    return "Idle";
+                case 4:
+                    return "Printing";
+                case 5:
+                    return "Warming Up";
+                case 6:
+                    return "Stopped Printing";
+                case 7:
+                    return "Offline";
+                case 8:
+                    return "Paused";
+                case 9:
+                    return "Error";
+                case 10:
+                    return "Busy";
+                case 11:
+                    return "Not Available";
+                case 12:
+                    return "Waiting";
+                case 13:
+                    return "Processing";
+                case 14:
+                    return "Initialization";
+                case 15:
+                    return "Power Save";
+                case 16:
+                    return "Pending Deletion";
+                case 17:
+                    return "I/O Active";
+                case 18:
+                    return "Manual Feed";
+
+                default:
+                    return "Unknown Status";
+            }
+        }
+
+
+
+
+        [ApiExplorerSettings(IgnoreApi = true)]
+        [HttpPost]
+        [Route("AutoRun")]
+        public IActionResult AutoRun(TELVANOR.AutoRun autoRun)
+        {
+            Serilog.Log.Information("----------------------------" + "Auto run" + "-----------------------------");
+            if (autoRun.OnlyCheck)
+            {
+                bool checkResult = TaskServiceCheck();
+                Serilog.Log.Information("Check auto run: " + checkResult);
+                Serilog.Log.Information("-----------------------------" + "Auto run" + "-----------------------------");
+                return Ok(checkResult);
+            }
+            try
+            {
+                bool checkResult = TaskServiceCheck();
+
+                Serilog.Log.Information("Check Auto run: " + checkResult);
+
+
+                if (TaskServiceCheck() == true)
+                {
+                    string taskName = "DALREVO LPFR AutoStart";
+                    using (TaskService ts = new TaskService())
+                    {
+                        Microsoft.Win32.TaskScheduler.Task task = ts.GetTask(taskName);
+                        if (task != null)
+                        {
+                            // Brisanje zadatka
+                            ts.RootFolder.DeleteTask(taskName, true);
+                            Serilog.Log.Information("Check Auto run delete: YES");
+                            Serilog.Log.Information("-----------------------------" + "Auto run" + "-----------------------------");
+                            return Ok(true);
+
+                        }
+                        else
+                        {
+                            Serilog.Log.Information("Check Auto run delete: NO");
+                            Serilog.Log.Information("-----------------------------" + "Auto run" + "-----------------------------");
+                            return Ok(false);
+                        }
+                    }
+                }
+                else
+                {
+                    string taskName = "DALREVO LPFR AutoStart";
+                    string exePath = autoRun.URL;
+
+                    using (TaskService ts = new TaskService())
+                    {
+                        ts.RootFolder.DeleteTask(taskName, false);
+                        // Kreiranje definicije zadatka
+                        TaskDefinition td = ts.NewTask();
+                        td.RegistrationInfo.Description = "Pokretanje DALREVO LPFR pri startovanju sistema";
+
+                        // Postavljanje trigera za pokretanje pri logovanju
+                        td.Principal.RunLevel = TaskRunLevel.Highest; // Pokretanje sa administratorskim pravima
+                        td.Triggers.Add(new LogonTrigger { Delay = TimeSpan.FromSeconds(10) });
+
+                        // Postavljanje akcije za pokretanje aplikacije
+                        td.Actions.Add(new ExecAction(exePath, null, Path.GetDirectoryName(exePath)));
+
+                        // Registracija zadatka sa imenom "DALREVO LPFR AutoStart"
+                        ts.RootFolder.RegisterTaskDefinition(taskName, td);
+                    }
+                    Serilog.Log.Information("Auto run added: YES");
+                    Serilog.Log.Information("-----------------------------" + "Auto run" + "-----------------------------");
+
+                    return Ok(true);
+                }
+
+
+            }
+            catch (Exception)
+            {
+                Serilog.Log.Information("Auto run added: NO");
+            }
+
+            Serilog.Log.Information("-----------------------------" + "Auto run" + "-----------------------------");
+            return Ok(false);
+        }
+
+        private bool TaskServiceCheck()
+        {
+            string taskName = "DALREVO LPFR AutoStart";
+
+            using (TaskService ts = new TaskService())
+            {
+                Microsoft.Win32.TaskScheduler.Task task = ts.GetTask(taskName);
+                if (task != null)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+        }
+
+        public async Task<DateTime> getLicenseInfoF()
+        {
+
+            if (Helper.IsInternetAvailable())
+            {
+
+                StatusModel statusModel = StatusService.GetStatusAsync().Result;
+                LisenceAPI lic = new LisenceAPI();
+                var cardValidDate = await lic.ReciveCardValidateDate(statusModel.uid);
+                if (cardValidDate == null)
+                {
+                    return DateTime.Now.AddYears(-10);
+                }
+                else
+                {
+                    return cardValidDate.Value;
+                }
+            }
+            else
+            {
+                StatusModel statusModel = StatusService.GetStatusAsync().Result;
+                string subKey = @"SOFTWARE\DALREVO LPFR";
+                string nameValue = "DMVC";
+                Microsoft.Win32.RegistryKey regKey = Registry.LocalMachine.OpenSubKey(subKey);
+
+                if (regKey != null)
+                {
+                    string? value = regKey.GetValue(nameValue)?.ToString();
+                    string? num = "0123456789abcdef";
+                    Serilog.Log.Information(value);
+                    if (value != null)
+                    {
+                        string key = num;
+                        string decryptedBytes = DecryptText(value, key);
+
+                        return DateTime.Parse(decryptedBytes);
+                    }
+                    else
+                    {
+                        return DateTime.Now.AddYears(-20);
+                    }
+                }
+
+                else
+                {
+                    return DateTime.Now.AddYears(-20);
+                }
+            }
+        }
+        static string DecryptText(string encryptedText, string key)
+        {
+            using (Aes aesAlg = Aes.Create())
+            {
+                aesAlg.Key = Encoding.UTF8.GetBytes(key);
+                aesAlg.IV = new byte[16]; // Koristi istu IV kao pri enkripciji
+
+                using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(encryptedText)))
+                using (CryptoStream cs = new CryptoStream(ms, aesAlg.CreateDecryptor(), CryptoStreamMode.Read))
+                using (StreamReader sr = new StreamReader(cs))
+                {
+                    return sr.ReadToEnd();
+                }
+            }
+        }
+        private CYRERO.PrinterSettings? GetPrinterConfigurationF()
+        {
+            try
+            {
+                if (System.IO.File.Exists(StoreInvoices.returnDBFolder() + "printerSettings.db"))
+                {
+                    using (var test = new PrinterSettingsDbContext())
+                    {
+                        if (test == null)
+                        {
+                            return null;
+                        }
+                        var myPrintConfig = test.PrinterSettings.FirstOrDefault();
+
+                        return myPrintConfig;
+                    }
+                }
+                else
+                {
+                    return null;
+                }
+
+            }
+            catch (Exception e)
+            {
+                Serilog.Log.Information("An error occurred in the background task: " + e.Message);
+                return null;
+            }
+
+        }
+        private void SetPrinterF(CYRERO.PrinterSettings printerSettings)
+        {
+            try
+            {
+                if (System.IO.File.Exists(StoreInvoices.returnDBFolder() + "printerSettings.db"))
+                {
+                    using (var test = new PrinterSettingsDbContext())
+                    {
+                        var myPrintConfig = test.PrinterSettings.FirstOrDefault();
+                        if (myPrintConfig == null)
+                        {
+                            test.PrinterSettings.Add(printerSettings);
+                            test.SaveChanges();
+                            test.Dispose();
+                        }
+                        else
+                        {
+                            myPrintConfig.TopMargin = printerSettings.TopMargin;
+                            myPrintConfig.LeftMargin = printerSettings.LeftMargin;
+                            myPrintConfig.Font = printerSettings.Font;
+                            myPrintConfig.PrinterName = printerSettings.PrinterName;
+                            myPrintConfig.PageSettings = printerSettings.PageSettings;
+                            myPrintConfig.SizeFont = printerSettings.SizeFont;
+                            test.SaveChanges();
+                            test.Dispose();
+
+
+                        }
+
+                    }
+                }
+                else
+                {
+                    var test = new PrinterSettingsDbContext();
+                    test.Database.EnsureCreated();
+                    using (test)
+                    {
+                        test.PrinterSettings.Add(printerSettings);
+                        test.SaveChanges();
+                        test.Dispose();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Serilog.Log.Information("-An error occurred in the background task: " + e.Message);
+            }
+        }
+
+        public List<AuditDbPackages> GetAllInvoicesF(DateTime from, DateTime to)
+        {
+            List<AuditDbPackages> Invoices = new List<AuditDbPackages>();
+            var optionsBuilderAudit = new DbContextOptionsBuilder<AuditPackageContext>()
+               .UseSqlite("Data Source=" + StoreInvoices.returnDBFolder() + "SignedInvoicesStorage.db");
+            using (AuditPackageContext aContext = new AuditPackageContext(optionsBuilderAudit.Options))
+            {
+                DateTime toDateConvert = to.AddHours(23).AddMinutes(59).AddSeconds(59);
+                if (aContext.Database.CanConnect())
+                {
+                    Invoices = aContext.AuditDbPackages.Where(x => x.Created >= from && x.Created <= toDateConvert).ToList();
+
+                }
+            }
+            return Invoices;
+        }
+
+        public async static Task<CYRERO.Report> reportDailyOrPeriodicAsync(bool? CloseDay = null, DateTime? from = null, DateTime? to = null)
+        {
+            var optionsBuilderAudit = new DbContextOptionsBuilder<AuditPackageContext>()
+                .UseSqlite("Data Source=" + StoreInvoices.returnDBFolder() + "SignedInvoicesStorage.db");
+            AuditPackageContext aContext = new AuditPackageContext(optionsBuilderAudit.Options);
+            List<AuditDbPackages> currentInvoices = new List<AuditDbPackages>();
+            if (aContext.Database.CanConnect())
+            {
+                if (!from.HasValue && !to.HasValue)
+                {
+                    var lastClosedDay = aContext.AuditDbPackages.Where(obj => obj.CloseDay != null).OrderByDescending(x => x.id).FirstOrDefaultAsync();
+                    if (lastClosedDay.Result != null)
+                    {
+                        currentInvoices = aContext.AuditDbPackages.Where(obj => obj.id > lastClosedDay.Result.id).ToList();
+                    }
+                    else
+                    {
+                        currentInvoices = aContext.AuditDbPackages.ToList();
+                    }
+                }
+                else
+                {
+                    //intervals may be used for periodic report
+                    var lastClosedDay = aContext.AuditDbPackages.Where(obj => obj.CloseDay != null).OrderByDescending(x => x.id).FirstOrDefault();
+                    if (lastClosedDay != null)
+                    {
+                        if (to > lastClosedDay.Created)
+                        {
+                            currentInvoices = aContext.AuditDbPackages.Where(x => x.Created >= from && x.Created <= lastClosedDay.Created).ToList();
+                        }
+                        else
+                        {
+                            DateTime toDateConvert2 = DateTime.Parse(to.ToString()).AddHours(23).AddMinutes(59).AddSeconds(59);
+                            currentInvoices = aContext.AuditDbPackages.Where(x => x.Created >= from && x.Created <= toDateConvert2).ToList();
+                        }
+                    }
+                    else
+                    {
+                        DateTime toDateConvert2 = DateTime.Parse(to.ToString()).AddHours(23).AddMinutes(59).AddSeconds(59);
+                        currentInvoices = aContext.AuditDbPackages.Where(x => x.Created >= from && x.Created <= toDateConvert2).ToList();
+                    }
+                }
+                //set closeday
+                if (CloseDay == true)
+                {
+                    AuditDbPackages? lastPackage = aContext.AuditDbPackages.OrderByDescending(x => x.id).FirstOrDefault();
+                    if (lastPackage != null)
+                    {
+                        lastPackage.CloseDay = DateTime.Now;
+                        aContext.SaveChanges();
+                    }
+
+                }
+            }
+            List<Invoice> promet = new List<Invoice>();
+            List<Invoice> refundInvoices = new List<Invoice>();
+            List<CYRERO.TaxItem> listaSaLabelaIIznosima = new List<CYRERO.TaxItem>();
+            double TotalAmountF = 0;
+            decimal AmountWithTaxF = 0;
+            decimal AmountWithoutTaxF = 0;
+            decimal TaxAmountF = 0;
+            string labelFSale = "0,00";
+            string labelFRefund = "F";
+            double TotalAmountN = 0;
+            decimal AmountWithTaxN = 0;
+            decimal AmountWithoutTaxN = 0;
+            decimal TaxAmountN = 0;
+            string labelNSale = "0,00";
+            string labelNRefund = "N";
+            double TotalAmountP = 0;
+            decimal AmountWithTaxP = 0;
+            decimal AmountWithoutTaxP = 0;
+            decimal TaxAmountP = 0;
+            string labelPSale = "0,00";
+            string labelPRefund = "P";
+            double TotalAmountE = 0;
+            decimal AmountWithTaxE = 0;
+            decimal AmountWithoutTaxE = 0;
+            decimal TaxAmountE = 0;
+            string labelESale = "0,00";
+            string labelERefund = "E";
+            double TotalAmountT = 0;
+            decimal AmountWithTaxT = 0;
+            decimal AmountWithoutTaxT = 0;
+            decimal TaxAmountT = 0;
+            string labelTSale = "0,00";
+            string labelTRefund = "T";
+            double TotalAmountA = 0;
+            decimal AmountWithTaxA = 0;
+            decimal AmountWithoutTaxA = 0;
+            decimal TaxAmountA = 0;
+            string labelASale = "0,00";
+            string labelARefund = "A";
+            double TotalAmountB = 0;
+            decimal AmountWithTaxB = 0;
+            decimal AmountWithoutTaxB = 0;
+            decimal TaxAmountB = 0;
+            string labelBSale = "0,00";
+            string labelBRefund = "B";
+            double TotalAmountZh = 0;
+            decimal AmountWithTaxZh = 0;
+            decimal AmountWithoutTaxZh = 0;
+            decimal TaxAmountZh = 0;
+            string labelZhSale = "0,00";
+            string labelZhRefund = "Ж";
+            double TotalAmountC = 0;
+            decimal AmountWithTaxC = 0;
+            decimal AmountWithoutTaxC = 0;
+            decimal TaxAmountC = 0;
+            string labelCSale = "0,00";
+            string labelCRefund = "C";
+            double TotalAmountG = 0;
+            decimal AmountWithTaxG = 0;
+            decimal AmountWithoutTaxG = 0;
+            decimal TaxAmountG = 0;
+            string labelGSale = "0,00";
+            string labelGRefund = "Г";
+            double TotalAmountDh = 0;
+            decimal AmountWithTaxDh = 0;
+            decimal AmountWithoutTaxDh = 0;
+            decimal TaxAmountDh = 0;
+            string labelDhSale = "0,00";
+            string labelDhRefund = "Ђ";
+            //uzimanje prometa
+            int countSale = 0;
+            int countRefund = 0;
+            //give from db current tax rates idLabel and Percentage
+
+            var allCategories = StatusService.GetTaxCategories();
+            var firstCategories = allCategories?.FirstOrDefault();
+            if (firstCategories != null)
+            {
+                foreach (var taxCategory in firstCategories.TaxCategories)
+                {
+
+                    foreach (var taxRate in taxCategory.TaxRates)
+                    {
+                        string labelNowDb = taxRate.Label;
+                        switch (labelNowDb?.Length == 1 ? labelNowDb[0] : '\0') // Ensure single character
+                        {
+                            case 'F':
+                                labelFRefund = taxRate.Label;
+                                var numberF = taxRate.Rate;
+                                labelFSale = numberF.ToString("F2");
+                                break;
+                            case 'N':
+                                labelNRefund = taxRate.Label;
+                                var numberN = taxRate.Rate;
+                                labelNSale = numberN.ToString("F2");
+                                break;
+                            case 'P':
+                                labelPRefund = taxRate.Label;
+                                var numberP = taxRate.Rate;
+                                labelPSale = numberP.ToString("F2");
+                                break;
+                            case 'E':
+                            case 'Е':
+                                labelERefund = taxRate.Label;
+                                var numberE = taxRate.Rate;
+                                labelESale = numberE.ToString("F2");
+                                break;
+                            case 'T':
+                                labelTRefund = taxRate.Label;
+                                var numberT = taxRate.Rate;
+                                labelTSale = numberT.ToString("F2");
+                                break;
+                            case 'A':
+                                labelARefund = taxRate.Label;
+                                var numberA = taxRate.Rate;
+                                labelASale = numberA.ToString("F2");
+                                break;
+                            case 'B':
+                                labelBRefund = taxRate.Label;
+                                var numberB = taxRate.Rate;
+                                labelBSale = numberB.ToString("F2");
+                                break;
+                            case 'Ж':
+                                labelZhRefund = taxRate.Label;
+                                var numberZh = taxRate.Rate;
+                                labelZhSale = numberZh.ToString("F2");
+                                break;
+                            case 'C':
+                                labelCRefund = taxRate.Label;
+                                var numberC = taxRate.Rate;
+                                labelCSale = numberC.ToString("F2");
+                                break;
+                            case 'Г':
+                                labelGRefund = taxRate.Label;
+                                var numberG = taxRate.Rate;
+                                labelGSale = numberG.ToString("F2");
+                                break;
+                            case 'Ђ':
+                                labelDhRefund = taxRate.Label;
+                                var numberDh = taxRate.Rate;
+                                labelDhSale = numberDh.ToString("F2");
+                                break;
+                        }
+                    }
+
+                }
+            }
+            //-----------------------
+            //Split invoices to refund invoices and sale invoices
+            foreach (var item in currentInvoices)
+            {
+                var des = JsonConvert.DeserializeObject<Invoice>(item.readableInvoice);
+                string transakcioniTipSirova = des.Request.transactionType;
+                string tipFakturaSirova = des.Request.invoiceType;
+                TransactionTypeEnum transakcioniTip = (TransactionTypeEnum)Enum.Parse(typeof(TransactionTypeEnum), transakcioniTipSirova);
+                InvoiceTypeEnum tipFaktura = (InvoiceTypeEnum)Enum.Parse(typeof(InvoiceTypeEnum), tipFakturaSirova);
+                if (transakcioniTip == TransactionTypeEnum.Sale && tipFaktura == InvoiceTypeEnum.Normal)
+                {
+                    countSale++;
+                    promet.Add(des);
+                }
+                if (transakcioniTip == TransactionTypeEnum.Refund && tipFaktura == InvoiceTypeEnum.Normal)
+                {
+                    countRefund++;
+                    refundInvoices.Add(des);
+                }
+            }
+            //-----------------------
+            foreach (var item in promet)
+            {
+                foreach (var item1 in item.Request.items)
+                {
+                    var labelTemp = item1.labels[0].ToString();
+                    if (labelTemp.Contains("F"))
+                    {
+                        TaxAmountF += item1.totalAmount;
+
+                    }
+                    if (labelTemp.Contains("N"))
+                    {
+                        TaxAmountN += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("P"))
+                    {
+                        TaxAmountP += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("E"))
+                    {
+                        TaxAmountE += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("Е"))//Cirilica
+                    {
+                        TaxAmountE += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("T"))
+                    {
+                        TaxAmountT += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("A"))
+                    {
+                        TaxAmountA += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("B"))
+                    {
+                        TaxAmountB += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("Ж"))
+                    {
+                        TaxAmountZh += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("C"))
+                    {
+                        TaxAmountC += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("Г"))
+                    {
+                        TaxAmountG += item1.totalAmount;
+                    }
+                    if (labelTemp.Contains("Ђ"))
+                    {
+                        TaxAmountDh += item1.totalAmount;
+                    }
+                }
+                foreach (var item1 in item.Result.taxItems)
+                {
+                    var labelTemp1 = item1.label;
+                    switch (labelTemp1?.Length == 1 ? labelTemp1[0] : '\0') // Ensure single character
+                    {
+                        case 'F':
+                            TotalAmountF += item1.amount;
+                            break;
+                        case 'N':
+                            TotalAmountN += item1.amount;
+                            break;
+                        case 'P':
+                            TotalAmountP += item1.amount;
+                            break;
+                        case 'E':
+                        case 'Е':
+                            TotalAmountE += item1.amount;
+                            break;
+                        case 'T':
+                            TotalAmountT += item1.amount;
+                            break;
+                        case 'A':
+                            TotalAmountA += item1.amount;
+                            break;
+                        case 'B':
+                            TotalAmountB += item1.amount;
+                            break;
+                        case 'Ж':
+                            TotalAmountZh += item1.amount;
+                            break;
+                        case 'C':
+                            TotalAmountC += item1.amount;
+                            break;
+                        case 'Г':
+                            TotalAmountG += item1.amount;
+                            break;
+                        case 'Ђ':
+                            TotalAmountDh += item1.amount;
+                            break;
+                    }
+                }
+            }
+            foreach (var item in refundInvoices)
+            {
+                foreach (var item1 in item.Request.items)
+                {
+                    var labelTemp = item1.labels[0];
+                    switch (labelTemp?.Length == 1 ? labelTemp[0] : '\0') // Handle labels with a single character
+                    {
+                        case 'F':
+                            AmountWithTaxF -= item1.totalAmount;
+                            AmountWithoutTaxF += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'N':
+                            AmountWithTaxN -= item1.totalAmount;
+                            AmountWithoutTaxN += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'P':
+                            AmountWithTaxP -= item1.totalAmount;
+                            AmountWithoutTaxP += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'E':
+                        case 'Е': // Cirilica
+                            AmountWithTaxE -= item1.totalAmount;
+                            AmountWithoutTaxE += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'T':
+                            AmountWithTaxT -= item1.totalAmount;
+                            AmountWithoutTaxT += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'A':
+                            AmountWithTaxA -= item1.totalAmount;
+                            AmountWithoutTaxA += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'B':
+                            AmountWithTaxB -= item1.totalAmount;
+                            AmountWithoutTaxB += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'Ж':
+                            AmountWithTaxZh -= item1.totalAmount;
+                            AmountWithoutTaxZh += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'C':
+                            AmountWithTaxC -= item1.totalAmount;
+                            AmountWithoutTaxC += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'Г':
+                            AmountWithTaxG -= item1.totalAmount;
+                            AmountWithoutTaxG += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                        case 'Ђ':
+                            AmountWithTaxDh -= item1.totalAmount;
+                            AmountWithoutTaxDh += decimal.Parse(item.Result.taxItems[0].amount.ToString());
+                            break;
+                    }
+
+                }
+            }
+            CYRERO.Report reportFinal = new CYRERO.Report();
+            List<Payment> paymentsReturn = new List<Payment>();
+            if (promet.Count == 0)
+            {
+                double countOtherSale = 0;
+                double countOtherSaleOut = 0;
+                double countCardSale = 0;
+                double countCardSaleOut = 0;
+                double countTransferSale = 0;
+                double countTransferSaleOut = 0;
+                double countVoucherSale = 0;
+                Payment paymentCash = new Payment();
+                paymentCash.PaymentType = 1;
+                paymentCash.Amount = countOtherSaleOut;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 1) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + countOtherSaleOut;
+                }
+                else
+                {
+                    paymentsReturn.Add(paymentCash);
+                }
+                Payment paymentOtherPayment = new Payment();
+                paymentOtherPayment.PaymentType = 0;
+                paymentOtherPayment.Amount = countOtherSale;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 0) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount + countOtherSale;
+                }
+                paymentsReturn.Add(paymentOtherPayment);
+                Payment paymentCard = new Payment();
+                paymentCard.PaymentType = 2;
+                paymentCard.Amount = countCardSaleOut;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 2) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSaleOut;
+                }
+                else
+                {
+                    paymentsReturn.Add(paymentCard);
+                }
+                Payment paymentCheck = new Payment();
+                paymentCheck.PaymentType = 3;
+                paymentCheck.Amount = countTransferSaleOut;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 3) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount + countTransferSaleOut;
+                }
+                else
+                {
+                    paymentsReturn.Add(paymentCheck);
+                }
+                Payment paymentWireTransfer = new Payment();
+                paymentWireTransfer.PaymentType = 4;
+                paymentWireTransfer.Amount = countVoucherSale;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 4) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount + countVoucherSale;
+                }
+                else
+                {
+                    paymentsReturn.Add(paymentWireTransfer);
+                }
+                Payment paymentVoucher = new Payment();
+                paymentVoucher.PaymentType = 5;
+                paymentVoucher.Amount = 0;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 5) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount + 0;
+                }
+                else
+                {
+                    paymentsReturn.Add(paymentVoucher);
+                }
+                Payment paymentMobile = new Payment();
+                paymentMobile.PaymentType = 6;
+                paymentMobile.Amount = 0;
+                if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 6) != null)
+                {
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount + 0;
+                }
+                else
+                {
+                    paymentsReturn.Add(paymentMobile);
+                }
+            }
+            foreach (var item in promet)
+            {
+                if (item.Request.payment.Count > 1)
+                {
+                    decimal test = item.Request.items.Sum(x => x.totalAmount);
+                    double otherAmount = 0;
+                    double cashAmount = 0;
+                    double cardAmount = 0;
+                    double checkAmount = 0;
+                    double wireTransferAmount = 0;
+                    double voucherAmount = 0;
+                    double mobileMoneyAmount = 0;
+                    foreach (var face in item.Request.payment)
+                    {
+                        switch (face.paymentType)
+                        {
+                            case PaymentTypeEnum.Other:
+                                otherAmount += (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Cash:
+                                cashAmount += (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Card:
+                                cardAmount += (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Check:
+                                checkAmount += (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.WireTransfer:
+                                wireTransferAmount += (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Voucher:
+                                voucherAmount += (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.MobileMoney:
+                                mobileMoneyAmount += (long)face.amount;
+                                break;
+                        }
+                    }
+                    cashAmount = (double)test - (otherAmount + cardAmount + checkAmount + wireTransferAmount + voucherAmount + mobileMoneyAmount);
+                    Payment paymentCash = new Payment();
+                    paymentCash.PaymentType = 1;
+                    paymentCash.Amount = cashAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 1) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + cashAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentCash);
+                    }
+                    Payment paymentOtherPayment = new Payment();
+                    paymentOtherPayment.PaymentType = 0;
+                    paymentOtherPayment.Amount = otherAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 0) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount + otherAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentOtherPayment);
+                    }
+                    Payment paymentCard = new Payment();
+                    paymentCard.PaymentType = 2;
+                    paymentCard.Amount = cardAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 2) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + cardAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentCard);
+                    }
+                    Payment paymentCheck = new Payment();
+                    paymentCheck.PaymentType = 3;
+                    paymentCheck.Amount = checkAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 3) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount + checkAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentCheck);
+                    }
+                    Payment paymentWireTransfer = new Payment();
+                    paymentWireTransfer.PaymentType = 4;
+                    paymentWireTransfer.Amount = wireTransferAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 4) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount + wireTransferAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentWireTransfer);
+                    }
+                    Payment paymentVoucher = new Payment();
+                    paymentVoucher.PaymentType = 5;
+                    paymentVoucher.Amount = voucherAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 5) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount + voucherAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentVoucher);
+                    }
+                    Payment paymentMobile = new Payment();
+                    paymentMobile.PaymentType = 6;
+                    paymentMobile.Amount = mobileMoneyAmount;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 6) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount + mobileMoneyAmount;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentMobile);
+                    }
+                }
+                else
+                {
+                    double countOtherSale = 0;
+                    double countCardSale = 0;
+                    double countVoucherSale = 0;
+                    double countCheckSale = 0;
+                    double countWireTraSale = 0;
+                    double countStVoucherSale = 0;
+                    double countMobileSale = 0;
+                    PaymentTypeEnum paymentType = item.Request.payment[0].paymentType;
+                    switch (item.Request.payment[0].paymentType)
+                    {
+                        case PaymentTypeEnum.Other:
+                            countOtherSale = item.Request.payment[0].amount;
+                            break;
+                        case PaymentTypeEnum.Cash:
+                            countCardSale = item.Request.payment[0].amount;
+                            break;
+                        case PaymentTypeEnum.Card:
+                            countVoucherSale = item.Request.payment[0].amount;
+                            break;
+                        case PaymentTypeEnum.Check:
+                            countCheckSale = item.Request.payment[0].amount;
+                            break;
+                        case PaymentTypeEnum.WireTransfer:
+                            countWireTraSale = item.Request.payment[0].amount;
+                            break;
+                        case PaymentTypeEnum.Voucher:
+                            countStVoucherSale = item.Request.payment[0].amount;
+                            break;
+                        case PaymentTypeEnum.MobileMoney:
+                            countMobileSale = item.Request.payment[0].amount;
+                            break;
+                    }
+                    Payment paymentCash = new Payment();
+                    paymentCash.PaymentType = 1;
+                    paymentCash.Amount = countCardSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 1) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + countCardSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentCash);
+                    }
+                    Payment paymentOtherPayment = new Payment();
+                    paymentOtherPayment.PaymentType = 0;
+                    paymentOtherPayment.Amount = countOtherSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 0) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount + countOtherSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentOtherPayment);
+                    }
+                    Payment paymentCard = new Payment();
+                    paymentCard.PaymentType = 2;
+                    paymentCard.Amount = countVoucherSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 2) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + countVoucherSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentCard);
+                    }
+                    Payment paymentCheck = new Payment();
+                    paymentCheck.PaymentType = 3;
+                    paymentCheck.Amount = countCheckSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 3) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount + countCheckSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentCheck);
+                    }
+                    Payment paymentWireTransfer = new Payment();
+                    paymentWireTransfer.PaymentType = 4;
+                    paymentWireTransfer.Amount = countWireTraSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 4) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount + countWireTraSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentWireTransfer);
+                    }
+                    Payment paymentVoucher = new Payment();
+                    paymentVoucher.PaymentType = 5;
+                    paymentVoucher.Amount = countStVoucherSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 5) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount + countStVoucherSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentVoucher);
+                    }
+                    Payment paymentMobile = new Payment();
+                    paymentMobile.PaymentType = 6;
+                    paymentMobile.Amount = countMobileSale;
+                    if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 6) != null)
+                    {
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount + countMobileSale;
+                    }
+                    else
+                    {
+                        paymentsReturn.Add(paymentMobile);
+                    }
+                }
+            }
+            List<Payment> paymentsRefund = new List<Payment>();
+            if (refundInvoices.Count == 0)
+            {
+                double countOtherSale = 0;
+                double countOtherSaleOut = 0;
+                double countCardSale = 0;
+                double countCardSaleOut = 0;
+                double countTransferSale = 0;
+                double countTransferSaleOut = 0;
+                double countVoucherSale = 0;
+                Payment paymentCash = new Payment();
+                paymentCash.PaymentType = 1;
+                paymentCash.Amount = countOtherSaleOut;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 1) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount + countOtherSaleOut;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentCash);
+                }
+                Payment paymentOtherPayment = new Payment();
+                paymentOtherPayment.PaymentType = 0;
+                paymentOtherPayment.Amount = countOtherSale;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 0) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 0).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 0).Amount + countOtherSale;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentOtherPayment);
+                }
+                Payment paymentCard = new Payment();
+                paymentCard.PaymentType = 2;
+                paymentCard.Amount = countCardSaleOut;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 2) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSaleOut;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentCard);
+                }
+                Payment paymentCheck = new Payment();
+                paymentCheck.PaymentType = 3;
+                paymentCheck.Amount = countTransferSaleOut;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 3) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount + countTransferSaleOut;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentCheck);
+                }
+                Payment paymentWireTransfer = new Payment();
+                paymentWireTransfer.PaymentType = 4;
+                paymentWireTransfer.Amount = countVoucherSale;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 4) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount + countVoucherSale;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentWireTransfer);
+                }
+                Payment paymentVoucher = new Payment();
+                paymentVoucher.PaymentType = 5;
+                paymentVoucher.Amount = 0;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 5) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 5).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 5).Amount + 0;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentVoucher);
+                }
+                Payment paymentMobile = new Payment();
+                paymentMobile.PaymentType = 6;
+                paymentMobile.Amount = 0;
+                if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 6) != null)
+                {
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 6).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 6).Amount + 0;
+                }
+                else
+                {
+                    paymentsRefund.Add(paymentMobile);
+                }
+            }
+            foreach (var item in refundInvoices)
+            {
+                if (item.Request.payment.Count > 1)
+                {
+                    decimal test = item.Request.items.Sum(x => x.totalAmount);
+                    double otherAmount = 0;
+                    double cashAmount = 0;
+                    double cardAmount = 0;
+                    double checkAmount = 0;
+                    double wireTransferAmount = 0;
+                    double voucherAmount = 0;
+                    double mobileMoneyAmount = 0;
+                    foreach (var face in item.Request.payment)
+                    {
+                        switch (face.paymentType)
+                        {
+                            case PaymentTypeEnum.Other:
+                                otherAmount -= (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Cash:
+                                cashAmount -= (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Card:
+                                cardAmount -= (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Check:
+                                checkAmount -= (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.WireTransfer:
+                                wireTransferAmount -= (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.Voucher:
+                                voucherAmount -= (long)face.amount;
+                                break;
+                            case PaymentTypeEnum.MobileMoney:
+                                mobileMoneyAmount -= (long)face.amount;
+                                break;
+                        }
+                    }
+                    Payment paymentCash = new Payment();
+                    paymentCash.PaymentType = 1;
+                    paymentCash.Amount = cashAmount;
+                    paymentsRefund.Add(paymentCash);
+                    Payment paymentOtherPayment = new Payment();
+                    paymentOtherPayment.PaymentType = 0;
+                    paymentOtherPayment.Amount = otherAmount;
+                    paymentsRefund.Add(paymentOtherPayment);
+                    Payment paymentCard = new Payment();
+                    paymentCard.PaymentType = 2;
+                    paymentCard.Amount = cardAmount;
+                    paymentsRefund.Add(paymentCard);
+                    Payment paymentCheck = new Payment();
+                    paymentCheck.PaymentType = 3;
+                    paymentCheck.Amount = checkAmount;
+                    paymentsRefund.Add(paymentCheck);
+                    Payment paymentWireTransfer = new Payment();
+                    paymentWireTransfer.PaymentType = 4;
+                    paymentWireTransfer.Amount = wireTransferAmount;
+                    paymentsRefund.Add(paymentWireTransfer);
+                    Payment paymentVoucher = new Payment();
+                    paymentVoucher.PaymentType = 5;
+                    paymentVoucher.Amount = voucherAmount;
+                    paymentsRefund.Add(paymentVoucher);
+                    Payment paymentMobile = new Payment();
+                    paymentMobile.PaymentType = 6;
+                    paymentMobile.Amount = mobileMoneyAmount;
+                    paymentsRefund.Add(paymentMobile);
+                }
+                else
+                {
+                    double countOtherSale = 0;
+                    double countCardSale = 0;
+                    double countVoucherSale = 0;
+                    double countCheckSale = 0;
+                    double countWireTraSale = 0;
+                    double countStVoucherSale = 0;
+                    double countMobileSale = 0;
+                    PaymentTypeEnum paymentType = item.Request.payment[0].paymentType;
+                    switch (item.Request.payment[0].paymentType)
+                    {
+                        case PaymentTypeEnum.Other:
+                            countOtherSale = (item.Request.payment[0].amount * -1);
+                            break;
+                        case PaymentTypeEnum.Cash:
+                            countCardSale = (item.Request.payment[0].amount * -1);
+                            break;
+                        case PaymentTypeEnum.Card:
+                            countVoucherSale = (item.Request.payment[0].amount * -1);
+                            break;
+                        case PaymentTypeEnum.Check:
+                            countCheckSale = (item.Request.payment[0].amount * -1);
+                            break;
+                        case PaymentTypeEnum.WireTransfer:
+                            countWireTraSale = (item.Request.payment[0].amount * -1);
+                            break;
+                        case PaymentTypeEnum.Voucher:
+                            countStVoucherSale = (item.Request.payment[0].amount * -1);
+                            break;
+                        case PaymentTypeEnum.MobileMoney:
+                            countMobileSale = (item.Request.payment[0].amount * -1);
+                            break;
+                    }
+                    Payment paymentCash = new Payment();
+                    paymentCash.PaymentType = 1;
+                    paymentCash.Amount = countCardSale;
+                    paymentsRefund.Add(paymentCash);
+                    Payment paymentOtherPayment = new Payment();
+                    paymentOtherPayment.PaymentType = 0;
+                    paymentOtherPayment.Amount = countOtherSale;
+                    paymentsRefund.Add(paymentOtherPayment);
+                    Payment paymentCard = new Payment();
+                    paymentCard.PaymentType = 2;
+                    paymentCard.Amount = countVoucherSale;
+                    paymentsRefund.Add(paymentCard);
+                    Payment paymentCheck = new Payment();
+                    paymentCheck.PaymentType = 3;
+                    paymentCheck.Amount = countCheckSale;
+                    paymentsRefund.Add(paymentCheck);
+                    Payment paymentWireTransfer = new Payment();
+                    paymentWireTransfer.PaymentType = 4;
+                    paymentWireTransfer.Amount = countWireTraSale;
+                    paymentsRefund.Add(paymentWireTransfer);
+                    Payment paymentVoucher = new Payment();
+                    paymentVoucher.PaymentType = 5;
+                    paymentVoucher.Amount = countStVoucherSale;
+                    paymentsRefund.Add(paymentVoucher);
+                    Payment paymentMobile = new Payment();
+                    paymentMobile.PaymentType = 6;
+                    paymentMobile.Amount = countMobileSale;
+                    paymentsRefund.Add(paymentMobile);
+                }
+            }
+            paymentsRefund = paymentsRefund.GroupBy(x => x.PaymentType).Select(g => new Payment { PaymentType = g.Key, Amount = g.Sum(x => x.Amount) }).ToList();
+            CertificateDbContext context = new CertificateDbContext();
+            var strSubjectNameDePD = context.CertificateModels.FirstOrDefault();
+            reportFinal.Journal = "========================================\r\n" + createJournalRow(CertificateOperations.GetVATFromCertificate(strSubjectNameDePD.CN, StoreName.My)) + "\r\n" +
+                createJournalRow(strSubjectNameDePD.O) + "\r\n" + createJournalRow(strSubjectNameDePD.S) + "\r\n" +
+                createJournalRow(strSubjectNameDePD.STREET) + "\r\n" + createJournalRow(strSubjectNameDePD.L) + "\r\n\r\n" +
+                "----------------------------------------\r\n\r\n";
+            bool parsedBool = bool.TryParse(CloseDay.ToString(), out bool closeDayResultParsed);
+            if (parsedBool == true)
+            {
+                if (closeDayResultParsed == true)
+                {
+                    if (!from.HasValue || !to.HasValue)
+                    {
+                        reportFinal.Journal = reportFinal.Journal + "      Д Н Е В Н И  И З В Е Ш Т А Ј      \r\n\r\n";
+                    }
+
+                }
+                if (closeDayResultParsed == false)
+                {
+                    if (!from.HasValue || !to.HasValue)
+                    {
+                        reportFinal.Journal = reportFinal.Journal + "        П Р Е С Е К   С Т А Њ А         \r\n\r\n";
+                    }
+                }
+            }
+            if (from.HasValue || to.HasValue)
+            {
+                DateOnly fromPod = DateOnly.FromDateTime(DateTime.Parse(from.ToString()));
+                DateOnly toPod = DateOnly.FromDateTime(DateTime.Parse(to.ToString()));
+                reportFinal.Journal += "  П Е Р И О Д И Ч Н И  И З В Е Ш Т А Ј  \r\n\r\n";
+                reportFinal.Journal = reportFinal.Journal + "   ПЕРИОД: " + fromPod.ToString("dd.MM.yyyy") + " - " + toPod.ToString("dd.MM.yyyy") + "    \r\n\r\n";
+            }
+            reportFinal.Journal += "----------------------------------------\r\n";
+            if (parsedBool == true)
+            {
+                if (closeDayResultParsed == true)
+                {
+                    if (!from.HasValue || !to.HasValue)
+                    {
+                        if (aContext.Database.CanConnect() && aContext.AuditDbPackages.Any())
+                        {
+                            int numberOfClosureReports = aContext.AuditDbPackages
+                                .Where(x => x.CloseDay != null)
+                                .Count() + 1;
+                            reportFinal.Journal = reportFinal.Journal + "Број извештаја" + createJournalRow2(numberOfClosureReports.ToString(), 40 - "Број извештаја".Length) + "\r\n";
+                        }
+                    }
+                }
+            }
+            aContext.Dispose();
+            reportFinal.Journal = reportFinal.Journal + "ЈИД                             " + strSubjectNameDePD.SERIALNUMBER + "\r\nПФР време           " + DateTime.Now.ToString("dd.MM.yyyy. HH:mm:ss") +
+            "\r\n----------------------------------------\r\n             УКУПАН ПРОМЕТ              \r\n----------------------------------------\r\nБрој издатих рачуна" + createJournalRow2((countSale + countRefund).ToString(), 21) + "\r\n=============== Уплаћено ===============\r\n";
+            double TotalAmountOS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount;
+            double TotalAmountCS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount;
+            double TotalAmountKS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount;
+            double TotalAmountЕС = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount;
+            double TotalAmountP2 = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount;
+            double TotalAmountVB = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount;
+            double TotalAmountMO = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount;
+            double TotalAmountOR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 0).Amount;
+            double TotalAmountCR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount;
+            double TotalAmountKR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount;
+            double TotalAmountER = paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount;
+            double TotalAmountP2R = paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount;
+            double TotalAmountVBR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 5).Amount;
+            double TotalAmountMOR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 6).Amount;
+            reportFinal.Journal = reportFinal.Journal + "Друго безготовинско плаћање" + createJournalRow2((TotalAmountOS + TotalAmountOR).ToString("F2"), 40 - "Друго безготовинско плаћање".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Готовина" + createJournalRow2((TotalAmountCS + TotalAmountCR).ToString("F2"), 40 - "Готовина".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Платна картица" + createJournalRow2((TotalAmountKS + TotalAmountKR).ToString("F2"), 40 - "Платна картица".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2((TotalAmountЕС + TotalAmountER).ToString("F2"), 40 - "Чек".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Пренос на рачун" + createJournalRow2((TotalAmountP2 + TotalAmountP2R).ToString("F2"), 40 - "Пренос на рачун".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2((TotalAmountVB).ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Инстант плаћање" + createJournalRow2((TotalAmountMO + TotalAmountMOR).ToString("F2"), 40 - "Инстант плаћање".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO + (TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR)).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
+            "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";
+            string environmentUrl = await ESDC.TaxCoreApi.models.SandboxUrlOperations.getUrl();
+            bool isProductionUrl = environmentUrl != "https://api.sandbox.suf.purs.gov.rs";
+            if (isProductionUrl)
+            {
+                reportFinal.Journal = reportFinal.Journal + labelGRefund + createJournalRow2(labelGSale, 6) + "%" + createJournalRow2((TaxAmountG + AmountWithTaxG).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountG - AmountWithoutTaxG).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA + AmountWithTaxA).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountA - AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelDhRefund + createJournalRow2(labelDhSale, 6) + "%" + createJournalRow2((TaxAmountDh + AmountWithTaxDh).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountDh - AmountWithoutTaxDh).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE + AmountWithTaxE).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountE - AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
+            }
+            if (!isProductionUrl)
+            {
+                reportFinal.Journal = reportFinal.Journal + labelFRefund + createJournalRow2(labelFSale, 6) + "%" + createJournalRow2((TaxAmountF + AmountWithTaxF).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountF - AmountWithoutTaxF).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelNRefund + createJournalRow2(labelNSale, 6) + "%" + createJournalRow2((TaxAmountN + AmountWithTaxN).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountN - AmountWithoutTaxN).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelPRefund + createJournalRow2(labelPSale, 6) + "%" + createJournalRow2((TaxAmountP + AmountWithTaxP).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountP - AmountWithoutTaxP).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE + AmountWithTaxE).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountE - AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelTRefund + createJournalRow2(labelTSale, 6) + "%" + createJournalRow2((TaxAmountT + AmountWithTaxT).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountT - AmountWithoutTaxT).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA + AmountWithTaxA).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountA - AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelBRefund + createJournalRow2(labelBSale, 6) + "%" + createJournalRow2((TaxAmountB + AmountWithTaxB).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountB - AmountWithoutTaxB).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelZhRefund + createJournalRow2(labelZhSale, 6) + "%" + createJournalRow2((TaxAmountZh + AmountWithTaxZh).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountZh - AmountWithoutTaxZh).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelCRefund + createJournalRow2(labelCSale, 6) + "%" + createJournalRow2((TaxAmountC + AmountWithTaxC).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountC - AmountWithoutTaxC).ToString("F2"), 15) + "\r\n";
+            }
+            reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((TotalAmountF + TotalAmountN + TotalAmountP + TotalAmountE + TotalAmountT + TotalAmountA + TotalAmountB +
+            TotalAmountZh + TotalAmountC + TotalAmountG + TotalAmountDh + (double)(-1 * (AmountWithoutTaxF + AmountWithoutTaxN + AmountWithoutTaxP + AmountWithoutTaxE + AmountWithoutTaxT + AmountWithoutTaxA +
+            AmountWithoutTaxB + AmountWithoutTaxZh + AmountWithoutTaxC + AmountWithoutTaxG + AmountWithoutTaxDh))).ToString("F2"), 21) + "\r\n";
+            if (TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO != 0 || TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR != 0)
+            {
+                reportFinal.Journal = reportFinal.Journal + "========================================\r\n\r\n      ПРОМЕТ ПО ВРСТИ ТРАНСАКЦИЈЕ       \r\n\r\n========================================\r\n";
+            }
+            if (TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO != 0)
+            {
+                TotalAmountOS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount;
+                TotalAmountCS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount;
+                TotalAmountKS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount;
+                TotalAmountЕС = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount;
+                TotalAmountP2 = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount;
+                TotalAmountVB = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount;
+                TotalAmountMO = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount;
+                reportFinal.Journal = reportFinal.Journal + "            ПРОМЕТ - ПРОДАЈА            \r\n----------------------------------------\r\nБрој издатих рачуна" + createJournalRow2((countSale).ToString(), 21) + "\r\n=============== Уплаћено ===============\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Друго безготовинско плаћање" + createJournalRow2(TotalAmountOS.ToString("F2"), 40 - "Друго безготовинско плаћање".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Готовина" + createJournalRow2(TotalAmountCS.ToString("F2"), 40 - "Готовина".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Платна картица" + createJournalRow2(TotalAmountKS.ToString("F2"), 40 - "Платна картица".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2(TotalAmountЕС.ToString("F2"), 40 - "Чек".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Пренос на рачун" + createJournalRow2(TotalAmountP2.ToString("F2"), 40 - "Пренос на рачун".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2(TotalAmountVB.ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Инстант плаћање" + createJournalRow2(TotalAmountMO.ToString("F2"), 40 - "Инстант плаћање".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
+                "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";
+                if (isProductionUrl)
+                {
+                    reportFinal.Journal = reportFinal.Journal + labelGRefund + createJournalRow2(labelGSale, 6) + "%" + createJournalRow2((TaxAmountG).ToString("F2"), 17) + createJournalRow2((TotalAmountG).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA).ToString("F2"), 17) + createJournalRow2((TotalAmountA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelDhRefund + createJournalRow2(labelDhSale, 6) + "%" + createJournalRow2((TaxAmountDh).ToString("F2"), 17) + createJournalRow2((TotalAmountDh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE).ToString("F2"), 17) + createJournalRow2((TotalAmountE).ToString("F2"), 15) + "\r\n";
+                }
+                if (!isProductionUrl)
+                {
+                    reportFinal.Journal = reportFinal.Journal + labelFRefund + createJournalRow2(labelFSale, 6) + "%" + createJournalRow2((TaxAmountF).ToString("F2"), 17) + createJournalRow2((TotalAmountF).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelNRefund + createJournalRow2(labelNSale, 6) + "%" + createJournalRow2((TaxAmountN).ToString("F2"), 17) + createJournalRow2((TotalAmountN).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelPRefund + createJournalRow2(labelPSale, 6) + "%" + createJournalRow2((TaxAmountP).ToString("F2"), 17) + createJournalRow2((TotalAmountP).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE).ToString("F2"), 17) + createJournalRow2((TotalAmountE).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelTRefund + createJournalRow2(labelTSale, 6) + "%" + createJournalRow2((TaxAmountT).ToString("F2"), 17) + createJournalRow2((TotalAmountT).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA).ToString("F2"), 17) + createJournalRow2((TotalAmountA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelBRefund + createJournalRow2(labelBSale, 6) + "%" + createJournalRow2((TaxAmountB).ToString("F2"), 17) + createJournalRow2((TotalAmountB).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelZhRefund + createJournalRow2(labelZhSale, 6) + "%" + createJournalRow2((TaxAmountZh).ToString("F2"), 17) + createJournalRow2((TotalAmountZh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelCRefund + createJournalRow2(labelCSale, 6) + "%" + createJournalRow2((TaxAmountC).ToString("F2"), 17) + createJournalRow2((TotalAmountC).ToString("F2"), 15) + "\r\n";
+                }
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((TotalAmountF + TotalAmountN + TotalAmountP + TotalAmountE + TotalAmountT + TotalAmountA + TotalAmountB +
+                    TotalAmountZh + TotalAmountC + TotalAmountG + TotalAmountDh).ToString("F2"), 21) + "\r\n";
+            }
+            if (TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR != 0)
+            {
+                reportFinal.Journal = reportFinal.Journal + "========================================\r\n" + "           ПРОМЕТ РЕФУНДAИЈА           \r\n" + "----------------------------------------\r\n" + "Број издатих рачуна" +
+                    createJournalRow2((countRefund).ToString(), 21) + "\r\n=============== Уплаћено ===============\r\n";
+                TotalAmountOR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 0).Amount;
+                TotalAmountCR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount;
+                TotalAmountKR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount;
+                TotalAmountER = paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount;
+                TotalAmountP2R = paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount;
+                TotalAmountVBR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 5).Amount;
+                TotalAmountMOR = paymentsRefund.SingleOrDefault(x => x.PaymentType == 6).Amount;
+                reportFinal.Journal = reportFinal.Journal + "Друго безготовинско плаћање" + createJournalRow2(TotalAmountOR.ToString("F2"), 40 - "Друго безготовинско плаћање".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Готовина" + createJournalRow2(TotalAmountCR.ToString("F2"), 40 - "Готовина".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Платна картица" + createJournalRow2(TotalAmountKR.ToString("F2"), 40 - "Платна картица".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2(TotalAmountER.ToString("F2"), 40 - "Чек".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Пренос на рачун" + createJournalRow2(TotalAmountP2R.ToString("F2"), 40 - "Пренос на рачун".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2(TotalAmountVBR.ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Инстант плаћање" + createJournalRow2(TotalAmountMOR.ToString("F2"), 40 - "Инстант плаћање".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
+                "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";
+                if (isProductionUrl)
+                {
+                    reportFinal.Journal = reportFinal.Journal + labelGRefund + createJournalRow2(labelGSale, 6) + "%" + createJournalRow2((AmountWithTaxG).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxG).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((AmountWithTaxA).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelDhRefund + createJournalRow2(labelDhSale, 6) + "%" + createJournalRow2((AmountWithTaxDh).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxDh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((AmountWithTaxE).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
+                }
+                if (!isProductionUrl)
+                {
+                    reportFinal.Journal = reportFinal.Journal + labelFRefund + createJournalRow2(labelFSale, 6) + "%" + createJournalRow2((AmountWithTaxF).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxF).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelNRefund + createJournalRow2(labelNSale, 6) + "%" + createJournalRow2((AmountWithTaxN).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxN).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelPRefund + createJournalRow2(labelPSale, 6) + "%" + createJournalRow2((AmountWithTaxP).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxP).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((AmountWithTaxE).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelTRefund + createJournalRow2(labelTSale, 6) + "%" + createJournalRow2((AmountWithTaxT).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxT).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((AmountWithTaxA).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelBRefund + createJournalRow2(labelBSale, 6) + "%" + createJournalRow2((AmountWithTaxB).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxB).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelZhRefund + createJournalRow2(labelZhSale, 6) + "%" + createJournalRow2((AmountWithTaxZh).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxZh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelCRefund + createJournalRow2(labelCSale, 6) + "%" + createJournalRow2((AmountWithTaxC).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxC).ToString("F2"), 15) + "\r\n";
+                }
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((AmountWithoutTaxF + AmountWithoutTaxN + AmountWithoutTaxP + AmountWithoutTaxE + AmountWithoutTaxT + AmountWithoutTaxA + AmountWithoutTaxB +
+                    AmountWithoutTaxZh + AmountWithoutTaxC + AmountWithoutTaxG + AmountWithoutTaxDh).ToString("F2"), 21) + "\r\n";
+            }
+            reportFinal.Journal = reportFinal.Journal + "========================================\r\n";
+            return reportFinal;
+        }
+
+        private static string createJournalRow(string txt)
+        {
+            if (txt.Length <= 40)
+            {
+                return new string(' ', (40 - txt.Length) / 2).ToString() + txt;
+            }
+            return txt.Substring(0, 39);
+        }
+        private static string createJournalRow2(string txt, int length)
+        {
+            if (txt.Length <= 40)
+            {
+                return new string(' ', length - txt.Length).ToString() + txt;
+            }
+            return txt.Substring(0, length - 1);
+        }
+        public async Task<CertificateInfoModel> getCertData()
+        {
+
+            CertificateInfoModel certificateInfoModel = await CertificateOperations.GetCertificateInfoModelAsync().ConfigureAwait(false);
+
+            return certificateInfoModel;
+        }
+        public async static Task<string> doLocalAudit()
+        {
+            var sl = APDUCommands.GetStatusAmount();
+            double intSale = sl.sale;
+            Serilog.Log.Information("+Sale: " + intSale.ToString());
+            double intLimit = sl.limit;
+            Serilog.Log.Information("+Limit: " + intLimit.ToString());
+            string hexStartAudit = Convert.ToBase64String(await APDUCommands.StartAudit());
+            string sn = CertificateOperations.GetCertificateUid().ToString();
+            var partitions = Helper.GetAllUsbFlashDrives();
+            if (partitions == null)
+            {
+                return "There is not a single USB!";
+            }
+            else
+            {
+                StoreInvoices.createInvoiceFromDB(sn, partitions[0]);
+            }
+            if (StoreInvoices.CheckForUnsentInvoices())
+            {
+                try
+                {
+                    System.IO.Directory.CreateDirectory(partitions[0] + "\\" + sn);
+                    StoreInvoices.createInvoiceFromDB(sn, partitions[0]);
+                    CreateARPFile(sn, partitions[0], hexStartAudit, intSale, intLimit);
+                }
+                catch (Exception ex)
+                {
+                    Serilog.Log.Information("-doLocalAudit catch", ex);
+                    Serilog.Log.Information("-Prepare for unforseen consequences");
+                    return "An error occurred.: " + ex.Message;
+                }
+            }
+            return "Lokacija snimanja: " + partitions[0] + sn + ".";
+        }
+
+        public async static Task<bool> importCommandsFileF()
+        {
+            bool success = false;
+            Console.OutputEncoding = Encoding.UTF8;
+
+            string sn = CertificateOperations.GetCertificateUid().ToString();
+            var partitions = Helper.GetAllUsbFlashDrives();
+            if (partitions == null)
+            {
+                return false; // There is not a single USB
+            }
+            else
+            {
+                //Rad sa fajlom
+                CommandResultRoot results = new CommandResultRoot();
+                results.resultsArray = new List<CommandResult>();
+                Serilog.Log.Information("+Before partition part");
+                Serilog.Log.Information(string.Join("\n", partitions));
+                foreach (var i in partitions)
+                {
+                    var partition = i.ToString();
+                    Serilog.Log.Information(i.ToString());
+                    bool hasImportCommands = CheckForRootFiles(partition, sn, ".commands");
+
+                    Serilog.Log.Information("+ImportCommandsFile: {Value}", hasImportCommands);
+
+                    if (hasImportCommands == true)
+                    {
+                        string strImportCommand = ReadFile(partition, sn, ".commands");
+                        Serilog.Log.Information(strImportCommand);
+
+                        var objCom = JsonConvert.DeserializeObject<List<Command>>(strImportCommand);
+
+                        foreach (Command item in objCom)
+
+                        {
+                            if (item.Type == 0 && item.Uid == sn)
+                            {
+                                Serilog.Log.Information("+TaxRatesCommand");
+                                CommandResult res = await SetTaxCommand.SetTax(item);
+                                results.resultsArray.Add(new CommandResult()
+                                {
+                                    commandId = res.commandId,
+                                    success = res.success,
+                                    dateAndTime = res.dateAndTime
+                                });
+                                continue;
+                            }
+
+                            else if (item.Type == 1 && item.Uid == sn)
+                            {
+                                Serilog.Log.Information("+SetTimeServerURL");
+                                CommandResult res = await SetTaxCommand.SetTimeServerURL(item);
+                                results.resultsArray.Add(new CommandResult()
+                                {
+                                    commandId = res.commandId,
+                                    success = res.success,
+                                    dateAndTime = res.dateAndTime
+                                });
+                                continue;
+                            }
+
+                            else if (item.Type == 2 && item.Uid == sn)
+                            {
+                                Serilog.Log.Information("+SetVerificationURL");
+                                CommandResult res = await SetTaxCommand.SetVerificationUrl(item);
+                                results.resultsArray.Add(new CommandResult()
+                                {
+                                    commandId = res.commandId,
+                                    success = res.success,
+                                    dateAndTime = res.dateAndTime
+                                });
+                                continue;
+                            }
+                            else if (item.Type == 5 && item.Uid == sn)
+                            {
+                                Serilog.Log.Information("+ForwardProofOfAudit");
+                                var xdHexaAuditResp = Convert.FromBase64String(item.Payload);
+                                if (APDUCommands.EndAudit(xdHexaAuditResp))
+                                {
+                                    results.resultsArray.Add(new CommandResult()
+                                    {
+                                        commandId = item.CommandId,
+                                        success = true,
+                                        dateAndTime = DateTimeOffset.UtcNow
+                                    });
+                                    var optionsBuilderAudit = new DbContextOptionsBuilder<AuditPackageContext>()
+                                     .UseSqlite("Data Source=" + StoreInvoices.returnDBFolder() + "SignedInvoices.db;");
+                                    using (AuditPackageContext aContext = new AuditPackageContext(optionsBuilderAudit.Options))
+                                    {
+                                        if (aContext.Database.CanConnect() && aContext.AuditDbPackages.Any())
+                                        {
+                                            List<AuditDbPackages> Invoices = aContext.AuditDbPackages.Where(obj => obj.status == -1).ToList();
+                                            aContext.AuditDbPackages.RemoveRange(Invoices);
+                                            aContext.SaveChanges();
+                                        }
+                                    }
+                                    continue;
+                                }
+                                else
+                                {
+                                    results.resultsArray.Add(new CommandResult()
+                                    {
+                                        commandId = item.CommandId,
+                                        success = false,
+                                        dateAndTime = DateTimeOffset.UtcNow
+                                    });
+                                    continue;
+                                }
+                            }
+                            else if (item.Type == 7 && item.Uid == sn)
+                            {
+                                Serilog.Log.Information("+SetTaxCoreConfiguration");
+                                CommandResult res = await SetConfigurationCommand.SetConfiguration(item);
+                                results.resultsArray.Add(new CommandResult()
+                                {
+                                    commandId = res.commandId,
+                                    success = res.success,
+                                    dateAndTime = res.dateAndTime
+                                });
+                                continue;
+                            }
+                            else if (item.Type == 8 && item.Uid == sn)
+                            {
+                                Serilog.Log.Information("+ForwardSecureElementDirective?");
+                                continue;
+                            }
+
+                        }
+                        string myRslt = JsonConvert.SerializeObject(results.resultsArray.ToArray());
+                        Serilog.Log.Information(partition + sn + ".results", myRslt);
+                        System.IO.File.WriteAllText(partition + sn + ".results", myRslt);
+                        success = true;
+
+                    }
+                }
+
+                return success;
+            }
+
+
+        }
+        public static bool CheckForRootFiles(string partition, string sn, string fileType)
+        {
+            var root = partition + sn + fileType;
+            Trace.WriteLine(root);
+            if (System.IO.File.Exists(root))
+            {
+                return true;
+            }
+            return false;
+        }
+        public static string ReadFile(string partition, string sn, string extension)
+        {
+            var root = partition + sn + extension;
+            if (System.IO.File.Exists(root))
+            {
+                string strRawInvoice = System.IO.File.ReadAllText(root);
+                Trace.WriteLine(strRawInvoice);
+                return strRawInvoice;
+
+            }
+            return "NoData";
+        }
+        private static void CreateARPFile(string sn, string partition, string hexStartAudit, double intSale, double intLimit)
+        {
+            string folder = partition + sn;
+            string savefile = folder + "\\" + sn + ".arp";
+            System.IO.StreamWriter file = new System.IO.StreamWriter(savefile);
+            file.WriteLine("{");
+            file.WriteLine("  \"auditRequestPayload\": " + "\"" + hexStartAudit + "\"" + ",");
+            file.WriteLine("  \"sum\": " + intSale.ToString() + ",");
+            file.WriteLine("  \"limit\": " + intLimit.ToString());
+            file.WriteLine("}");
+            file.Close();
+        }
+    }
+}

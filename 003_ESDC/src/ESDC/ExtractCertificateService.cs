@@ -1,0 +1,67 @@
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using ESDC.TaxCoreApi;
+using ESDC.TaxCoreApi.models;
+using ESDC.TaxCoreApi.Utilities;
+using Microsoft.Data.Sqlite;
+using System.Threading.Channels;
+using System;
+using System.Net.Sockets;
+using System.Collections.Concurrent;
+using Microsoft.Win32;
+using System.Security.Principal;
+using TaxCore;
+using Newtonsoft.Json;
+using SIM_Kartica;
+using SIM_Kartica.models;
+using Microsoft.AspNetCore.Http;
+using TaxCore.TaxCoreApi;
+using System.Reflection.Metadata.Ecma335;
+using ESDC.TaxCoreApi.Http;
+using Microsoft.Extensions.Hosting;
+using System.Net.Http.Headers;
+using Microsoft.Extensions.Configuration;
+using static System.Net.Mime.MediaTypeNames;
+using System.Linq.Expressions;
+using Serilog;
+using System.Security.AccessControl;
+
+namespace ESDC
+{
+    public class ExtractCertificateService : BackgroundService
+    {
+        private readonly ILogger<ExtractCertificateService> _logger;
+
+        public ExtractCertificateService(ILogger<ExtractCertificateService> logger)
+        {
+            _logger = logger;
+        }
+        protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+        {
+            while (!stoppingToken.IsCancellationRequested)     //SAMO EXPORT CERT
+            {
+                while(StateManager.GetCurrentState() != State.ProcessState.PinRequest && StateManager.GetCurrentState() != State.ProcessState.Unlocked)
+                {
+                    _logger.LogInformation("Nepozeljno stanje: " + StateManager.GetCurrentState().ToString());
+                    await Task.Delay(TimeSpan.FromSeconds(2), stoppingToken);
+                }
+                _logger.LogInformation("Pocetak izvrsavanja u stanju: " + StateManager.GetCurrentState().ToString());
+                if (APDUCommands.SellectApplet())
+                {
+                    X509Certificate2 cert = APDUCommands.ExportCertificate();
+                    CertificateManager.Instance.SetCertificate(cert);
+                    TaxCoreApi.models.SandboxUrlOperations.getCertificateUrl(cert);
+
+                    _logger.LogInformation("Sertifikat uspesno ekstraktovan i snimljen.");
+
+                    break;
+                }
+                
+                _logger.LogInformation("Zavrseno izvrsavanje u stanju: " + StateManager.GetCurrentState().ToString());
+
+                await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken);
+            }
+            _logger.LogInformation("Servis zavrsava rad.");
+        }
+    }
+}

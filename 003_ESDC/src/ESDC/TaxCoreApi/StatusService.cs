@@ -1,0 +1,236 @@
+using Serilog;
+using System;
+using System.Text.Json;
+using ESDC.models;
+using ESDC.TaxCoreApi.models;
+using System.Linq;
+using System.Numerics;
+using System.Reflection;
+using ESDC.XML_Manager;
+
+namespace ESDC.TaxCoreApi
+{
+    public static class StatusService
+    {
+        public static bool IsPinRequired { get; private set; } = true;
+
+        public static async Task<StatusModel> GetStatusAsync()
+        {
+            using var dbContext = new DbConfiguration();
+            {
+                List<string>? table = null;
+                try
+                {
+                    table = dbContext.Languages.Select(x => x.language).ToList();
+                }
+                catch (Exception e) { table = null; }
+
+                using var certificateDbContext = new CertificateDbContext();
+                string? uid = certificateDbContext.CertificateModels
+                    .Select(x => x.SERIALNUMBER)  // Project the column you're interested in
+                      .FirstOrDefault();
+                if (uid == null)
+                {
+                    Console.WriteLine("No data found in CertificateModels.");
+                }
+                string? firstValue = certificateDbContext.CertificateModels
+                    .Select(x => x.O)  // Project the column you're interested in
+                    .First();
+                string firstUrl = certificateDbContext.CertificateModels.Select(x => x.TaxCoreApiUrl).First();
+
+                List<string> gsc = new List<string>();
+                var invoice = StoreInvoices.ReadFromDBTest("");
+                string lastInvoice = "Nema potpisanih računa na ovom uređaju";
+                if (invoice != null)
+                    lastInvoice = invoice?.invoiceNumber;
+                Log.Information("+Last invoice: " + invoice?.invoiceNumber);
+                if (ReturnAuditStatusCode() != null)
+                {
+                    gsc.Add(ReturnAuditStatusCode());
+                }
+                if (IsPinRequired)
+                {
+                    gsc.Add("1500");
+                }
+                else
+                {
+                    gsc.Add("0100");
+                }
+                if (Helper.IsInternetAvailable())
+                {
+                    gsc.Add("0210");
+                }
+                else
+                {
+                    gsc.Add("0220");
+                }
+               var status  =  new StatusModel
+                {
+                    auditRequired = AuditRequired(),
+                    deviceSerialNumber = "5Y-1111-"+ Licencing.getDeviceSerial(),
+                    lastInvoiceNumber = lastInvoice,
+                    make = "7G-0001",
+                    model = "DALREVO LPFR",
+                    mssc = new List<string>(),
+                    gsc = gsc,
+                    hardwareVersion = "1.1.1.30",
+                    protocolVersion = "1.0.0.0",
+                    sdcDateTime = DateTime.Now.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ssK"),
+                    secureElementVersion = GetSercureElementVersion(),
+                    softwareVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+                    supportedLanguages = table,
+                    uid = uid,
+                    isPinRequired = IsPinRequired,
+                    taxCoreApi = firstUrl
+                };
+
+                if (!IsPinRequired)
+                {
+                    var groupId = CalculateTax.GetLatestGroupId();
+                    status.allTaxRates = GetTaxCategories(null);
+                    status.currentTaxRates = (GetTaxCategories(groupId)).Single();
+                }
+                var value = JsonSerializer.Serialize(status);
+
+                return status;
+            }
+        }
+        public static void PinVerified()
+        {
+            IsPinRequired = false;
+        }
+
+        public static void WrongPinEntered()
+        {
+            IsPinRequired = true;
+        }
+
+        public static List<CurrentTaxRatesModel> GetTaxCategories(int? groupId)
+        {
+
+            List<CurrentTaxRatesModel> allTaxRates = null;
+
+          
+
+            try
+            {
+                using var dbContext = new MyDbContext();
+                var allMyObjects = dbContext.MyObjects.ToList();
+                var taxCategoriesDb = dbContext.TaxCategories.ToList();
+                var taxRatesDb = dbContext.TaxRates.ToList();
+                allTaxRates = new List<CurrentTaxRatesModel>();
+
+                allMyObjects.ForEach(x => {
+                    var taxCategories = new List<TaxCategoriesModel>();
+                    var taxRatesForCategory = new List<TaxRatesModel>();
+                    var taxCat = taxCategoriesDb.Where(y => y.myObjectId == x.id).Select(y => new { y.id, y.orderId, y.name, y.categoryType, taxRates = taxRatesDb.Where(z => z.taxCategoryId == y.id).Select(z => new TaxRatesModel { Label = z.label, Rate = z.rate}) });
+
+                    foreach (var tax in taxCat)
+                    {
+                        taxCategories.Add(new TaxCategoriesModel{ CategoryType = tax.categoryType, Name = tax.name, OrderId = tax.orderId, TaxRates =tax.taxRates.ToList()}); 
+                    }
+                    
+                    allTaxRates.Add(new CurrentTaxRatesModel { GroupId = x.groupId.ToString(), ValidFrom = x.validFrom, TaxCategories = taxCategories});
+                });
+                if (groupId != null)
+                {
+                    allTaxRates = allTaxRates.Where(x => x.GroupId == groupId.ToString()).ToList();
+                }
+
+
+            }
+            catch (Exception exception)
+            {
+                allTaxRates = null;
+            }
+            return allTaxRates;
+        }
+        public static string GetSercureElementVersion()
+        {
+            var version = APDUCommands.GetSecurElementVersion();
+            uint major = Convert.ToUInt32((BitConverter.ToString(version.Take(4).ToArray()).Replace("-", string.Empty)), 16);
+            uint minor = Convert.ToUInt32((BitConverter.ToString(version.Take(8).TakeLast(4).ToArray()).Replace("-", string.Empty)), 16);
+            uint patch = Convert.ToUInt32((BitConverter.ToString(version.TakeLast(4).ToArray()).Replace("-", string.Empty)), 16);
+            return major.ToString() + "." + minor.ToString() + "." + patch.ToString();
+        }
+        private static string ReturnAuditStatusCode()
+        {
+            using var context = PCSC.ContextFactory.Instance.Establish(PCSC.SCardScope.System);
+            {
+                string readerName = context.GetReaders()[0];
+                using (var isoReader = new PCSC.Iso7816.IsoReader(
+                    context,
+                    readerName,
+                    PCSC.SCardShareMode.Shared,
+                    PCSC.SCardProtocol.T1,
+                    leaveCardConnected: false))
+                {
+                    if (APDUCommands.SellectApplet()) {
+                        if (PinManager.Instance.StoredPin != null)
+                        {
+                            if (APDUCommands.VerifyPin(PinManager.Instance.StoredPin))
+                            {
+                                PinVerified();
+                            }
+                        }
+                        else
+                        {
+                            WrongPinEntered();
+                        }
+                    }
+
+                    var value = APDUCommands.GetStatusAmount();
+
+                    double a = value.sale;
+                    double b = value.limit;
+                    double zip = b * 0.75;
+                    if (a >= zip)
+                    {
+                        return "1400";
+                    }
+
+                }
+            }
+            return null;
+        }
+        private static bool AuditRequired()
+        {
+            using var context = PCSC.ContextFactory.Instance.Establish(PCSC.SCardScope.System);
+            {
+                string readerName = context.GetReaders()[0];
+                using (var isoReader = new PCSC.Iso7816.IsoReader(
+                    context,
+                    readerName,
+                    PCSC.SCardShareMode.Shared,
+                    PCSC.SCardProtocol.T1,
+                    leaveCardConnected: false))
+                {
+                    if (APDUCommands.SellectApplet()) {
+                        if (PinManager.Instance.StoredPin != null)
+                        {
+                            if (APDUCommands.VerifyPin(PinManager.Instance.StoredPin))
+                            {
+                                PinVerified();
+                            }
+                        }
+                        else
+                        {
+                            WrongPinEntered();
+                        }
+                    }
+                    var value = APDUCommands.GetStatusAmount();
+
+                    double a = value.sale;
+                    double b = value.limit;
+                    double zip = b * 0.75;
+                    if (a >= zip)
+                    {
+                        return true;
+                    }
+
+                }
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace ESDC.models;
+
+public class ItemTaxAmountPerLabel
+{
+    public double amount { get; set; }
+    
+    public int cateoryType { get; set; }
+    
+    public string label { get; set; }
+    
+    public string name { get; set; }
+    
+    public int orederId { get; set; }
+    
+    public double rate { get; set; }
+}

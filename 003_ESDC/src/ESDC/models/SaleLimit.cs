@@ -1,0 +1,6 @@
+namespace ESDC.models;
+public class SaleLimit
+{
+    public double limit { get; set; }
+    public double sale { get; set; }
+}

@@ -1,0 +1,12 @@
+using System.ComponentModel;
+
+namespace ESDC.models
+{
+    public enum TransactionType
+    {
+        [Description("Sale")]
+        Sale,
+        [Description("Refund")]
+        Refund
+    }
+}

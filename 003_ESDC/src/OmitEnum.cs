@@ -1,0 +1,9 @@
+using System.ComponentModel;
+
+public enum OmitEnum
+{
+    [Description("True")]
+    True,
+    [Description("False")]
+    False
+};

@@ -1,0 +1,32 @@
+using Newtonsoft.Json;
+using System;
+
+namespace TELVANOR
+{
+    public class ZeroPrefixedNumberConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof(int) || objectType == typeof(long);  // Apply only for integers
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
+        {
+            string stringValue = reader.Value.ToString();
+
+            // If the value starts with "0", return it as a string
+            if (stringValue.StartsWith("0"))
+            {
+                return stringValue;
+            }
+
+            // Otherwise, parse it as an integer (or long)
+            return Convert.ChangeType(stringValue, objectType);
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            throw new NotSupportedException();  // No need to implement WriteJson
+        }
+    }
+}

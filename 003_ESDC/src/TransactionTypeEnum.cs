@@ -1,0 +1,9 @@
+using System.ComponentModel;
+
+public enum TransactionTypeEnum
+{
+    [Description("Sale")]
+    Sale,
+    [Description("Refund")]
+    Refund
+}

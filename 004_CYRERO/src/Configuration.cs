@@ -1,0 +1,7 @@
+namespace CYRERO
+{
+    public static class Configuration
+    {
+        public static string CYRERO_IP = "http://localhost:8888";
+    }
+}

@@ -1,0 +1,8 @@
+public enum InvoiceTypeEnum
+{
+	Normal,
+	ProForma,
+	Copy,
+	Training,
+	Advance
+}

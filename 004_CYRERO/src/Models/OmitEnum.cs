@@ -1,0 +1,7 @@
+namespace CYRERO.Models
+{
+	public enum OmitEnum
+	{
+		True, False
+	}
+}

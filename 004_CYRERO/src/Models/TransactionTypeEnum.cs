@@ -1,0 +1,7 @@
+namespace CYRERO.Models
+{
+	public enum TransactionTypeEnum
+	{
+		Sale, Refund
+	}
+}
