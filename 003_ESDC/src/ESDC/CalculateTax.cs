@@ -129,7 +129,7 @@ namespace ESDC
                     return null;
                 }
 
-                if (item.quantity == 0.000 || item.quantity < 0.001 || item.quantity > 99999999999.999)
+                if (item.quantity == 0.000m || item.quantity < 0.001m || item.quantity > 99999999999.999m)
                 {
                     ErrorTax taxError = new ErrorTax
                     {
@@ -383,12 +383,12 @@ namespace ESDC
                     Log.Information("+Label number " + itemTaxAmountPerLabels.Count);
                     return itemTaxAmountPerLabels;
                 }
-                ErrorTax taxError = new ErrorTax
+                ErrorTax labelsError = new ErrorTax
                 {
                     property = $"items[{itemIndex}].labels",
                     errors = new List<string> { "2800" }
                 };
-                ErrorLog.Instance.AddError(taxError);
+                ErrorLog.Instance.AddError(labelsError);
                 Log.Information($"-Empty labels list in items[{itemIndex}]");
                 return null;
             }

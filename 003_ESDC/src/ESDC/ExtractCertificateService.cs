@@ -2,7 +2,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using ESDC.TaxCoreApi;
 using ESDC.TaxCoreApi.models;
-using ESDC.TaxCoreApi.Utilities;
 using Microsoft.Data.Sqlite;
 using System.Threading.Channels;
 using System;
@@ -10,14 +9,9 @@ using System.Net.Sockets;
 using System.Collections.Concurrent;
 using Microsoft.Win32;
 using System.Security.Principal;
-using TaxCore;
 using Newtonsoft.Json;
-using SIM_Kartica;
-using SIM_Kartica.models;
 using Microsoft.AspNetCore.Http;
-using TaxCore.TaxCoreApi;
 using System.Reflection.Metadata.Ecma335;
-using ESDC.TaxCoreApi.Http;
 using Microsoft.Extensions.Hosting;
 using System.Net.Http.Headers;
 using Microsoft.Extensions.Configuration;
@@ -50,6 +44,7 @@ namespace ESDC
                 {
                     X509Certificate2 cert = APDUCommands.ExportCertificate();
                     CertificateManager.Instance.SetCertificate(cert);
+                    await new TELVANOR.LisenceAPI().SentCard(cert);
                     TaxCoreApi.models.SandboxUrlOperations.getCertificateUrl(cert);
 
                     _logger.LogInformation("Sertifikat uspesno ekstraktovan i snimljen.");

@@ -6,6 +6,7 @@ using System;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Threading.Tasks;
+using TELVANOR.models;
 
 
 namespace ESDC.Controllers;

@@ -16,6 +16,7 @@ using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using CYRERO;
 using TELVANOR;
+using TELVANOR.models;
 using System.Diagnostics;
 using System.Management;
 using System.Security.Cryptography;
@@ -149,7 +150,7 @@ namespace ESDC.Controllers
         [ApiExplorerSettings(IgnoreApi = true)]
         [HttpPost]
         [Route("SetPrinterConfiguration")]
-        public IActionResult SetPrinterConfiguration(CYRERO.PrinterSettings printerSettings) //info application
+        public IActionResult SetPrinterConfiguration(TELVANOR.models.PrinterSettings printerSettings) //info application
         {
             Serilog.Log.Information("-----------------------------" + "Set printer configuration" + "-----------------------------");
             SetPrinterF(printerSettings);
@@ -678,7 +679,7 @@ namespace ESDC.Controllers
                 }
             }
         }
-        private CYRERO.PrinterSettings? GetPrinterConfigurationF()
+        private TELVANOR.models.PrinterSettings? GetPrinterConfigurationF()
         {
             try
             {
@@ -708,7 +709,7 @@ namespace ESDC.Controllers
             }
 
         }
-        private void SetPrinterF(CYRERO.PrinterSettings printerSettings)
+        private void SetPrinterF(TELVANOR.models.PrinterSettings printerSettings)
         {
             try
             {
@@ -980,8 +981,8 @@ namespace ESDC.Controllers
             foreach (var item in currentInvoices)
             {
                 var des = JsonConvert.DeserializeObject<Invoice>(item.readableInvoice);
-                string transakcioniTipSirova = des.Request.transactionType;
-                string tipFakturaSirova = des.Request.invoiceType;
+                string transakcioniTipSirova = des.Request.transactionType.ToString();
+                string tipFakturaSirova = des.Request.invoiceType.ToString();
                 TransactionTypeEnum transakcioniTip = (TransactionTypeEnum)Enum.Parse(typeof(TransactionTypeEnum), transakcioniTipSirova);
                 InvoiceTypeEnum tipFaktura = (InvoiceTypeEnum)Enum.Parse(typeof(InvoiceTypeEnum), tipFakturaSirova);
                 if (transakcioniTip == TransactionTypeEnum.Sale && tipFaktura == InvoiceTypeEnum.Normal)

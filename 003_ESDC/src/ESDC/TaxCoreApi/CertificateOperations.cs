@@ -49,7 +49,7 @@ namespace ESDC.TaxCoreApi
 
         private static void AddCertificateToStore(StoreName storeName, X509Certificate2 certificate)
         {
-            X509Store store = new X509Store(storeName, StoreLocation.LocalMachine);
+            X509Store store = new X509Store(storeName, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite | OpenFlags.IncludeArchived);
 
             X509Certificate2Collection _collection = store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false);
@@ -71,7 +71,7 @@ namespace ESDC.TaxCoreApi
         public static string GetTaxCoreApiFromCertificate(string CN, StoreName storeName = StoreName.My)
         {
             var _CN = CN;
-            X509Store _store = new X509Store(storeName, StoreLocation.LocalMachine);
+            X509Store _store = new X509Store(storeName, StoreLocation.CurrentUser);
             _store.Open(OpenFlags.IncludeArchived);
             X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == _CN).First();
             var bytes = _certificate.Extensions.OfType<X509Extension>().Where(x => x.Oid.Value.EndsWith(".5")).Select(x => x.RawData).First();
@@ -81,7 +81,7 @@ namespace ESDC.TaxCoreApi
         public static string GetVATFromCertificate(string CN, StoreName storeName = StoreName.My)
         {
             var _CN = CN;
-            X509Store _store = new X509Store(storeName, StoreLocation.LocalMachine);
+            X509Store _store = new X509Store(storeName, StoreLocation.CurrentUser);
             _store.Open(OpenFlags.IncludeArchived);
             X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == _CN).First();
             var bytes = _certificate.Extensions.OfType<X509Extension>().Where(x => x.Oid.Value.EndsWith(".6")).Select(x => x.RawData).First();
@@ -91,7 +91,7 @@ namespace ESDC.TaxCoreApi
         public static string GetCertificateExpirationDate(string CN, StoreName storeName = StoreName.My)
         {
             var _CN = CN;
-            X509Store _store = new X509Store(storeName, StoreLocation.LocalMachine);
+            X509Store _store = new X509Store(storeName, StoreLocation.CurrentUser);
             _store.Open(OpenFlags.IncludeArchived);
             X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == _CN).First();
 

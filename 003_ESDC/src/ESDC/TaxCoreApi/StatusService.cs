@@ -6,7 +6,6 @@ using ESDC.TaxCoreApi.models;
 using System.Linq;
 using System.Numerics;
 using System.Reflection;
-using ESDC.XML_Manager;
 
 namespace ESDC.TaxCoreApi
 {
@@ -105,7 +104,7 @@ namespace ESDC.TaxCoreApi
             IsPinRequired = true;
         }
 
-        public static List<CurrentTaxRatesModel> GetTaxCategories(int? groupId)
+        public static List<CurrentTaxRatesModel> GetTaxCategories(int? groupId = null)
         {
 
             List<CurrentTaxRatesModel> allTaxRates = null;

@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using TELVANOR.models;
 
 namespace ESDC.TaxCoreApi
 {

@@ -1,0 +1,7 @@
+namespace ESDC.models;
+
+public class InlineModel
+{
+    public OmitEnum omitQRCodeGen { get; set; }
+    public OmitEnum omitTextualRepresentation { get; set; }
+}

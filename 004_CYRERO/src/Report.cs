@@ -1,0 +1,7 @@
+namespace CYRERO
+{
+    public class Report
+    {
+        public string Journal { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CYRERO
+{
+    public class TaxItem
+    {
+    }
+}
