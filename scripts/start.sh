@@ -1,8 +1,17 @@
 #!/usr/bin/env bash
-# Starts the E-SDC service on http://localhost:8888 with what it needs here; Ctrl-C stops it.
+# Starts the E-SDC service on http://localhost:8888 with its stand-ins: pcscd and the card stand-in, whose state
+# (keys, certificate, PIN, counters) is kept in .state/card. Ctrl-C stops what it started.
 set -euo pipefail
 cd "$(dirname "$0")/.."
+source scripts/common.sh
+state=.state
 
-dpkg -s libpcsclite1 >/dev/null 2>&1 || { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y libpcsclite1; }
-
-exec dotnet run --project 003_ESDC
+install_packages
+start_pcscd "$state"
+dotnet build DALREVO.slnx
+dotnet stubs/SecureElement/bin/Debug/net10.0/SecureElement.dll "$state/card" http://127.0.0.1:5080 &
+started+=($!)
+sleep 2
+dotnet 003_ESDC/bin/Debug/net10.0/ESDC.dll --contentRoot "$PWD/003_ESDC" &
+started+=($!)
+wait

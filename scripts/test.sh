@@ -1,17 +1,11 @@
 #!/usr/bin/env bash
 # Builds every project of the solution and runs every test, on a clean checkout.
-# Installs with apt-get what the tests need: the PC/SC library that stubs/PCSC calls.
+# The tests host the real Program and start the card stand-in themselves; this script gives them pcscd.
 set -euo pipefail
 cd "$(dirname "$0")/.."
+source scripts/common.sh
 
-missing=()
-for package in libpcsclite1; do
-    dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
-done
-if [ ${#missing[@]} -gt 0 ]; then
-    apt-get update
-    DEBIAN_FRONTEND=noninteractive apt-get install -y "${missing[@]}"
-fi
-
+install_packages
+start_pcscd "$(mktemp -d)"
 dotnet build DALREVO.slnx
 dotnet test DALREVO.slnx --no-build

@@ -245,6 +245,8 @@ namespace ESDC.TaxCoreApi
             if (response.StatusWord.ToString("X").Equals("9000"))
             {
                 Log.Information("+Select applet 9000=" + response.StatusWord.ToString("X") + ": True");
+                if (VersionCardManager.Instance.VersionCard == 0)
+                    VersionCardManager.Instance.VersionCard = int.Parse(StatusService.GetSercureElementVersion().Replace(".", ""));
                 return true;
             }
             else

@@ -1,0 +1,118 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using ESDC.TaxCoreApi;
+using ESDC.TaxCoreApi.models;
+
+namespace ESDC.Tests;
+
+[Collection("ESDC")]
+public class CardTests(EsdcFixture esdc)
+{
+    private async Task<JsonElement> StatusAsync() => await esdc.Client.GetFromJsonAsync<JsonElement>("api/v3/status");
+
+    private static List<string> Gsc(JsonElement status) => status.GetProperty("gsc").EnumerateArray().Select(c => c.GetString()!).ToList();
+
+    [Fact]
+    public async Task Pin_wrong_asks_again_and_right_unlocks_the_card()
+    {
+        string pin = esdc.Card.GetProperty("Pin").GetString()!;
+
+        Assert.Equal("2100", await esdc.EnterPinAsync("9999"));
+        Assert.Equal(4, esdc.Card.GetProperty("PinTries").GetInt32());
+        var locked = await StatusAsync();
+        Assert.Contains("1500", Gsc(locked));
+        Assert.True(locked.GetProperty("isPinRequired").GetBoolean());
+        Assert.Equal(State.ProcessState.PinRequest, StateManager.GetCurrentState());
+
+        Assert.Equal("0100", await esdc.EnterPinAsync(pin));
+        Assert.Equal(5, esdc.Card.GetProperty("PinTries").GetInt32());
+        Assert.Equal(State.ProcessState.Unlocked, StateManager.GetCurrentState());
+    }
+
+    [Fact]
+    public async Task Status_reports_the_card_and_the_pin_state()
+    {
+        await SetTaxRatesAsync();
+        Assert.Equal("0100", await esdc.EnterPinAsync(esdc.Card.GetProperty("Pin").GetString()!));
+
+        var status = await StatusAsync();
+
+        Assert.Equal(esdc.Card.GetProperty("Uid").GetString(), status.GetProperty("uid").GetString());
+        Assert.Equal("3.2.5", status.GetProperty("secureElementVersion").GetString());
+        Assert.Equal(EsdcFixture.TaxCoreUrl, status.GetProperty("taxCoreApi").GetString());
+        Assert.Contains("0100", Gsc(status));
+        Assert.DoesNotContain("1500", Gsc(status));
+        Assert.False(status.GetProperty("auditRequired").GetBoolean());
+        Assert.Equal("1", status.GetProperty("currentTaxRates").GetProperty("groupId").GetString());
+    }
+
+    [Fact]
+    public async Task CardUsage_reads_sale_and_limit_from_the_card()
+    {
+        var usage = await esdc.Client.GetFromJsonAsync<JsonElement>("api/ImportCommandsFile/CardUsage");
+
+        Assert.Equal(esdc.Card.GetProperty("Sale").GetInt64(), usage.GetProperty("sale").GetDouble());
+        Assert.Equal(esdc.Card.GetProperty("Limit").GetInt64(), usage.GetProperty("limit").GetDouble());
+    }
+
+    [Fact]
+    public async Task CertificateData_comes_from_the_extracted_certificate()
+    {
+        var response = await esdc.Client.PostAsync("api/ImportCommandsFile/getCertificateData", JsonContent.Create(new { }));
+        var certificate = await response.Content.ReadFromJsonAsync<JsonElement>();
+
+        string uid = esdc.Card.GetProperty("Uid").GetString()!;
+        Assert.Equal(uid, certificate.GetProperty("cn").GetString());
+        Assert.Equal(uid, certificate.GetProperty("serialnumber").GetString());
+        Assert.Equal(esdc.Card.GetProperty("Tin").GetString(), certificate.GetProperty("vat").GetString());
+        Assert.Equal(EsdcFixture.TaxCoreUrl, certificate.GetProperty("taxCoreApiUrl").GetString());
+        Assert.Equal("DALREVO Test Prodavnica", certificate.GetProperty("o").GetString());
+        Assert.True(DateTime.Parse(certificate.GetProperty("expDate").GetString()!) > DateTime.Now.AddYears(4));
+    }
+
+    [Fact]
+    public async Task ResetCartReaderDriver_rescans_and_the_card_still_answers()
+    {
+        Assert.True(await esdc.Client.GetFromJsonAsync<bool>("api/ImportCommandsFile/ResetCartReaderDriver"));
+
+        var usage = await esdc.Client.GetFromJsonAsync<JsonElement>("api/ImportCommandsFile/CardUsage");
+        Assert.Equal(esdc.Card.GetProperty("Limit").GetInt64(), usage.GetProperty("limit").GetDouble());
+    }
+
+    [Fact]
+    public async Task Without_a_card_the_api_answers_1300()
+    {
+        esdc.RemoveCard();
+        try
+        {
+            Assert.Equal(1300, await esdc.Client.GetFromJsonAsync<int>("api/v3/status"));
+            Assert.Equal("1300", await esdc.EnterPinAsync("1234"));
+            Assert.Equal(State.ProcessState.CardRequest, StateManager.GetCurrentState());
+        }
+        finally
+        {
+            await esdc.InsertCardAsync();
+        }
+        Assert.Equal(State.ProcessState.PinRequest, StateManager.GetCurrentState());
+    }
+
+    // the tax rates TaxCore sends a new device (command 0), run as the service runs it
+    private static async Task SetTaxRatesAsync()
+    {
+        var rates = new[]
+        {
+            new
+            {
+                validFrom = "2024-01-01T00:00:00",
+                groupId = 1,
+                taxCategories = new[]
+                {
+                    new { name = "ECAL", categoryType = 0, orderId = 1, taxRates = new[] { new { rate = 20.0, label = "Ђ" } } },
+                    new { name = "N-TAX", categoryType = 0, orderId = 2, taxRates = new[] { new { rate = 0.0, label = "Г" } } }
+                }
+            }
+        };
+        var result = await SetTaxCommand.SetTax(new Command { CommandId = Guid.NewGuid(), Type = 0, Payload = JsonSerializer.Serialize(rates) });
+        Assert.True(result.success);
+    }
+}
