@@ -74,6 +74,7 @@ public class Card
         var rootRequest = new CertificateRequest("CN=TaxCore Stand-in Root, O=Poreska uprava (stand-in), C=RS", rootKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         rootRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
+        rootRequest.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(rootRequest.PublicKey, false));
         using var root = rootRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(10));
 
         var subject = new X500DistinguishedNameBuilder();          // ESDC reads the CN first in the subject
@@ -92,11 +93,16 @@ public class Card
         // Serbian sandbox: 1.3.6.1.4.1.49952.<environment 5>.<country 8>.<5 = TaxCore API URL, 6 = TIN>, raw UTF-8
         cardRequest.CertificateExtensions.Add(new X509Extension("1.3.6.1.4.1.49952.5.8.5", Encoding.UTF8.GetBytes(taxCoreUrl), false));
         cardRequest.CertificateExtensions.Add(new X509Extension("1.3.6.1.4.1.49952.5.8.6", Encoding.UTF8.GetBytes(state.Tin), false));
+        // the key identifier picks this card's root among the roots of other cards with the same name
+        cardRequest.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(root, true, false));
+        // where the root's revocation list is served (by the TaxCore stand-in), so that the chain validates
+        cardRequest.CertificateExtensions.Add(CertificateRevocationListBuilder.BuildCrlDistributionPointExtension(new[] { taxCoreUrl.TrimEnd('/') + "/crl/root.crl" }));
         using var issued = cardRequest.Create(root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(5), RandomNumberGenerator.GetBytes(8));
         using var withKey = issued.CopyWithPrivateKey(cardKey);
 
         using var taxCoreKey = RSA.Create(2048);
         File.WriteAllBytes(Path.Combine(folder, "root.cer"), root.Export(X509ContentType.Cert));
+        File.WriteAllText(Path.Combine(folder, "root.pem"), rootKey.ExportPkcs8PrivateKeyPem());
         File.WriteAllBytes(Path.Combine(folder, "card.pfx"), withKey.Export(X509ContentType.Pkcs12));
         File.WriteAllText(Path.Combine(folder, "taxcore.pem"), taxCoreKey.ExportPkcs8PrivateKeyPem());
         File.WriteAllText(Path.Combine(folder, "card.json"), JsonSerializer.Serialize(state));

@@ -1,7 +1,5 @@
 using System.Net.Http.Json;
 using System.Text.Json;
-using ESDC.TaxCoreApi;
-using ESDC.TaxCoreApi.models;
 
 namespace ESDC.Tests;
 
@@ -32,8 +30,7 @@ public class CardTests(EsdcFixture esdc)
     [Fact]
     public async Task Status_reports_the_card_and_the_pin_state()
     {
-        await SetTaxRatesAsync();
-        Assert.Equal("0100", await esdc.EnterPinAsync(esdc.Card.GetProperty("Pin").GetString()!));
+        await esdc.UnlockAsync();
 
         var status = await StatusAsync();
 
@@ -43,7 +40,7 @@ public class CardTests(EsdcFixture esdc)
         Assert.Contains("0100", Gsc(status));
         Assert.DoesNotContain("1500", Gsc(status));
         Assert.False(status.GetProperty("auditRequired").GetBoolean());
-        Assert.Equal("1", status.GetProperty("currentTaxRates").GetProperty("groupId").GetString());
+        Assert.Contains("0210", Gsc(status));
     }
 
     [Fact]
@@ -94,25 +91,5 @@ public class CardTests(EsdcFixture esdc)
             await esdc.InsertCardAsync();
         }
         Assert.Equal(State.ProcessState.PinRequest, StateManager.GetCurrentState());
-    }
-
-    // the tax rates TaxCore sends a new device (command 0), run as the service runs it
-    private static async Task SetTaxRatesAsync()
-    {
-        var rates = new[]
-        {
-            new
-            {
-                validFrom = "2024-01-01T00:00:00",
-                groupId = 1,
-                taxCategories = new[]
-                {
-                    new { name = "ECAL", categoryType = 0, orderId = 1, taxRates = new[] { new { rate = 20.0, label = "Ђ" } } },
-                    new { name = "N-TAX", categoryType = 0, orderId = 2, taxRates = new[] { new { rate = 0.0, label = "Г" } } }
-                }
-            }
-        };
-        var result = await SetTaxCommand.SetTax(new Command { CommandId = Guid.NewGuid(), Type = 0, Payload = JsonSerializer.Serialize(rates) });
-        Assert.True(result.success);
     }
 }

@@ -181,7 +181,7 @@ namespace ESDC.Controllers
         [HttpGet("getLicenseInfo")]
         public IActionResult GetLicenseInfo()
         {
-            return Ok(getLicenseInfoF());
+            return Ok(getLicenseInfoF().Result);
         }
 
         [ApiExplorerSettings(IgnoreApi = true)]
