@@ -46,7 +46,9 @@ void QueueForNewDevice(HttpRequest request)
             {
                 new { name = "VAT", categoryType = 0, orderId = 1, taxRates = new[] { new { rate = 20.0, label = "Ђ" }, new { rate = 10.0, label = "Е" } } },
                 new { name = "VAT-EXCL", categoryType = 0, orderId = 2, taxRates = new[] { new { rate = 0.0, label = "Г" } } },
-                new { name = "No-VAT", categoryType = 0, orderId = 3, taxRates = new[] { new { rate = 0.0, label = "A" } } }
+                new { name = "No-VAT", categoryType = 0, orderId = 3, taxRates = new[] { new { rate = 0.0, label = "A" } } },
+                new { name = "Taksa", categoryType = 1, orderId = 4, taxRates = new[] { new { rate = 2.0, label = "T" } } },
+                new { name = "Akciza", categoryType = 2, orderId = 5, taxRates = new[] { new { rate = 5.0, label = "P" } } }
             }
         }
     }));

@@ -16,6 +16,7 @@ public sealed class EsdcFixture : IAsyncLifetime
     private Process? taxCore;
 
     public string CardFolder { get; } = Directory.CreateTempSubdirectory("card-").FullName;
+    public string UsbDrive { get; } = Directory.CreateTempSubdirectory("usb-").FullName + "/";
     public HttpClient Client { get; private set; } = null!;
     public HttpClient TaxCore { get; } = new() { BaseAddress = new Uri(TaxCoreUrl) };
 
@@ -25,6 +26,7 @@ public sealed class EsdcFixture : IAsyncLifetime
             File.Delete(file);
         await InsertCardAsync();
         await StartTaxCoreAsync();
+        Environment.SetEnvironmentVariable("UsbDrive", UsbDrive);
         factory = new WebApplicationFactory<Program>();
         Client = factory.CreateClient();
         await WaitForAsync(async () => (await Client.PostAsync("api/ImportCommandsFile/getCertificateData", JsonContent.Create(new { }))).IsSuccessStatusCode);

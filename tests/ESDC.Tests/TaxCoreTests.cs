@@ -32,7 +32,7 @@ public class TaxCoreTests(EsdcFixture esdc)
         var status = await esdc.Client.GetFromJsonAsync<JsonElement>("api/v3/status");
         var current = status.GetProperty("currentTaxRates");
         Assert.Equal("6", current.GetProperty("groupId").GetString());
-        Assert.Equal(new[] { "Ђ", "Е", "Г", "A" },
+        Assert.Equal(new[] { "Ђ", "Е", "Г", "A", "T", "P" },
             current.GetProperty("taxCategories").EnumerateArray().SelectMany(c => c.GetProperty("taxRates").EnumerateArray()).Select(r => r.GetProperty("label").GetString()));
         Assert.Single(status.GetProperty("allTaxRates").EnumerateArray());
 

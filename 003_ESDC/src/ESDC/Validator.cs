@@ -13,7 +13,7 @@ namespace ESDC
         public void ValidateObject(object obj)
         {
             PropertyInfo[] properties = obj.GetType().GetProperties();
-            foreach (PropertyInfo prop in properties)
+            foreach (PropertyInfo prop in properties.Where(p => p.GetIndexParameters().Length == 0))
             {
                 object value = prop.GetValue(obj);
 

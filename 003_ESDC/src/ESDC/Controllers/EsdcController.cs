@@ -185,6 +185,65 @@ public class EsdcController : Controller
     }
 
     /// <summary>
+    /// Post:/invoices
+    /// </summary>
+    /// <returns>
+    /// Signs the invoice on the secure element.
+    /// </returns>
+    [HttpPost("invoices")]
+    public async Task<ActionResult<InvoiceResult>> SignInvoiceAsync([FromBody] ESDC.models.Request request)
+    {
+        try
+        {
+            Log.Information("-----------------------------Sign invoice-----------------------------");
+            string requestId = Request.Headers["RequestId"];
+            var invoiceResult = await InvoiceSigner.SignAsync(request, requestId);
+            if (invoiceResult == null)
+            {
+                var modelErrors = new TaxCoreApi.models.ModelErrors { message = "Model is not valid", modelState = TaxCoreApi.models.ErrorLog.Instance.Errors.ToList() };
+                Log.Information(JsonSerializer.Serialize(modelErrors, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, WriteIndented = true }));
+                Log.Information("-----------------------------Sign invoice-----------------------------");
+                return BadRequest(modelErrors);
+            }
+            if (requestId != null)
+            {
+                Response.Headers.Add("RequestId", requestId);
+            }
+            Log.Information("+Signed: " + invoiceResult.invoiceNumber);
+            Log.Information("-----------------------------Sign invoice-----------------------------");
+            return Ok(invoiceResult);
+        }
+        catch (Exception ex)
+        {
+            await Task.Delay(2);
+            var state = StateManager.GetCurrentState();
+            Log.Information("+State is: {Value}", state);
+            switch (state)
+            {
+                case State.ProcessState.CardRequest:
+                    new Message("BEZBEDONOSNI ELEMENT", "Bezbedonosni element nije prisutan", "Error", 7000);
+                    return Ok(1300);
+                case State.ProcessState.PinRequest:
+                    new Message("BEZBEDONOSNI ELEMENT", "Potreban unos PIN-a", "Error", 7000); return Ok(1500);
+                case State.ProcessState.PowerOff:
+                    new Message("BEZBEDONOSNI ELEMENT", "DALREVO LPFR Ugašen", "Error", 7000);
+                    break;
+                case State.ProcessState.PowerOn:
+                    break;
+                case State.ProcessState.Unlocked:
+                    break;
+                default:
+
+                    new Message("BEZBEDONOSNI ELEMENT", "Nepoznata greška: " + ex.Message, "Error", 7000);
+                    break;
+
+            }
+            Log.Information("-Sign invoice: " + ex.Message);
+            return null;
+        }
+    }
+
+    /// <summary>
     /// Get:/invoices
     /// </summary>
     /// <returns>

@@ -130,7 +130,7 @@ namespace ESDC.Controllers
         public IActionResult getReportDailyOrPeriodic([FromQuery] bool CloseDay)
         {
             Serilog.Log.Information("-----------------------------" + "Get report daily or periodic" + "-----------------------------");
-            var result = reportDailyOrPeriodicAsync(CloseDay);
+            var result = reportDailyOrPeriodicAsync(CloseDay).Result;
             Serilog.Log.Information("-----------------------------" + "Get report daily or periodic" + "-----------------------------");
             return Ok(result);
         }
@@ -142,7 +142,7 @@ namespace ESDC.Controllers
         public IActionResult getReportPeriodic([FromQuery] DateTime from, [FromQuery] DateTime to)
         {
             Serilog.Log.Information("-----------------------------" + "Periodic" + "-----------------------------");
-            var result = reportDailyOrPeriodicAsync(false, from, to);
+            var result = reportDailyOrPeriodicAsync(false, from, to).Result;
             Serilog.Log.Information("-----------------------------" + "Periodic" + "-----------------------------");
             return Ok(result);
         }
