@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using ESDC;
 using CYRERO.Models;
 using System;
 using System.Windows;
