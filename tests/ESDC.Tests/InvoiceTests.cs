@@ -98,7 +98,7 @@ public class InvoiceTests(EsdcFixture esdc)
             await Task.Delay(500);
         var package = (await AllInvoicesAsync()).Single(p => p.GetProperty("invoiceNumber").GetString() == number);
         Assert.Equal(4, package.GetProperty("status").GetInt32());
-        var stored = JsonSerializer.Deserialize<Invoice>(package.GetProperty("readableInvoice").GetString()!)!;
+        var stored = Newtonsoft.Json.JsonConvert.DeserializeObject<Invoice>(package.GetProperty("readableInvoice").GetString()!)!;   // as the tray and the report read it
         Assert.Equal("Mleko", stored.Request.items[1].name);
         Assert.Equal(number, stored.Result.invoiceNumber);
     }
