@@ -8,7 +8,7 @@ trap 'exit 130' INT TERM
 install_packages() {
     local missing=()
     for package in libpcsclite1 pcscd vsmartcard-vpcd; do
-        dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
+        dpkg-query -W -f='${Status}' "$package" 2>/dev/null | grep -q "install ok installed" || missing+=("$package")
     done
     if [ ${#missing[@]} -gt 0 ]; then
         apt-get update
