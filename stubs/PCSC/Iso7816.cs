@@ -71,14 +71,14 @@ namespace PCSC.Iso7816
     {
         private const int MaxExtendedBuffer = 65548;
         private readonly ISCardContext context;
-        private readonly bool leaveCardConnected;
+        private readonly bool releaseContextOnDispose;
         private nint card;
         private nuint activeProtocol;
 
-        public IsoReader(ISCardContext context, string readerName, SCardShareMode mode, SCardProtocol protocol, bool leaveCardConnected = true)
+        public IsoReader(ISCardContext context, string readerName, SCardShareMode mode, SCardProtocol protocol, bool releaseContextOnDispose = true)
         {
             this.context = context;
-            this.leaveCardConnected = leaveCardConnected;
+            this.releaseContextOnDispose = releaseContextOnDispose;
             var reader = Encoding.UTF8.GetBytes(readerName + "\0");
             Native.Check(Native.SCardConnect(context.Handle, reader, (nuint)mode, (nuint)protocol, out card, out activeProtocol), "SCardConnect");
         }
@@ -93,11 +93,14 @@ namespace PCSC.Iso7816
             return new Response(receive[..(int)length]);
         }
 
+        // disconnects, leaving the card as it is (SCARD_LEAVE_CARD), and releases the context when asked to
         public void Dispose()
         {
-            if (!leaveCardConnected && card != 0)
+            if (card != 0)
                 Native.SCardDisconnect(card, 0);
             card = 0;
+            if (releaseContextOnDispose)
+                context.Dispose();
         }
     }
 }

@@ -50,6 +50,12 @@ public class CardTests(EsdcFixture esdc)
 
         Assert.Equal(esdc.Card.GetProperty("Sale").GetInt64(), usage.GetProperty("sale").GetDouble());
         Assert.Equal(esdc.Card.GetProperty("Limit").GetInt64(), usage.GetProperty("limit").GetDouble());
+
+        // each card call releases its reader connection and context (the service runs in this process)
+        int handles = Directory.GetFiles("/proc/self/fd").Length;
+        for (int i = 0; i < 30; i++)
+            await esdc.Client.GetStringAsync("api/ImportCommandsFile/CardUsage");
+        Assert.InRange(Directory.GetFiles("/proc/self/fd").Length - handles, -30, 10);
     }
 
     [Fact]

@@ -38,7 +38,7 @@ namespace ESDC
             try
             {
                 using var context = ContextFactory.Instance.Establish(SCardScope.System);
-                using var reader = new IsoReader(context, context.GetReaders()[0], SCardShareMode.Shared, SCardProtocol.T1, leaveCardConnected: false);
+                using var reader = new IsoReader(context, context.GetReaders()[0], SCardShareMode.Shared, SCardProtocol.T1, releaseContextOnDispose: false);
                 return true;
             }
             catch (Exception)

@@ -21,21 +21,30 @@ namespace ESDC.TaxCoreApi
             string[] readerNames = context.GetReaders();
             if (readerNames == null || readerNames.Length == 0)
             {
+                context.Dispose();
                 throw new Exception("-Nije pronađen nijedan čitač pametnih kartica.");
             }
 
             // Pretpostavka je korištenje prvog dostupnog čitača
             string readerName = readerNames[0];
 
-            // Inicijalizacija IsoReader sa navedenim čitačem i protokolom
+            // Inicijalizacija IsoReader sa navedenim čitačem i protokolom; njegov Dispose oslobađa i kontekst
             SCardProtocol protocol = SCardProtocol.T1;
-            IsoReader isoReader = new IsoReader(context, readerName, SCardShareMode.Shared, protocol, true);
-            return isoReader;
+            try
+            {
+                IsoReader isoReader = new IsoReader(context, readerName, SCardShareMode.Shared, protocol, true);
+                return isoReader;
+            }
+            catch (Exception)
+            {
+                context.Dispose();
+                throw;
+            }
         }
 
         public static SaleLimit GetStatusAmount()
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             CommandApdu command = new CommandApdu(IsoCase.Case2Short, SCardProtocol.T1)
             {
                 CLA = 0x88,
@@ -69,7 +78,7 @@ namespace ESDC.TaxCoreApi
         public async static Task<byte[]> StartAudit()
         {
             byte[] res = null;
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             int version = VersionCardManager.Instance.VersionCard;
             CommandApdu command = version >= 325 ? new CommandApdu(IsoCase.Case2Extended, SCardProtocol.T1)
             {
@@ -103,7 +112,7 @@ namespace ESDC.TaxCoreApi
 
         public static bool EndAudit(byte[] taxCoreBytes)
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             int version = VersionCardManager.Instance.VersionCard;
             CommandApdu command;
             if (version >= 325)
@@ -158,7 +167,7 @@ namespace ESDC.TaxCoreApi
 
         public static byte[] ExportAuditData()
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
 
             CommandApdu command = new CommandApdu(IsoCase.Case3Extended, SCardProtocol.T1)
             {
@@ -178,7 +187,7 @@ namespace ESDC.TaxCoreApi
 
         public static byte[] ExportTaxCorePublicKey()
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             CommandApdu command = new CommandApdu(IsoCase.Case2Extended, SCardProtocol.T1)
             {
                 CLA = 0x88,
@@ -196,7 +205,7 @@ namespace ESDC.TaxCoreApi
         }
         public static bool VerifyPin(string enteredPin)
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             int version = VersionCardManager.Instance.VersionCard;
             byte[] pinBytes = version < 322 ? enteredPin.Select(c => byte.Parse(c.ToString())).ToArray() : System.Text.Encoding.ASCII.GetBytes(enteredPin);
             CommandApdu command = new CommandApdu(IsoCase.Case3Short, SCardProtocol.T1)
@@ -230,7 +239,7 @@ namespace ESDC.TaxCoreApi
         }
         public static bool SellectApplet()
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
 
             CommandApdu command = new CommandApdu(IsoCase.Case4Short, SCardProtocol.T1)
             {
@@ -278,6 +287,7 @@ namespace ESDC.TaxCoreApi
                 response = reader.Transmit(command);
                 data = response.GetData();
             }
+            reader.Dispose();
 
             return data;
         }
@@ -306,7 +316,8 @@ namespace ESDC.TaxCoreApi
                 response = reader.Transmit(command);
                 data = response.GetData();
             }
- 
+            reader.Dispose();
+
             CertificateOperations.AddCertificate(CertificateOperations.GetCertificateFromByteArray(data));
             CertificateOperations.AddCertificateToDatabaseAsync(CertificateOperations.GetCertificateFromByteArray(data));
 
@@ -318,7 +329,7 @@ namespace ESDC.TaxCoreApi
 
         public static byte[] GetPinTriesLeft()
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             var command = new CommandApdu(IsoCase.Case2Short, SCardProtocol.T1)
             {
                 CLA = 0x88,
@@ -336,7 +347,7 @@ namespace ESDC.TaxCoreApi
         }
         public static byte[] SignInvoice(byte[] commandData)
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             CommandApdu command = new CommandApdu(IsoCase.Case3Short, SCardProtocol.T1)
             {
                 CLA = 0x88,
@@ -355,7 +366,7 @@ namespace ESDC.TaxCoreApi
 
         public static byte[] GetLastSignedInvoice()
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
 
             CommandApdu command = new CommandApdu(IsoCase.Case2Extended, SCardProtocol.T1)
             {
@@ -372,7 +383,7 @@ namespace ESDC.TaxCoreApi
 
         public static bool ForwardSecureElementDirective(byte[] commandData)
         {
-            IsoReader reader = InitializeReader();
+            using IsoReader reader = InitializeReader();
             int version = VersionCardManager.Instance.VersionCard;
             CommandApdu command;
             if (version >= 325)

@@ -162,7 +162,7 @@ namespace ESDC.TaxCoreApi
                     readerName,
                     PCSC.SCardShareMode.Shared,
                     PCSC.SCardProtocol.T1,
-                    leaveCardConnected: false))
+                    releaseContextOnDispose: false))
                 {
                     if (APDUCommands.SellectApplet()) {
                         if (PinManager.Instance.StoredPin != null)
@@ -202,7 +202,7 @@ namespace ESDC.TaxCoreApi
                     readerName,
                     PCSC.SCardShareMode.Shared,
                     PCSC.SCardProtocol.T1,
-                    leaveCardConnected: false))
+                    releaseContextOnDispose: false))
                 {
                     if (APDUCommands.SellectApplet()) {
                         if (PinManager.Instance.StoredPin != null)
