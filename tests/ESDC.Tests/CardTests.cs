@@ -25,6 +25,16 @@ public class CardTests(EsdcFixture esdc)
         Assert.Equal("0100", await esdc.EnterPinAsync(pin));
         Assert.Equal(5, esdc.Card.GetProperty("PinTries").GetInt32());
         Assert.Equal(State.ProcessState.Unlocked, StateManager.GetCurrentState());
+
+        // a kept PIN that the card refuses (another card, a changed PIN) asks for the PIN, and spends one try only
+        ESDC.models.PinManager.Instance.StoredPin = "0000";
+        var refused = await StatusAsync();
+        await StatusAsync();
+        Assert.True(refused.GetProperty("isPinRequired").GetBoolean());
+        Assert.Contains("1500", Gsc(refused));
+        Assert.Equal(4, esdc.Card.GetProperty("PinTries").GetInt32());
+        Assert.Equal(State.ProcessState.PinRequest, StateManager.GetCurrentState());
+        await esdc.UnlockAsync();
     }
 
     [Fact]

@@ -19,9 +19,7 @@ namespace ESDC
                 return "0100";
             }
             // a wrong PIN leaves the card locked: the PIN is asked for again
-            PinManager.Instance.StoredPin = null;
             StatusService.WrongPinEntered();
-            StateManager.SetState(State.ProcessState.PinRequest);
             return APDUCommands.GetPinTriesLeft()[0] == 0 ? "2110" : "2100";
         }
     }

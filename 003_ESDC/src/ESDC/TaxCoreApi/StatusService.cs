@@ -99,9 +99,12 @@ namespace ESDC.TaxCoreApi
             IsPinRequired = false;
         }
 
+        // the card refused the PIN: it is forgotten, so that no further call spends the card's tries on it
         public static void WrongPinEntered()
         {
             IsPinRequired = true;
+            PinManager.Instance.StoredPin = null;
+            StateManager.SetState(State.ProcessState.PinRequest);
         }
 
         public static List<CurrentTaxRatesModel> GetTaxCategories(int? groupId = null)
@@ -171,6 +174,10 @@ namespace ESDC.TaxCoreApi
                             {
                                 PinVerified();
                             }
+                            else
+                            {
+                                WrongPinEntered();
+                            }
                         }
                         else
                         {
@@ -210,6 +217,10 @@ namespace ESDC.TaxCoreApi
                             if (APDUCommands.VerifyPin(PinManager.Instance.StoredPin))
                             {
                                 PinVerified();
+                            }
+                            else
+                            {
+                                WrongPinEntered();
                             }
                         }
                         else
