@@ -4,6 +4,9 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using ESDC.models;
+using ESDC.TaxCoreApi;
+using ESDC.TaxCoreApi.models;
+using Microsoft.EntityFrameworkCore;
 
 namespace ESDC.Tests;
 
@@ -51,6 +54,9 @@ public class InvoiceTests(EsdcFixture esdc)
         (await (await esdc.Client.PostAsync("api/ImportCommandsFile/" + report, null)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("journal").GetString()!;
 
     private static string Today => DateTime.Now.ToString("yyyy-MM-dd");
+
+    private static AuditPackageContext Packages(string database) =>
+        new(new DbContextOptionsBuilder<AuditPackageContext>().UseSqlite("Data Source=" + StoreInvoices.returnDBFolder() + database).Options);
 
     private async Task<JsonElement[]> AllInvoicesAsync() =>
         (await esdc.Client.GetFromJsonAsync<JsonElement[]>($"api/ImportCommandsFile/getAllInvoices?from={Today}&to={Today}"))!;
@@ -101,6 +107,7 @@ public class InvoiceTests(EsdcFixture esdc)
         var stored = Newtonsoft.Json.JsonConvert.DeserializeObject<Invoice>(package.GetProperty("readableInvoice").GetString()!)!;   // as the tray and the report read it
         Assert.Equal("Mleko", stored.Request.items[1].name);
         Assert.Equal(number, stored.Result.invoiceNumber);
+        Assert.StartsWith("Error while processing", await Audit.SaveAudit(stored));   // its id is taken
     }
 
     [Fact]
@@ -162,6 +169,36 @@ public class InvoiceTests(EsdcFixture esdc)
         string periodic = await JournalAsync($"periodic?from={Today}&to={Today}");
         Assert.Contains($"ПЕРИОД: {DateTime.Now:dd.MM.yyyy} - {DateTime.Now:dd.MM.yyyy}", periodic);
         Assert.DoesNotContain("Број издатих рачуна                    0", periodic.Split("ПРОМЕТ - ПРОДАЈА")[0]);
+    }
+
+    [Fact]
+    public async Task Audit_upload_sets_the_status_of_each_package_in_both_databases()
+    {
+        esdc.StopTaxCore();
+        string first, second;
+        try
+        {
+            await esdc.UnlockAsync();
+            first = (await SignAsync(Sale())).GetProperty("invoiceNumber").GetString()!;   // not sent: TaxCore is away
+            second = (await SignAsync(Sale())).GetProperty("invoiceNumber").GetString()!;
+        }
+        finally
+        {
+            await esdc.StartTaxCoreAsync();
+        }
+        using (var storage = Packages("SignedInvoicesStorage.db"))
+        {
+            storage.AuditDbPackages.Single(p => p.InvoiceNumber == first).status = 4;   // the storage holds the first one as sent
+            storage.SaveChanges();
+        }
+
+        Assert.True(await Audit.SendAuditPackagesToApiAsync());
+
+        using var signed = Packages("SignedInvoices.db");
+        using var kept = Packages("SignedInvoicesStorage.db");
+        Assert.Equal(4, signed.AuditDbPackages.Single(p => p.InvoiceNumber == first).status);
+        Assert.Equal(4, signed.AuditDbPackages.Single(p => p.InvoiceNumber == second).status);
+        Assert.Equal(4, kept.AuditDbPackages.Single(p => p.InvoiceNumber == second).status);
     }
 
     [Fact]

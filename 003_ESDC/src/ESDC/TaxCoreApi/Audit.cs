@@ -27,7 +27,8 @@ namespace ESDC.TaxCoreApi
 {
     public class Audit
     {
-        public static async Task<string> SaveAudit(Invoice invoice)
+        // a failed save is tried again, at most retries more times
+        public static async Task<string> SaveAudit(Invoice invoice, int retries = 2)
         {
             try
             {
@@ -156,7 +157,8 @@ namespace ESDC.TaxCoreApi
             catch (Exception ex)
             {
                 Log.Information($"-Error while processing data and encrypting audit: {ex}");
-                SaveAudit(invoice);
+                if (retries > 0)
+                    return await SaveAudit(invoice, retries - 1);
                 return ($"Error while processing data and encrypting audit: {ex}");
             }
 
@@ -194,7 +196,7 @@ namespace ESDC.TaxCoreApi
                                             if (auditDb.AuditDbPackages.Any())
                                             {   // Check if the database is not empty
                                                 var auditPackages = auditDb.AuditDbPackages.Where(obj => obj.status == -1).Take(5).ToList();
-                                                var auditPackages2 = auditDb2.AuditDbPackages.Where(obj => obj.status == -1).Take(5).ToList();
+                                                var auditPackages2 = auditPackages.Select(obj => auditDb2.AuditDbPackages.Find(obj.id)).ToList();   // the same packages in the storage database
 
                                                 int counterSentInvoice = 0;
                                                 int counterFailedSent = 0;
