@@ -30,8 +30,7 @@ public class InvoiceTests(EsdcFixture esdc)
         refund["transactionType"] = "Refund";
         refund["referentDocumentNumber"] = "X-X-1";
         refund["referentDocumentDT"] = "2026-12-11T10:15:00";
-        refund["payment"] = JsonNode.Parse("""[ { "amount": 120.00, "paymentType": "Card" } ]""");
-        refund["items"]!.AsArray().RemoveAt(1);
+        refund["payment"] = JsonNode.Parse("""[ { "amount": 350.00, "paymentType": "Card" } ]""");
         return refund;
     }
 
@@ -147,7 +146,9 @@ public class InvoiceTests(EsdcFixture esdc)
     {
         await esdc.UnlockAsync();
         await JournalAsync("daily?CloseDay=true");
-        await SignAsync(Sale());
+        var sale = Sale();
+        sale["payment"] = JsonNode.Parse("""[ { "amount": 100.50, "paymentType": "Card" }, { "amount": 249.50, "paymentType": "Cash" } ]""");
+        await SignAsync(sale);
         await SignAsync(Refund());
 
         string daily = await JournalAsync("daily?CloseDay=false");
@@ -155,15 +156,21 @@ public class InvoiceTests(EsdcFixture esdc)
         Assert.Contains("П Р Е С Е К   С Т А Њ А", daily);
         string[] sections = daily.Split("ПРОМЕТ - ПРОДАЈА");
         Assert.Contains("Број издатих рачуна                    2", sections[0]);
+        Assert.Contains("Е 10.00%             0.00           0.00", sections[0]);
         string[] saleAndRefund = sections[1].Split("ПРОМЕТ РЕФУНДAИЈА");
         Assert.Contains("Број издатих рачуна                    1", saleAndRefund[0]);
-        Assert.Contains("Готовина                          350.00", saleAndRefund[0]);
+        Assert.Contains("Готовина                          249.50", saleAndRefund[0]);
+        Assert.Contains("Платна картица                    100.50", saleAndRefund[0]);
         Assert.Contains("Број издатих рачуна                    1", saleAndRefund[1]);
-        Assert.Contains("Платна картица                   -120.00", saleAndRefund[1]);
+        Assert.Contains("Платна картица                   -350.00", saleAndRefund[1]);
+        Assert.Contains("Ђ 20.00%          -120.00          20.00", saleAndRefund[1]);
+        Assert.Contains("Е 10.00%          -230.00          20.91", saleAndRefund[1]);
 
         string closing = await JournalAsync("daily?CloseDay=true");
         Assert.Contains("Д Н Е В Н И  И З В Е Ш Т А Ј", closing);
         Assert.Contains("Број издатих рачуна                    2", closing);
+        using (var storage = Packages("SignedInvoicesStorage.db"))
+            Assert.Contains("Број извештаја" + storage.AuditDbPackages.Count(p => p.CloseDay != null).ToString().PadLeft(26), closing);
         Assert.Contains("Број издатих рачуна                    0", await JournalAsync("daily?CloseDay=false"));
 
         string periodic = await JournalAsync($"periodic?from={Today}&to={Today}");

@@ -1103,51 +1103,81 @@ namespace ESDC.Controllers
                     {
                         case 'F':
                             AmountWithTaxF -= item1.totalAmount;
-                            AmountWithoutTaxF += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'N':
                             AmountWithTaxN -= item1.totalAmount;
-                            AmountWithoutTaxN += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'P':
                             AmountWithTaxP -= item1.totalAmount;
-                            AmountWithoutTaxP += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'E':
                         case 'Е': // Cirilica
                             AmountWithTaxE -= item1.totalAmount;
-                            AmountWithoutTaxE += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'T':
                             AmountWithTaxT -= item1.totalAmount;
-                            AmountWithoutTaxT += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'A':
                             AmountWithTaxA -= item1.totalAmount;
-                            AmountWithoutTaxA += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'B':
                             AmountWithTaxB -= item1.totalAmount;
-                            AmountWithoutTaxB += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'Ж':
                             AmountWithTaxZh -= item1.totalAmount;
-                            AmountWithoutTaxZh += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'C':
                             AmountWithTaxC -= item1.totalAmount;
-                            AmountWithoutTaxC += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'Г':
                             AmountWithTaxG -= item1.totalAmount;
-                            AmountWithoutTaxG += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                         case 'Ђ':
                             AmountWithTaxDh -= item1.totalAmount;
-                            AmountWithoutTaxDh += decimal.Parse(item.Result.taxItems[0].amount.ToString());
                             break;
                     }
 
+                }
+                foreach (var item1 in item.Result.taxItems)
+                {
+                    var labelTemp1 = item1.label;
+                    switch (labelTemp1?.Length == 1 ? labelTemp1[0] : '\0') // Ensure single character
+                    {
+                        case 'F':
+                            AmountWithoutTaxF += (decimal)item1.amount;
+                            break;
+                        case 'N':
+                            AmountWithoutTaxN += (decimal)item1.amount;
+                            break;
+                        case 'P':
+                            AmountWithoutTaxP += (decimal)item1.amount;
+                            break;
+                        case 'E':
+                        case 'Е':
+                            AmountWithoutTaxE += (decimal)item1.amount;
+                            break;
+                        case 'T':
+                            AmountWithoutTaxT += (decimal)item1.amount;
+                            break;
+                        case 'A':
+                            AmountWithoutTaxA += (decimal)item1.amount;
+                            break;
+                        case 'B':
+                            AmountWithoutTaxB += (decimal)item1.amount;
+                            break;
+                        case 'Ж':
+                            AmountWithoutTaxZh += (decimal)item1.amount;
+                            break;
+                        case 'C':
+                            AmountWithoutTaxC += (decimal)item1.amount;
+                            break;
+                        case 'Г':
+                            AmountWithoutTaxG += (decimal)item1.amount;
+                            break;
+                        case 'Ђ':
+                            AmountWithoutTaxDh += (decimal)item1.amount;
+                            break;
+                    }
                 }
             }
             CYRERO.Report reportFinal = new CYRERO.Report();
@@ -1253,25 +1283,25 @@ namespace ESDC.Controllers
                         switch (face.paymentType)
                         {
                             case PaymentTypeEnum.Other:
-                                otherAmount += (long)face.amount;
+                                otherAmount += face.amount;
                                 break;
                             case PaymentTypeEnum.Cash:
-                                cashAmount += (long)face.amount;
+                                cashAmount += face.amount;
                                 break;
                             case PaymentTypeEnum.Card:
-                                cardAmount += (long)face.amount;
+                                cardAmount += face.amount;
                                 break;
                             case PaymentTypeEnum.Check:
-                                checkAmount += (long)face.amount;
+                                checkAmount += face.amount;
                                 break;
                             case PaymentTypeEnum.WireTransfer:
-                                wireTransferAmount += (long)face.amount;
+                                wireTransferAmount += face.amount;
                                 break;
                             case PaymentTypeEnum.Voucher:
-                                voucherAmount += (long)face.amount;
+                                voucherAmount += face.amount;
                                 break;
                             case PaymentTypeEnum.MobileMoney:
-                                mobileMoneyAmount += (long)face.amount;
+                                mobileMoneyAmount += face.amount;
                                 break;
                         }
                     }
@@ -1572,25 +1602,25 @@ namespace ESDC.Controllers
                         switch (face.paymentType)
                         {
                             case PaymentTypeEnum.Other:
-                                otherAmount -= (long)face.amount;
+                                otherAmount -= face.amount;
                                 break;
                             case PaymentTypeEnum.Cash:
-                                cashAmount -= (long)face.amount;
+                                cashAmount -= face.amount;
                                 break;
                             case PaymentTypeEnum.Card:
-                                cardAmount -= (long)face.amount;
+                                cardAmount -= face.amount;
                                 break;
                             case PaymentTypeEnum.Check:
-                                checkAmount -= (long)face.amount;
+                                checkAmount -= face.amount;
                                 break;
                             case PaymentTypeEnum.WireTransfer:
-                                wireTransferAmount -= (long)face.amount;
+                                wireTransferAmount -= face.amount;
                                 break;
                             case PaymentTypeEnum.Voucher:
-                                voucherAmount -= (long)face.amount;
+                                voucherAmount -= face.amount;
                                 break;
                             case PaymentTypeEnum.MobileMoney:
-                                mobileMoneyAmount -= (long)face.amount;
+                                mobileMoneyAmount -= face.amount;
                                 break;
                         }
                     }
@@ -1731,7 +1761,7 @@ namespace ESDC.Controllers
                         {
                             int numberOfClosureReports = aContext.AuditDbPackages
                                 .Where(x => x.CloseDay != null)
-                                .Count() + 1;
+                                .Count();   // this closure is saved already
                             reportFinal.Journal = reportFinal.Journal + "Број извештаја" + createJournalRow2(numberOfClosureReports.ToString(), 40 - "Број извештаја".Length) + "\r\n";
                         }
                     }
