@@ -123,6 +123,17 @@ public class InvoiceTests(EsdcFixture esdc)
         var error = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("modelState")[0];
         Assert.Equal("items[1].name", error.GetProperty("property").GetString());
         Assert.Equal("2805", error.GetProperty("errors")[0].GetString());
+
+        request["items"]![1]!["name"] = "   ";
+        response = await PostAsync(request);
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal("2805", (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("modelState")[0].GetProperty("errors")[0].GetString());
+
+        // over the card's limit: the card refuses to sign
+        var overLimit = Sale();
+        overLimit["items"]![1]!["unitPrice"] = 3_000_000.00m;
+        overLimit["items"]![1]!["totalAmount"] = 3_000_000.00m;
+        Assert.Equal(HttpStatusCode.InternalServerError, (await PostAsync(overLimit)).StatusCode);
         Assert.Equal(total, esdc.Card.GetProperty("TotalCounter").GetInt32());
     }
 
@@ -297,6 +308,7 @@ public class InvoiceTests(EsdcFixture esdc)
         Assert.Equal(new Dictionary<string, double> { ["T"] = 2.4, ["Ђ"] = 20 }, Taxes(Item(1, 122.40m, "Ђ", "T")));
         // 2, amount per quantity: rate times quantity first, the tax on net from the rest
         Assert.Equal(new Dictionary<string, double> { ["P"] = 10, ["Ђ"] = 20 }, Taxes(Item(2, 130, "Ђ", "P")));
+        Assert.Equal(new Dictionary<string, double> { ["P"] = 10, ["Ђ"] = 20 }, Taxes(Item(2, 130, "ђ", "p")));
     }
 
     [Fact]

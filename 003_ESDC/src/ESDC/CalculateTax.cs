@@ -262,7 +262,7 @@ namespace ESDC
                             return null;
                         }
 
-                        if (!seenLabels.Add(label))
+                        if (!seenLabels.Add(label.ToUpper()))
                         {
                             ErrorTax taxError = new ErrorTax
                             {
@@ -285,7 +285,7 @@ namespace ESDC
                         foreach (var label in sortedLabels)
                         {
                             ItemTaxAmountPerLabel itemTaxAmountPerLabel = new ItemTaxAmountPerLabel();
-                            var taxRate = context.TaxRates.FirstOrDefault(tr => tr.groupId == lastGroupId && tr.label == label);
+                            var taxRate = context.TaxRates.FirstOrDefault(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper());
                             double res = 0;
                             if (taxRate != null)
                             {

@@ -26,17 +26,18 @@ namespace ESDC
         public static async Task<InvoiceResult> SignAsync(Request request, string requestId)
         {
             ErrorLog.Instance.ClearErrors();
-            new Validator().ValidateObject(request);
             DateTime sdcTime = DateTime.Now;
             TotalTaxGroupId taxes = null;
             try
             {
+                // first the item checks, whose errors name the item (items[1].name)
                 taxes = CalculateTax.CalculateTaxes(request.items, sdcTime.ToString("s", CultureInfo.InvariantCulture));
             }
             catch (Exception) when (ErrorLog.Instance.Errors.Count > 0)
             {
                 // no tax rates: CalculateTax logged 2310
             }
+            new Validator().ValidateObject(request);
             if (taxes == null || ErrorLog.Instance.Errors.Count > 0)
             {
                 return null;

@@ -17,16 +17,16 @@ namespace ESDC
             {
                 object value = prop.GetValue(obj);
 
+                // RequiredAttribute
+                var requiredAttr = prop.GetCustomAttributes(typeof(RequiredAttribute), true).FirstOrDefault() as RequiredAttribute;
+                if (requiredAttr != null && value == null)
+                {
+                    AddErrorAndThrow(prop.Name, "2800");
+                    return;
+                }
+
                 if (value != null)
                 {
-                    // RequiredAttribute
-                    var requiredAttr = prop.GetCustomAttributes(typeof(RequiredAttribute), true).FirstOrDefault() as RequiredAttribute;
-                    if (requiredAttr != null && value == null)
-                    {
-                        AddErrorAndThrow(prop.Name, "2800");
-                        return;
-                    }
-
                     // Empty string
                     if (value is string stringValue && string.IsNullOrWhiteSpace(stringValue))
                     {
@@ -80,7 +80,6 @@ namespace ESDC
                             foreach (var item in enumerableValue)
                             {
                                 ValidateObject(item);
-                                break;
                             }
                         }
                     }

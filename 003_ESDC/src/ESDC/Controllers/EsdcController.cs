@@ -239,7 +239,7 @@ public class EsdcController : Controller
 
             }
             Log.Information("-Sign invoice: " + ex.Message);
-            return null;
+            return StatusCode(500, ex.Message);
         }
     }
 
