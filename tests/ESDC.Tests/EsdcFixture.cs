@@ -31,7 +31,7 @@ public sealed class EsdcFixture : IAsyncLifetime
         Client = factory.CreateClient();
         await WaitForAsync(async () => (await Client.PostAsync("api/ImportCommandsFile/getCertificateData", JsonContent.Create(new { }))).IsSuccessStatusCode);
         await UnlockAsync();
-        await WaitForAsync(async () => (await Client.GetStringAsync("api/v3/environment-parameters")).Contains("organizationName\":\""));
+        await WaitForAsync(async () => (await (await Client.GetAsync("api/v3/environment-parameters")).Content.ReadAsStringAsync()).Contains("organizationName\":\""));
     }
 
     private static async Task WaitForAsync(Func<Task<bool>> done)

@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using ESDC.TaxCoreApi;
 using ESDC.TaxCoreApi.models;
+using Microsoft.EntityFrameworkCore;
 
 namespace ESDC.Tests;
 
@@ -39,6 +40,45 @@ public class TaxCoreTests(EsdcFixture esdc)
         using var verification = new SetVerificationURLDbContext();
         Assert.Equal(EsdcFixture.TaxCoreUrl + "/v/?vl=", verification.VerificationURLs.Single().VerificationUrl);
         Assert.Equal(HttpStatusCode.OK, await TaxCoreAnswersAsync(await Token.GetToken()));
+    }
+
+    [Fact]
+    public async Task Before_the_certificate_and_TaxCore_s_commands_are_stored_status_answers_and_environment_parameters_fail()
+    {
+        await esdc.UnlockAsync();
+        string configuration = await esdc.Client.GetStringAsync("api/v3/environment-parameters");
+        string rates;
+        using (var db = new MyDbContext())
+            rates = Newtonsoft.Json.JsonConvert.SerializeObject(db.MyObjects.Include(o => o.taxCategories).ThenInclude(c => c.taxRates).ToList());
+        List<CertificateModel> certificates;
+        using (var db = new CertificateDbContext())
+        {
+            certificates = db.CertificateModels.AsNoTracking().ToList();
+            db.CertificateModels.RemoveRange(db.CertificateModels);
+            db.SaveChanges();
+        }
+        new MyDbContext().Database.EnsureDeleted();
+        new DbConfiguration().Database.EnsureDeleted();
+        try
+        {
+            var response = await esdc.Client.GetAsync("api/v3/status");
+            var status = await response.Content.ReadFromJsonAsync<JsonElement>();
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("0100", status.GetProperty("gsc").EnumerateArray().Select(c => c.GetString()));
+            Assert.Equal(JsonValueKind.Null, status.GetProperty("currentTaxRates").ValueKind);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await esdc.Client.GetAsync("api/v3/environment-parameters")).StatusCode);
+        }
+        finally
+        {
+            using (var db = new CertificateDbContext())
+            {
+                db.CertificateModels.AddRange(certificates);
+                db.SaveChanges();
+            }
+            Assert.True((await SetTaxCommand.SetTax(new Command { CommandId = Guid.NewGuid(), Payload = rates })).success);
+            Assert.True((await SetConfigurationCommand.SetConfiguration(new Command { CommandId = Guid.NewGuid(), Type = 7, Payload = configuration })).success);
+        }
     }
 
     [Fact]

@@ -61,7 +61,8 @@ public class EsdcController : Controller
                     break;
 
             }
-            return new TaxCoreApi.models.ConfigurationDTO();
+            Log.Information("-Environment parameters: " + ex.Message);
+            return StatusCode(500, ex.Message);
         }
     }
 
@@ -118,7 +119,8 @@ public class EsdcController : Controller
                     break;
 
             }
-            return new StatusModel();
+            Log.Information("-Status: " + ex.Message);
+            return StatusCode(500, ex.Message);
         }
     }
     #endregion
@@ -180,7 +182,8 @@ public class EsdcController : Controller
                     break;
 
             }
-            return null;
+            Log.Information("-Invoices: " + ex.Message);
+            return StatusCode(500, ex.Message);
         }
     }
 
@@ -298,7 +301,8 @@ public class EsdcController : Controller
                     break;
 
             }
-            return null;
+            Log.Information("-Invoices: " + ex.Message);
+            return StatusCode(500, ex.Message);
         }
     }
 }

@@ -49,7 +49,8 @@ namespace ESDC.Controllers
                         break;
                 }
 
-                return "";
+                Serilog.Log.Information("-Pin: " + ex.Message);
+                return StatusCode(500, ex.Message);
             }
         }
     }

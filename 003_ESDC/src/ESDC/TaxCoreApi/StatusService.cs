@@ -34,8 +34,8 @@ namespace ESDC.TaxCoreApi
                 }
                 string? firstValue = certificateDbContext.CertificateModels
                     .Select(x => x.O)  // Project the column you're interested in
-                    .First();
-                string firstUrl = certificateDbContext.CertificateModels.Select(x => x.TaxCoreApiUrl).First();
+                    .FirstOrDefault();
+                string firstUrl = certificateDbContext.CertificateModels.Select(x => x.TaxCoreApiUrl).FirstOrDefault();
 
                 List<string> gsc = new List<string>();
                 var invoice = StoreInvoices.ReadFromDBTest("");
@@ -85,9 +85,12 @@ namespace ESDC.TaxCoreApi
 
                 if (!IsPinRequired)
                 {
-                    var groupId = CalculateTax.GetLatestGroupId();
                     status.allTaxRates = GetTaxCategories(null);
-                    status.currentTaxRates = (GetTaxCategories(groupId)).Single();
+                    if (status.allTaxRates?.Count > 0)   // none before TaxCore sends the tax rates
+                    {
+                        var groupId = CalculateTax.GetLatestGroupId();
+                        status.currentTaxRates = (GetTaxCategories(groupId))?.FirstOrDefault();
+                    }
                 }
                 var value = JsonSerializer.Serialize(status);
 
@@ -143,6 +146,7 @@ namespace ESDC.TaxCoreApi
             }
             catch (Exception exception)
             {
+                Log.Information("-Tax categories: " + exception.Message);
                 allTaxRates = null;
             }
             return allTaxRates;
