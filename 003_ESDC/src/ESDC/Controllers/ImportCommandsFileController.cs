@@ -446,7 +446,7 @@ namespace ESDC.Controllers
             {
                 ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
                 {
-                    return true; // Uvek prihvata sertifikat, čak i samopotpisani
+                    return errors == System.Net.Security.SslPolicyErrors.None; // prihvata samo ispravan sertifikat
                 }
             };
             HttpClient httpClient = new HttpClient(httpClientHandler);
@@ -561,7 +561,9 @@ namespace ESDC.Controllers
                 else
                 {
                     string taskName = "DALREVO LPFR AutoStart";
-                    string exePath = autoRun.URL;
+                    string exePath = Path.GetFullPath(autoRun.URL, AppContext.BaseDirectory);
+                    if (!exePath.StartsWith(AppContext.BaseDirectory, StringComparison.OrdinalIgnoreCase))
+                        throw new UnauthorizedAccessException(exePath);   // pri logovanju se pokreće samo program iz ovog foldera
 
                     using (TaskService ts = new TaskService())
                     {
