@@ -40,18 +40,25 @@ namespace ESDC
                     await Task.Delay(TimeSpan.FromSeconds(2), stoppingToken);
                 }
                 _logger.LogInformation("Pocetak izvrsavanja u stanju: " + StateManager.GetCurrentState().ToString());
-                if (APDUCommands.SellectApplet())
+                try
                 {
-                    X509Certificate2 cert = APDUCommands.ExportCertificate();
-                    CertificateManager.Instance.SetCertificate(cert);
-                    await new TELVANOR.LisenceAPI().SentCard(cert);
-                    TaxCoreApi.models.SandboxUrlOperations.getCertificateUrl(cert);
+                    if (APDUCommands.SellectApplet())
+                    {
+                        X509Certificate2 cert = APDUCommands.ExportCertificate();
+                        CertificateManager.Instance.SetCertificate(cert);
+                        await new TELVANOR.LisenceAPI().SentCard(cert);
+                        TaxCoreApi.models.SandboxUrlOperations.getCertificateUrl(cert);
 
-                    _logger.LogInformation("Sertifikat uspesno ekstraktovan i snimljen.");
+                        _logger.LogInformation("Sertifikat uspesno ekstraktovan i snimljen.");
 
-                    break;
+                        break;
+                    }
                 }
-                
+                catch (Exception ex)
+                {
+                    _logger.LogInformation("Greska pri ekstrakciji sertifikata: " + ex.Message);
+                }
+
                 _logger.LogInformation("Zavrseno izvrsavanje u stanju: " + StateManager.GetCurrentState().ToString());
 
                 await Task.Delay(TimeSpan.FromSeconds(5), stoppingToken);

@@ -14,10 +14,10 @@ namespace TELVANOR
         {
             string stringValue = reader.Value.ToString();
 
-            // If the value starts with "0", return it as a string
+            // If the value starts with "0", its leading zeros are dropped: the target is a number, not a string
             if (stringValue.StartsWith("0"))
             {
-                return stringValue;
+                return Convert.ChangeType(stringValue.TrimStart('0').PadLeft(1, '0'), objectType);
             }
 
             // Otherwise, parse it as an integer (or long)
