@@ -47,6 +47,7 @@ namespace CYRERO
 
         private void Pretraga_Click(object sender, RoutedEventArgs e)
         {
+            if (datePickerFrom.SelectedDate == null || datePickerTo.SelectedDate == null) return;   // a date was cleared: no search
             DataContext = new AllInvoicesVM(datePickerFrom.SelectedDate.Value, datePickerTo.SelectedDate.Value);
         }
     }

@@ -25,12 +25,19 @@ namespace CYRERO
 
         private async void Load(DateTime from, DateTime to)
         {
-            using var client = new HttpClient();
-            string json = await client.GetStringAsync($"{Configuration.CYRERO_IP}/api/ImportCommandsFile/getAllInvoices?from={from:yyyy-MM-dd}&to={to:yyyy-MM-dd}");
-            Invoices = JsonConvert.DeserializeObject<List<AuditDbPackages>>(json)
-                .Select(package => JsonConvert.DeserializeObject<Invoice>(package.readableInvoice))
-                .ToList();
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Invoices)));
+            try
+            {
+                using var client = new HttpClient();
+                string json = await client.GetStringAsync($"{Configuration.CYRERO_IP}/api/ImportCommandsFile/getAllInvoices?from={from:yyyy-MM-dd}&to={to:yyyy-MM-dd}");
+                Invoices = JsonConvert.DeserializeObject<List<AuditDbPackages>>(json)
+                    .Select(package => JsonConvert.DeserializeObject<Invoice>(package.readableInvoice))
+                    .ToList();
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Invoices)));
+            }
+            catch (Exception ex)
+            {
+                new Message("RAČUNI", "Računi nisu dostupni: " + ex.Message, "Error", 7000);
+            }
         }
     }
 }

@@ -101,6 +101,7 @@ namespace CYRERO.Behaviors
 
 		private void InitializeNotifyIcon()
 		{
+			notifyTrayIcon?.Dispose();
 			notifyTrayIcon = new System.Windows.Forms.NotifyIcon
 			{
 				Icon = GetIconFromImageSource(new Uri("pack://application:,,,/DALREVO LPFR;component/TrayIcon.ico")),
@@ -129,6 +130,7 @@ namespace CYRERO.Behaviors
 			contextMenu.Items.Add(localReading);
 			contextMenu.Items.Add(exitMenuItem);
 
+			notifyTrayIcon.ContextMenuStrip.Dispose();
 			notifyTrayIcon.ContextMenuStrip = contextMenu;
 		}
 
@@ -148,6 +150,10 @@ namespace CYRERO.Behaviors
 				}
 
 			}
+			catch (Exception)
+			{
+				// the service does not answer: the program quits all the same
+			}
 			finally
 			{
 				await Task.Delay(3000);
@@ -158,7 +164,7 @@ namespace CYRERO.Behaviors
 
 		private void reportingMenu_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = new NotifyTrayIconBehavior();
+			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
 			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(1))
 			{
                 Reporting reporting = new Reporting();
@@ -168,7 +174,7 @@ namespace CYRERO.Behaviors
 
 		private void localReading_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = new NotifyTrayIconBehavior();
+			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
 			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(3))
 			{
 				LocalReading _localReading = new LocalReading();
@@ -177,7 +183,7 @@ namespace CYRERO.Behaviors
 		}
 		private void allInvoices_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = new NotifyTrayIconBehavior();
+			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
 			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(5))
 			{
 				AllInvoices _allInvoices = new AllInvoices();
@@ -186,7 +192,7 @@ namespace CYRERO.Behaviors
 		}
 		private void MainWindow_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = new NotifyTrayIconBehavior();
+			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
 			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(4))
 			{
 				MainWindow _mainWindow = new MainWindow();
@@ -204,7 +210,7 @@ namespace CYRERO.Behaviors
 		}
 		private void OpenMenuItem_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = new NotifyTrayIconBehavior();
+			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
 			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(2))
 			{
 				Status _status = new Status();
