@@ -37,14 +37,14 @@ public class CommandCheckerService : BackgroundService
             {
                 if (Helper.IsInternetAvailable())
                 {
-                    var clientHandler = new HttpClientHandler();
-                    var httpNotify = new HttpClient(clientHandler);
+                    using var clientHandler = new HttpClientHandler();
+                    using var httpNotify = new HttpClient(clientHandler);
                     httpNotify.DefaultRequestHeaders.Add("TaxCoreAuthenticationToken", await Token.GetToken());
                     httpNotify.DefaultRequestHeaders.Add("Accept", "application/json");
                     var UrlNotify = await SandboxUrlOperations.getUrl() + "/api/v3/sdc/status";
                     var httpContentNotify = new StringContent("true", Encoding.UTF8, "application/json");
 
-                    var responseNotify = await httpNotify.PutAsync(UrlNotify, httpContentNotify);
+                    using var responseNotify = await httpNotify.PutAsync(UrlNotify, httpContentNotify);
                     if (responseNotify.IsSuccessStatusCode)
                     {
                         var responseNotifyString = await responseNotify.Content.ReadAsStringAsync();

@@ -442,20 +442,20 @@ namespace ESDC.Controllers
 
 
 
-            HttpClientHandler httpClientHandler = new HttpClientHandler
+            using HttpClientHandler httpClientHandler = new HttpClientHandler
             {
                 ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
                 {
                     return errors == System.Net.Security.SslPolicyErrors.None; // prihvata samo ispravan sertifikat
                 }
             };
-            HttpClient httpClient = new HttpClient(httpClientHandler);
+            using HttpClient httpClient = new HttpClient(httpClientHandler);
 
             string json = JsonConvert.SerializeObject(pCInfo);
 
             var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-            HttpResponseMessage response = await httpClient.PostAsync(TELVANOR.LicenseURL.IP + "/api/PCInfo", content);
+            using HttpResponseMessage response = await httpClient.PostAsync(TELVANOR.LicenseURL.IP + "/api/PCInfo", content);
 
             if (response.IsSuccessStatusCode)
             {
@@ -781,7 +781,7 @@ namespace ESDC.Controllers
         {
             var optionsBuilderAudit = new DbContextOptionsBuilder<AuditPackageContext>()
                 .UseSqlite("Data Source=" + StoreInvoices.returnDBFolder() + "SignedInvoicesStorage.db");
-            AuditPackageContext aContext = new AuditPackageContext(optionsBuilderAudit.Options);
+            using AuditPackageContext aContext = new AuditPackageContext(optionsBuilderAudit.Options);
             List<AuditDbPackages> currentInvoices = new List<AuditDbPackages>();
             if (aContext.Database.CanConnect())
             {
@@ -1720,7 +1720,7 @@ namespace ESDC.Controllers
                 }
             }
             paymentsRefund = paymentsRefund.GroupBy(x => x.PaymentType).Select(g => new Payment { PaymentType = g.Key, Amount = g.Sum(x => x.Amount) }).ToList();
-            CertificateDbContext context = new CertificateDbContext();
+            using CertificateDbContext context = new CertificateDbContext();
             var strSubjectNameDePD = context.CertificateModels.FirstOrDefault();
             reportFinal.Journal = "========================================\r\n" + createJournalRow(CertificateOperations.GetVATFromCertificate(strSubjectNameDePD.CN, StoreName.My)) + "\r\n" +
                 createJournalRow(strSubjectNameDePD.O) + "\r\n" + createJournalRow(strSubjectNameDePD.S) + "\r\n" +
@@ -2137,7 +2137,7 @@ namespace ESDC.Controllers
         {
             string folder = partition + sn;
             string savefile = folder + "\\" + sn + ".arp";
-            System.IO.StreamWriter file = new System.IO.StreamWriter(savefile);
+            using System.IO.StreamWriter file = new System.IO.StreamWriter(savefile);
             file.WriteLine("{");
             file.WriteLine("  \"auditRequestPayload\": " + "\"" + hexStartAudit + "\"" + ",");
             file.WriteLine("  \"sum\": " + intSale.ToString() + ",");

@@ -214,7 +214,7 @@ namespace ESDC.TaxCoreApi
                                                     string api = await SandboxUrlOperations.getUrl();
                                             
                                           
-                                                    HttpClient httpClient = new HttpClient();
+                                                    using HttpClient httpClient = new HttpClient();
                                                     httpClient.DefaultRequestHeaders.Add("TaxCoreAuthenticationToken", await Token.GetToken());
                                                     httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
 
@@ -225,7 +225,7 @@ namespace ESDC.TaxCoreApi
 
 
                                                     // Send the POST request with the content to the specified URL
-                                                    HttpResponseMessage response = await httpClient.PostAsync(Sturl, content);
+                                                    using HttpResponseMessage response = await httpClient.PostAsync(Sturl, content);
 
                                                     if (response.IsSuccessStatusCode)
                                                     {
