@@ -241,7 +241,7 @@ namespace ESDC
                 if (item.labels != null && item.labels.Count > 0)
                 {
                     var sortedLabels = item.labels
-                        .OrderByDescending(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper()) && tr.categoryType == 2))
+                        .OrderByDescending(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper() && tr.categoryType == 2))
                         .ThenBy(label => label)
                         .ToList();
 
@@ -250,7 +250,7 @@ namespace ESDC
                     for (int j = 0; j < item.labels.Count; j++)
                     {
                         var label = item.labels[j];
-                        if (!context.TaxRates.Any(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper())))
+                        if (!context.TaxRates.Any(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper()))
                         {
                             ErrorTax taxError = new ErrorTax
                             {
@@ -275,9 +275,9 @@ namespace ESDC
                         }
                     }
 
-                    bool hasType2 = item.labels.Any(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper()) && tr.categoryType == 2));
-                    bool hasType0 = item.labels.Any(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper()) && tr.categoryType == 0));
-                    bool hasType1 = item.labels.Any(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper()) && tr.categoryType == 1));
+                    bool hasType2 = item.labels.Any(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper() && tr.categoryType == 2));
+                    bool hasType0 = item.labels.Any(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper() && tr.categoryType == 0));
+                    bool hasType1 = item.labels.Any(label => context.TaxRates.Any(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper() && tr.categoryType == 1));
 
 
                     if (hasType2)
@@ -323,7 +323,7 @@ namespace ESDC
                         foreach (var label in sortedLabels)
                         {
                             ItemTaxAmountPerLabel itemTaxAmountPerLabel = new ItemTaxAmountPerLabel();
-                            var taxRate = context.TaxRates.FirstOrDefault(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper()));
+                            var taxRate = context.TaxRates.FirstOrDefault(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper());
                             if (taxRate.categoryType == 0)
                             {
                                 double taxAmountForSum = RoundTo4DecimalPlaces(resSum * taxRate.rate / (100 + SumTaxRates(sortedLabels, context, taxRate.categoryType , lastGroupId)));
@@ -346,7 +346,7 @@ namespace ESDC
                         foreach (var label in sortedLabels)
                         {
                             ItemTaxAmountPerLabel itemTaxAmountPerLabel = new ItemTaxAmountPerLabel();
-                            var taxRate = context.TaxRates.FirstOrDefault(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, label.ToUpper()));
+                            var taxRate = context.TaxRates.FirstOrDefault(tr => tr.groupId == lastGroupId && tr.label == label.ToUpper());
                             if (taxRate.categoryType == 1)
                             {
                                 double taxAmountForSum = RoundTo4DecimalPlaces(resSum / (1 + (SumTaxRates(sortedLabels, context, taxRate.categoryType , lastGroupId) / 100)) * (taxRate.rate / 100));
@@ -396,7 +396,7 @@ namespace ESDC
 
         private static double SumTaxRates(List<string> labels, MyDbContext context, int categoryType, int lastGroupId)
         {
-            return labels.Select(l => context.TaxRates.Where(tr => tr.groupId == lastGroupId && EF.Functions.Like(tr.label, l.ToUpper()) && tr.categoryType == categoryType).Sum(tr => tr.rate)).Sum();
+            return labels.Select(l => context.TaxRates.Where(tr => tr.groupId == lastGroupId && tr.label == l.ToUpper() && tr.categoryType == categoryType).Sum(tr => tr.rate)).Sum();
         }
     }
 }

@@ -757,6 +757,7 @@ namespace ESDC.Controllers
             catch (Exception e)
             {
                 Serilog.Log.Information("-An error occurred in the background task: " + e.Message);
+                throw;
             }
         }
 
@@ -1791,7 +1792,7 @@ namespace ESDC.Controllers
             reportFinal.Journal = reportFinal.Journal + "Платна картица" + createJournalRow2((TotalAmountKS + TotalAmountKR).ToString("F2"), 40 - "Платна картица".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2((TotalAmountЕС + TotalAmountER).ToString("F2"), 40 - "Чек".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Пренос на рачун" + createJournalRow2((TotalAmountP2 + TotalAmountP2R).ToString("F2"), 40 - "Пренос на рачун".Length) + "\r\n";
-            reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2((TotalAmountVB).ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2((TotalAmountVB + TotalAmountVBR).ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Инстант плаћање" + createJournalRow2((TotalAmountMO + TotalAmountMOR).ToString("F2"), 40 - "Инстант плаћање".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO + (TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR)).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
             "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";

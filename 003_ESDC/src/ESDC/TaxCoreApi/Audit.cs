@@ -249,8 +249,8 @@ namespace ESDC.TaxCoreApi
                                                         {
                                                             // code of a case where the package was sent successfully
                                                             case 1 when true:
-                                                                auditPackages[i].status = -1;
-                                                                auditPackages2[i].status = -1;
+                                                                auditPackages[i].status = status;
+                                                                auditPackages2[i].status = status;
                                                                 auditDb.SaveChanges();
                                                                 auditDb2.SaveChanges();
                                                                 break;

@@ -66,6 +66,7 @@ namespace ESDC.TaxCoreApi
             }
             catch (Exception exception)
             {
+                Log.Information("-Configuration not read: " + exception.ToString());
                 commandResult.commandId = command.CommandId;
                 commandResult.success = false;
                 commandResult.dateAndTime = DateTime.UtcNow;

@@ -32,7 +32,7 @@ namespace ESDC.TaxCoreApi.models
 
         public void AddError(Error error)
         {
-            if (!_errors.Any(e => e.property == error.property || e.errors.SequenceEqual(error.errors)))
+            if (!_errors.Any(e => e.property == error.property && e.errors.SequenceEqual(error.errors)))
             {
                 _errors.Add(error);
             }
