@@ -89,7 +89,7 @@ namespace ESDC.TaxCoreApi
                     if (status.allTaxRates?.Count > 0)   // none before TaxCore sends the tax rates
                     {
                         var groupId = CalculateTax.GetLatestGroupId();
-                        status.currentTaxRates = (GetTaxCategories(groupId))?.FirstOrDefault();
+                        status.currentTaxRates = status.allTaxRates.FirstOrDefault(x => x.GroupId == groupId.ToString());
                     }
                 }
                 var value = JsonSerializer.Serialize(status);
