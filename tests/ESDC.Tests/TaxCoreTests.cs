@@ -57,8 +57,10 @@ public class TaxCoreTests(EsdcFixture esdc)
             db.CertificateModels.RemoveRange(db.CertificateModels);
             db.SaveChanges();
         }
-        new MyDbContext().Database.EnsureDeleted();
-        new DbConfiguration().Database.EnsureDeleted();
+        using (var db = new MyDbContext())
+            db.Database.EnsureDeleted();
+        using (var db = new DbConfiguration())
+            db.Database.EnsureDeleted();
         try
         {
             var response = await esdc.Client.GetAsync("api/v3/status");
