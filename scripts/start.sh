@@ -15,6 +15,6 @@ started+=($!)
 sleep 2
 dotnet stubs/TaxCore/bin/Debug/net10.0/TaxCore.dll "$state/card" --urls http://127.0.0.1:5080 &
 started+=($!)
-dotnet 003_ESDC/bin/Debug/net10.0/ESDC.dll --contentRoot "$PWD/003_ESDC" &
+dotnet ESDC/bin/Debug/net10.0/ESDC.dll --contentRoot "$PWD/ESDC" &
 started+=($!)
 wait
