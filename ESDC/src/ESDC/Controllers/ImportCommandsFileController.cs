@@ -835,72 +835,72 @@ namespace ESDC.Controllers
             List<Invoice> promet = new List<Invoice>();
             List<Invoice> refundInvoices = new List<Invoice>();
             List<CYRERO.TaxItem> listaSaLabelaIIznosima = new List<CYRERO.TaxItem>();
-            double TotalAmountF = 0;
-            decimal AmountWithTaxF = 0;
-            decimal AmountWithoutTaxF = 0;
-            decimal TaxAmountF = 0;
-            string labelFSale = "0,00";
-            string labelFRefund = "F";
-            double TotalAmountN = 0;
-            decimal AmountWithTaxN = 0;
-            decimal AmountWithoutTaxN = 0;
-            decimal TaxAmountN = 0;
-            string labelNSale = "0,00";
-            string labelNRefund = "N";
-            double TotalAmountP = 0;
-            decimal AmountWithTaxP = 0;
-            decimal AmountWithoutTaxP = 0;
-            decimal TaxAmountP = 0;
-            string labelPSale = "0,00";
-            string labelPRefund = "P";
-            double TotalAmountE = 0;
-            decimal AmountWithTaxE = 0;
-            decimal AmountWithoutTaxE = 0;
-            decimal TaxAmountE = 0;
-            string labelESale = "0,00";
-            string labelERefund = "E";
-            double TotalAmountT = 0;
-            decimal AmountWithTaxT = 0;
-            decimal AmountWithoutTaxT = 0;
-            decimal TaxAmountT = 0;
-            string labelTSale = "0,00";
-            string labelTRefund = "T";
-            double TotalAmountA = 0;
-            decimal AmountWithTaxA = 0;
-            decimal AmountWithoutTaxA = 0;
-            decimal TaxAmountA = 0;
-            string labelASale = "0,00";
-            string labelARefund = "A";
-            double TotalAmountB = 0;
-            decimal AmountWithTaxB = 0;
-            decimal AmountWithoutTaxB = 0;
-            decimal TaxAmountB = 0;
-            string labelBSale = "0,00";
-            string labelBRefund = "B";
-            double TotalAmountZh = 0;
-            decimal AmountWithTaxZh = 0;
-            decimal AmountWithoutTaxZh = 0;
-            decimal TaxAmountZh = 0;
-            string labelZhSale = "0,00";
-            string labelZhRefund = "Ж";
-            double TotalAmountC = 0;
-            decimal AmountWithTaxC = 0;
-            decimal AmountWithoutTaxC = 0;
-            decimal TaxAmountC = 0;
-            string labelCSale = "0,00";
-            string labelCRefund = "C";
-            double TotalAmountG = 0;
-            decimal AmountWithTaxG = 0;
-            decimal AmountWithoutTaxG = 0;
-            decimal TaxAmountG = 0;
-            string labelGSale = "0,00";
-            string labelGRefund = "Г";
-            double TotalAmountDh = 0;
-            decimal AmountWithTaxDh = 0;
-            decimal AmountWithoutTaxDh = 0;
-            decimal TaxAmountDh = 0;
-            string labelDhSale = "0,00";
-            string labelDhRefund = "Ђ";
+            double SaleTaxF = 0;
+            decimal RefundAmountF = 0;
+            decimal RefundTaxF = 0;
+            decimal SaleAmountF = 0;
+            string rateF = "0,00";
+            string labelF = "F";
+            double SaleTaxN = 0;
+            decimal RefundAmountN = 0;
+            decimal RefundTaxN = 0;
+            decimal SaleAmountN = 0;
+            string rateN = "0,00";
+            string labelN = "N";
+            double SaleTaxP = 0;
+            decimal RefundAmountP = 0;
+            decimal RefundTaxP = 0;
+            decimal SaleAmountP = 0;
+            string rateP = "0,00";
+            string labelP = "P";
+            double SaleTaxE = 0;
+            decimal RefundAmountE = 0;
+            decimal RefundTaxE = 0;
+            decimal SaleAmountE = 0;
+            string rateE = "0,00";
+            string labelE = "E";
+            double SaleTaxT = 0;
+            decimal RefundAmountT = 0;
+            decimal RefundTaxT = 0;
+            decimal SaleAmountT = 0;
+            string rateT = "0,00";
+            string labelT = "T";
+            double SaleTaxA = 0;
+            decimal RefundAmountA = 0;
+            decimal RefundTaxA = 0;
+            decimal SaleAmountA = 0;
+            string rateA = "0,00";
+            string labelA = "A";
+            double SaleTaxB = 0;
+            decimal RefundAmountB = 0;
+            decimal RefundTaxB = 0;
+            decimal SaleAmountB = 0;
+            string rateB = "0,00";
+            string labelB = "B";
+            double SaleTaxZh = 0;
+            decimal RefundAmountZh = 0;
+            decimal RefundTaxZh = 0;
+            decimal SaleAmountZh = 0;
+            string rateZh = "0,00";
+            string labelZh = "Ж";
+            double SaleTaxC = 0;
+            decimal RefundAmountC = 0;
+            decimal RefundTaxC = 0;
+            decimal SaleAmountC = 0;
+            string rateC = "0,00";
+            string labelC = "C";
+            double SaleTaxG = 0;
+            decimal RefundAmountG = 0;
+            decimal RefundTaxG = 0;
+            decimal SaleAmountG = 0;
+            string rateG = "0,00";
+            string labelG = "Г";
+            double SaleTaxDh = 0;
+            decimal RefundAmountDh = 0;
+            decimal RefundTaxDh = 0;
+            decimal SaleAmountDh = 0;
+            string rateDh = "0,00";
+            string labelDh = "Ђ";
             //uzimanje prometa
             int countSale = 0;
             int countRefund = 0;
@@ -919,60 +919,60 @@ namespace ESDC.Controllers
                         switch (labelNowDb?.Length == 1 ? labelNowDb[0] : '\0') // Ensure single character
                         {
                             case 'F':
-                                labelFRefund = taxRate.Label;
+                                labelF = taxRate.Label;
                                 var numberF = taxRate.Rate;
-                                labelFSale = numberF.ToString("F2");
+                                rateF = numberF.ToString("F2");
                                 break;
                             case 'N':
-                                labelNRefund = taxRate.Label;
+                                labelN = taxRate.Label;
                                 var numberN = taxRate.Rate;
-                                labelNSale = numberN.ToString("F2");
+                                rateN = numberN.ToString("F2");
                                 break;
                             case 'P':
-                                labelPRefund = taxRate.Label;
+                                labelP = taxRate.Label;
                                 var numberP = taxRate.Rate;
-                                labelPSale = numberP.ToString("F2");
+                                rateP = numberP.ToString("F2");
                                 break;
                             case 'E':
                             case 'Е':
-                                labelERefund = taxRate.Label;
+                                labelE = taxRate.Label;
                                 var numberE = taxRate.Rate;
-                                labelESale = numberE.ToString("F2");
+                                rateE = numberE.ToString("F2");
                                 break;
                             case 'T':
-                                labelTRefund = taxRate.Label;
+                                labelT = taxRate.Label;
                                 var numberT = taxRate.Rate;
-                                labelTSale = numberT.ToString("F2");
+                                rateT = numberT.ToString("F2");
                                 break;
                             case 'A':
-                                labelARefund = taxRate.Label;
+                                labelA = taxRate.Label;
                                 var numberA = taxRate.Rate;
-                                labelASale = numberA.ToString("F2");
+                                rateA = numberA.ToString("F2");
                                 break;
                             case 'B':
-                                labelBRefund = taxRate.Label;
+                                labelB = taxRate.Label;
                                 var numberB = taxRate.Rate;
-                                labelBSale = numberB.ToString("F2");
+                                rateB = numberB.ToString("F2");
                                 break;
                             case 'Ж':
-                                labelZhRefund = taxRate.Label;
+                                labelZh = taxRate.Label;
                                 var numberZh = taxRate.Rate;
-                                labelZhSale = numberZh.ToString("F2");
+                                rateZh = numberZh.ToString("F2");
                                 break;
                             case 'C':
-                                labelCRefund = taxRate.Label;
+                                labelC = taxRate.Label;
                                 var numberC = taxRate.Rate;
-                                labelCSale = numberC.ToString("F2");
+                                rateC = numberC.ToString("F2");
                                 break;
                             case 'Г':
-                                labelGRefund = taxRate.Label;
+                                labelG = taxRate.Label;
                                 var numberG = taxRate.Rate;
-                                labelGSale = numberG.ToString("F2");
+                                rateG = numberG.ToString("F2");
                                 break;
                             case 'Ђ':
-                                labelDhRefund = taxRate.Label;
+                                labelDh = taxRate.Label;
                                 var numberDh = taxRate.Rate;
-                                labelDhSale = numberDh.ToString("F2");
+                                rateDh = numberDh.ToString("F2");
                                 break;
                         }
                     }
@@ -1007,52 +1007,52 @@ namespace ESDC.Controllers
                     var labelTemp = item1.labels[0].ToString();
                     if (labelTemp.Contains("F"))
                     {
-                        TaxAmountF += item1.totalAmount;
+                        SaleAmountF += item1.totalAmount;
 
                     }
                     if (labelTemp.Contains("N"))
                     {
-                        TaxAmountN += item1.totalAmount;
+                        SaleAmountN += item1.totalAmount;
                     }
                     if (labelTemp.Contains("P"))
                     {
-                        TaxAmountP += item1.totalAmount;
+                        SaleAmountP += item1.totalAmount;
                     }
                     if (labelTemp.Contains("E"))
                     {
-                        TaxAmountE += item1.totalAmount;
+                        SaleAmountE += item1.totalAmount;
                     }
                     if (labelTemp.Contains("Е"))//Cirilica
                     {
-                        TaxAmountE += item1.totalAmount;
+                        SaleAmountE += item1.totalAmount;
                     }
                     if (labelTemp.Contains("T"))
                     {
-                        TaxAmountT += item1.totalAmount;
+                        SaleAmountT += item1.totalAmount;
                     }
                     if (labelTemp.Contains("A"))
                     {
-                        TaxAmountA += item1.totalAmount;
+                        SaleAmountA += item1.totalAmount;
                     }
                     if (labelTemp.Contains("B"))
                     {
-                        TaxAmountB += item1.totalAmount;
+                        SaleAmountB += item1.totalAmount;
                     }
                     if (labelTemp.Contains("Ж"))
                     {
-                        TaxAmountZh += item1.totalAmount;
+                        SaleAmountZh += item1.totalAmount;
                     }
                     if (labelTemp.Contains("C"))
                     {
-                        TaxAmountC += item1.totalAmount;
+                        SaleAmountC += item1.totalAmount;
                     }
                     if (labelTemp.Contains("Г"))
                     {
-                        TaxAmountG += item1.totalAmount;
+                        SaleAmountG += item1.totalAmount;
                     }
                     if (labelTemp.Contains("Ђ"))
                     {
-                        TaxAmountDh += item1.totalAmount;
+                        SaleAmountDh += item1.totalAmount;
                     }
                 }
                 foreach (var item1 in item.Result.taxItems)
@@ -1061,38 +1061,38 @@ namespace ESDC.Controllers
                     switch (labelTemp1?.Length == 1 ? labelTemp1[0] : '\0') // Ensure single character
                     {
                         case 'F':
-                            TotalAmountF += item1.amount;
+                            SaleTaxF += item1.amount;
                             break;
                         case 'N':
-                            TotalAmountN += item1.amount;
+                            SaleTaxN += item1.amount;
                             break;
                         case 'P':
-                            TotalAmountP += item1.amount;
+                            SaleTaxP += item1.amount;
                             break;
                         case 'E':
                         case 'Е':
-                            TotalAmountE += item1.amount;
+                            SaleTaxE += item1.amount;
                             break;
                         case 'T':
-                            TotalAmountT += item1.amount;
+                            SaleTaxT += item1.amount;
                             break;
                         case 'A':
-                            TotalAmountA += item1.amount;
+                            SaleTaxA += item1.amount;
                             break;
                         case 'B':
-                            TotalAmountB += item1.amount;
+                            SaleTaxB += item1.amount;
                             break;
                         case 'Ж':
-                            TotalAmountZh += item1.amount;
+                            SaleTaxZh += item1.amount;
                             break;
                         case 'C':
-                            TotalAmountC += item1.amount;
+                            SaleTaxC += item1.amount;
                             break;
                         case 'Г':
-                            TotalAmountG += item1.amount;
+                            SaleTaxG += item1.amount;
                             break;
                         case 'Ђ':
-                            TotalAmountDh += item1.amount;
+                            SaleTaxDh += item1.amount;
                             break;
                     }
                 }
@@ -1105,38 +1105,38 @@ namespace ESDC.Controllers
                     switch (labelTemp?.Length == 1 ? labelTemp[0] : '\0') // Handle labels with a single character
                     {
                         case 'F':
-                            AmountWithTaxF -= item1.totalAmount;
+                            RefundAmountF -= item1.totalAmount;
                             break;
                         case 'N':
-                            AmountWithTaxN -= item1.totalAmount;
+                            RefundAmountN -= item1.totalAmount;
                             break;
                         case 'P':
-                            AmountWithTaxP -= item1.totalAmount;
+                            RefundAmountP -= item1.totalAmount;
                             break;
                         case 'E':
                         case 'Е': // Cirilica
-                            AmountWithTaxE -= item1.totalAmount;
+                            RefundAmountE -= item1.totalAmount;
                             break;
                         case 'T':
-                            AmountWithTaxT -= item1.totalAmount;
+                            RefundAmountT -= item1.totalAmount;
                             break;
                         case 'A':
-                            AmountWithTaxA -= item1.totalAmount;
+                            RefundAmountA -= item1.totalAmount;
                             break;
                         case 'B':
-                            AmountWithTaxB -= item1.totalAmount;
+                            RefundAmountB -= item1.totalAmount;
                             break;
                         case 'Ж':
-                            AmountWithTaxZh -= item1.totalAmount;
+                            RefundAmountZh -= item1.totalAmount;
                             break;
                         case 'C':
-                            AmountWithTaxC -= item1.totalAmount;
+                            RefundAmountC -= item1.totalAmount;
                             break;
                         case 'Г':
-                            AmountWithTaxG -= item1.totalAmount;
+                            RefundAmountG -= item1.totalAmount;
                             break;
                         case 'Ђ':
-                            AmountWithTaxDh -= item1.totalAmount;
+                            RefundAmountDh -= item1.totalAmount;
                             break;
                     }
 
@@ -1147,38 +1147,38 @@ namespace ESDC.Controllers
                     switch (labelTemp1?.Length == 1 ? labelTemp1[0] : '\0') // Ensure single character
                     {
                         case 'F':
-                            AmountWithoutTaxF += (decimal)item1.amount;
+                            RefundTaxF += (decimal)item1.amount;
                             break;
                         case 'N':
-                            AmountWithoutTaxN += (decimal)item1.amount;
+                            RefundTaxN += (decimal)item1.amount;
                             break;
                         case 'P':
-                            AmountWithoutTaxP += (decimal)item1.amount;
+                            RefundTaxP += (decimal)item1.amount;
                             break;
                         case 'E':
                         case 'Е':
-                            AmountWithoutTaxE += (decimal)item1.amount;
+                            RefundTaxE += (decimal)item1.amount;
                             break;
                         case 'T':
-                            AmountWithoutTaxT += (decimal)item1.amount;
+                            RefundTaxT += (decimal)item1.amount;
                             break;
                         case 'A':
-                            AmountWithoutTaxA += (decimal)item1.amount;
+                            RefundTaxA += (decimal)item1.amount;
                             break;
                         case 'B':
-                            AmountWithoutTaxB += (decimal)item1.amount;
+                            RefundTaxB += (decimal)item1.amount;
                             break;
                         case 'Ж':
-                            AmountWithoutTaxZh += (decimal)item1.amount;
+                            RefundTaxZh += (decimal)item1.amount;
                             break;
                         case 'C':
-                            AmountWithoutTaxC += (decimal)item1.amount;
+                            RefundTaxC += (decimal)item1.amount;
                             break;
                         case 'Г':
-                            AmountWithoutTaxG += (decimal)item1.amount;
+                            RefundTaxG += (decimal)item1.amount;
                             break;
                         case 'Ђ':
-                            AmountWithoutTaxDh += (decimal)item1.amount;
+                            RefundTaxDh += (decimal)item1.amount;
                             break;
                     }
                 }
@@ -1776,7 +1776,7 @@ namespace ESDC.Controllers
             double TotalAmountOS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount;
             double TotalAmountCS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount;
             double TotalAmountKS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount;
-            double TotalAmountЕС = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount;
+            double TotalAmountES = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount;
             double TotalAmountP2 = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount;
             double TotalAmountVB = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount;
             double TotalAmountMO = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount;
@@ -1790,46 +1790,46 @@ namespace ESDC.Controllers
             reportFinal.Journal = reportFinal.Journal + "Друго безготовинско плаћање" + createJournalRow2((TotalAmountOS + TotalAmountOR).ToString("F2"), 40 - "Друго безготовинско плаћање".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Готовина" + createJournalRow2((TotalAmountCS + TotalAmountCR).ToString("F2"), 40 - "Готовина".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Платна картица" + createJournalRow2((TotalAmountKS + TotalAmountKR).ToString("F2"), 40 - "Платна картица".Length) + "\r\n";
-            reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2((TotalAmountЕС + TotalAmountER).ToString("F2"), 40 - "Чек".Length) + "\r\n";
+            reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2((TotalAmountES + TotalAmountER).ToString("F2"), 40 - "Чек".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Пренос на рачун" + createJournalRow2((TotalAmountP2 + TotalAmountP2R).ToString("F2"), 40 - "Пренос на рачун".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2((TotalAmountVB + TotalAmountVBR).ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
             reportFinal.Journal = reportFinal.Journal + "Инстант плаћање" + createJournalRow2((TotalAmountMO + TotalAmountMOR).ToString("F2"), 40 - "Инстант плаћање".Length) + "\r\n";
-            reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO + (TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR)).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
+            reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountES + TotalAmountP2 + TotalAmountVB + TotalAmountMO + (TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR)).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
             "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";
             string environmentUrl = await ESDC.TaxCoreApi.models.SandboxUrlOperations.getUrl();
             bool isProductionUrl = environmentUrl != "https://api.sandbox.suf.purs.gov.rs";
             if (isProductionUrl)
             {
-                reportFinal.Journal = reportFinal.Journal + labelGRefund + createJournalRow2(labelGSale, 6) + "%" + createJournalRow2((TaxAmountG + AmountWithTaxG).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountG - AmountWithoutTaxG).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA + AmountWithTaxA).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountA - AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelDhRefund + createJournalRow2(labelDhSale, 6) + "%" + createJournalRow2((TaxAmountDh + AmountWithTaxDh).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountDh - AmountWithoutTaxDh).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE + AmountWithTaxE).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountE - AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelG + createJournalRow2(rateG, 6) + "%" + createJournalRow2((SaleAmountG + RefundAmountG).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxG - RefundTaxG).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelA + createJournalRow2(rateA, 6) + "%" + createJournalRow2((SaleAmountA + RefundAmountA).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxA - RefundTaxA).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelDh + createJournalRow2(rateDh, 6) + "%" + createJournalRow2((SaleAmountDh + RefundAmountDh).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxDh - RefundTaxDh).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelE + createJournalRow2(rateE, 6) + "%" + createJournalRow2((SaleAmountE + RefundAmountE).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxE - RefundTaxE).ToString("F2"), 15) + "\r\n";
             }
             if (!isProductionUrl)
             {
-                reportFinal.Journal = reportFinal.Journal + labelFRefund + createJournalRow2(labelFSale, 6) + "%" + createJournalRow2((TaxAmountF + AmountWithTaxF).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountF - AmountWithoutTaxF).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelNRefund + createJournalRow2(labelNSale, 6) + "%" + createJournalRow2((TaxAmountN + AmountWithTaxN).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountN - AmountWithoutTaxN).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelPRefund + createJournalRow2(labelPSale, 6) + "%" + createJournalRow2((TaxAmountP + AmountWithTaxP).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountP - AmountWithoutTaxP).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE + AmountWithTaxE).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountE - AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelTRefund + createJournalRow2(labelTSale, 6) + "%" + createJournalRow2((TaxAmountT + AmountWithTaxT).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountT - AmountWithoutTaxT).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA + AmountWithTaxA).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountA - AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelBRefund + createJournalRow2(labelBSale, 6) + "%" + createJournalRow2((TaxAmountB + AmountWithTaxB).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountB - AmountWithoutTaxB).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelZhRefund + createJournalRow2(labelZhSale, 6) + "%" + createJournalRow2((TaxAmountZh + AmountWithTaxZh).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountZh - AmountWithoutTaxZh).ToString("F2"), 15) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + labelCRefund + createJournalRow2(labelCSale, 6) + "%" + createJournalRow2((TaxAmountC + AmountWithTaxC).ToString("F2"), 17) + createJournalRow2(((decimal)TotalAmountC - AmountWithoutTaxC).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelF + createJournalRow2(rateF, 6) + "%" + createJournalRow2((SaleAmountF + RefundAmountF).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxF - RefundTaxF).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelN + createJournalRow2(rateN, 6) + "%" + createJournalRow2((SaleAmountN + RefundAmountN).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxN - RefundTaxN).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelP + createJournalRow2(rateP, 6) + "%" + createJournalRow2((SaleAmountP + RefundAmountP).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxP - RefundTaxP).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelE + createJournalRow2(rateE, 6) + "%" + createJournalRow2((SaleAmountE + RefundAmountE).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxE - RefundTaxE).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelT + createJournalRow2(rateT, 6) + "%" + createJournalRow2((SaleAmountT + RefundAmountT).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxT - RefundTaxT).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelA + createJournalRow2(rateA, 6) + "%" + createJournalRow2((SaleAmountA + RefundAmountA).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxA - RefundTaxA).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelB + createJournalRow2(rateB, 6) + "%" + createJournalRow2((SaleAmountB + RefundAmountB).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxB - RefundTaxB).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelZh + createJournalRow2(rateZh, 6) + "%" + createJournalRow2((SaleAmountZh + RefundAmountZh).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxZh - RefundTaxZh).ToString("F2"), 15) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + labelC + createJournalRow2(rateC, 6) + "%" + createJournalRow2((SaleAmountC + RefundAmountC).ToString("F2"), 17) + createJournalRow2(((decimal)SaleTaxC - RefundTaxC).ToString("F2"), 15) + "\r\n";
             }
-            reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((TotalAmountF + TotalAmountN + TotalAmountP + TotalAmountE + TotalAmountT + TotalAmountA + TotalAmountB +
-            TotalAmountZh + TotalAmountC + TotalAmountG + TotalAmountDh + (double)(-1 * (AmountWithoutTaxF + AmountWithoutTaxN + AmountWithoutTaxP + AmountWithoutTaxE + AmountWithoutTaxT + AmountWithoutTaxA +
-            AmountWithoutTaxB + AmountWithoutTaxZh + AmountWithoutTaxC + AmountWithoutTaxG + AmountWithoutTaxDh))).ToString("F2"), 21) + "\r\n";
-            if (TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO != 0 || TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR != 0)
+            reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((SaleTaxF + SaleTaxN + SaleTaxP + SaleTaxE + SaleTaxT + SaleTaxA + SaleTaxB +
+            SaleTaxZh + SaleTaxC + SaleTaxG + SaleTaxDh + (double)(-1 * (RefundTaxF + RefundTaxN + RefundTaxP + RefundTaxE + RefundTaxT + RefundTaxA +
+            RefundTaxB + RefundTaxZh + RefundTaxC + RefundTaxG + RefundTaxDh))).ToString("F2"), 21) + "\r\n";
+            if (TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountES + TotalAmountP2 + TotalAmountVB + TotalAmountMO != 0 || TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR != 0)
             {
                 reportFinal.Journal = reportFinal.Journal + "========================================\r\n\r\n      ПРОМЕТ ПО ВРСТИ ТРАНСАКЦИЈЕ       \r\n\r\n========================================\r\n";
             }
-            if (TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO != 0)
+            if (TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountES + TotalAmountP2 + TotalAmountVB + TotalAmountMO != 0)
             {
                 TotalAmountOS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount;
                 TotalAmountCS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount;
                 TotalAmountKS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount;
-                TotalAmountЕС = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount;
+                TotalAmountES = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount;
                 TotalAmountP2 = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount;
                 TotalAmountVB = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount;
                 TotalAmountMO = paymentsReturn.SingleOrDefault(x => x.PaymentType == 6).Amount;
@@ -1837,33 +1837,33 @@ namespace ESDC.Controllers
                 reportFinal.Journal = reportFinal.Journal + "Друго безготовинско плаћање" + createJournalRow2(TotalAmountOS.ToString("F2"), 40 - "Друго безготовинско плаћање".Length) + "\r\n";
                 reportFinal.Journal = reportFinal.Journal + "Готовина" + createJournalRow2(TotalAmountCS.ToString("F2"), 40 - "Готовина".Length) + "\r\n";
                 reportFinal.Journal = reportFinal.Journal + "Платна картица" + createJournalRow2(TotalAmountKS.ToString("F2"), 40 - "Платна картица".Length) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2(TotalAmountЕС.ToString("F2"), 40 - "Чек".Length) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "Чек" + createJournalRow2(TotalAmountES.ToString("F2"), 40 - "Чек".Length) + "\r\n";
                 reportFinal.Journal = reportFinal.Journal + "Пренос на рачун" + createJournalRow2(TotalAmountP2.ToString("F2"), 40 - "Пренос на рачун".Length) + "\r\n";
                 reportFinal.Journal = reportFinal.Journal + "Ваучер" + createJournalRow2(TotalAmountVB.ToString("F2"), 40 - "Ваучер".Length) + "\r\n";
                 reportFinal.Journal = reportFinal.Journal + "Инстант плаћање" + createJournalRow2(TotalAmountMO.ToString("F2"), 40 - "Инстант плаћање".Length) + "\r\n";
-                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountЕС + TotalAmountP2 + TotalAmountVB + TotalAmountMO).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупно уплаћено" + createJournalRow2((TotalAmountOS + TotalAmountCS + TotalAmountKS + TotalAmountES + TotalAmountP2 + TotalAmountVB + TotalAmountMO).ToString("F2"), 40 - "Укупно уплаћено".Length) + "\r\n" +
                 "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";
                 if (isProductionUrl)
                 {
-                    reportFinal.Journal = reportFinal.Journal + labelGRefund + createJournalRow2(labelGSale, 6) + "%" + createJournalRow2((TaxAmountG).ToString("F2"), 17) + createJournalRow2((TotalAmountG).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA).ToString("F2"), 17) + createJournalRow2((TotalAmountA).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelDhRefund + createJournalRow2(labelDhSale, 6) + "%" + createJournalRow2((TaxAmountDh).ToString("F2"), 17) + createJournalRow2((TotalAmountDh).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE).ToString("F2"), 17) + createJournalRow2((TotalAmountE).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelG + createJournalRow2(rateG, 6) + "%" + createJournalRow2((SaleAmountG).ToString("F2"), 17) + createJournalRow2((SaleTaxG).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelA + createJournalRow2(rateA, 6) + "%" + createJournalRow2((SaleAmountA).ToString("F2"), 17) + createJournalRow2((SaleTaxA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelDh + createJournalRow2(rateDh, 6) + "%" + createJournalRow2((SaleAmountDh).ToString("F2"), 17) + createJournalRow2((SaleTaxDh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelE + createJournalRow2(rateE, 6) + "%" + createJournalRow2((SaleAmountE).ToString("F2"), 17) + createJournalRow2((SaleTaxE).ToString("F2"), 15) + "\r\n";
                 }
                 if (!isProductionUrl)
                 {
-                    reportFinal.Journal = reportFinal.Journal + labelFRefund + createJournalRow2(labelFSale, 6) + "%" + createJournalRow2((TaxAmountF).ToString("F2"), 17) + createJournalRow2((TotalAmountF).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelNRefund + createJournalRow2(labelNSale, 6) + "%" + createJournalRow2((TaxAmountN).ToString("F2"), 17) + createJournalRow2((TotalAmountN).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelPRefund + createJournalRow2(labelPSale, 6) + "%" + createJournalRow2((TaxAmountP).ToString("F2"), 17) + createJournalRow2((TotalAmountP).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((TaxAmountE).ToString("F2"), 17) + createJournalRow2((TotalAmountE).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelTRefund + createJournalRow2(labelTSale, 6) + "%" + createJournalRow2((TaxAmountT).ToString("F2"), 17) + createJournalRow2((TotalAmountT).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((TaxAmountA).ToString("F2"), 17) + createJournalRow2((TotalAmountA).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelBRefund + createJournalRow2(labelBSale, 6) + "%" + createJournalRow2((TaxAmountB).ToString("F2"), 17) + createJournalRow2((TotalAmountB).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelZhRefund + createJournalRow2(labelZhSale, 6) + "%" + createJournalRow2((TaxAmountZh).ToString("F2"), 17) + createJournalRow2((TotalAmountZh).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelCRefund + createJournalRow2(labelCSale, 6) + "%" + createJournalRow2((TaxAmountC).ToString("F2"), 17) + createJournalRow2((TotalAmountC).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelF + createJournalRow2(rateF, 6) + "%" + createJournalRow2((SaleAmountF).ToString("F2"), 17) + createJournalRow2((SaleTaxF).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelN + createJournalRow2(rateN, 6) + "%" + createJournalRow2((SaleAmountN).ToString("F2"), 17) + createJournalRow2((SaleTaxN).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelP + createJournalRow2(rateP, 6) + "%" + createJournalRow2((SaleAmountP).ToString("F2"), 17) + createJournalRow2((SaleTaxP).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelE + createJournalRow2(rateE, 6) + "%" + createJournalRow2((SaleAmountE).ToString("F2"), 17) + createJournalRow2((SaleTaxE).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelT + createJournalRow2(rateT, 6) + "%" + createJournalRow2((SaleAmountT).ToString("F2"), 17) + createJournalRow2((SaleTaxT).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelA + createJournalRow2(rateA, 6) + "%" + createJournalRow2((SaleAmountA).ToString("F2"), 17) + createJournalRow2((SaleTaxA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelB + createJournalRow2(rateB, 6) + "%" + createJournalRow2((SaleAmountB).ToString("F2"), 17) + createJournalRow2((SaleTaxB).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelZh + createJournalRow2(rateZh, 6) + "%" + createJournalRow2((SaleAmountZh).ToString("F2"), 17) + createJournalRow2((SaleTaxZh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelC + createJournalRow2(rateC, 6) + "%" + createJournalRow2((SaleAmountC).ToString("F2"), 17) + createJournalRow2((SaleTaxC).ToString("F2"), 15) + "\r\n";
                 }
-                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((TotalAmountF + TotalAmountN + TotalAmountP + TotalAmountE + TotalAmountT + TotalAmountA + TotalAmountB +
-                    TotalAmountZh + TotalAmountC + TotalAmountG + TotalAmountDh).ToString("F2"), 21) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((SaleTaxF + SaleTaxN + SaleTaxP + SaleTaxE + SaleTaxT + SaleTaxA + SaleTaxB +
+                    SaleTaxZh + SaleTaxC + SaleTaxG + SaleTaxDh).ToString("F2"), 21) + "\r\n";
             }
             if (TotalAmountOR + TotalAmountCR + TotalAmountKR + TotalAmountER + TotalAmountP2R + TotalAmountVBR + TotalAmountMOR != 0)
             {
@@ -1887,25 +1887,25 @@ namespace ESDC.Controllers
                 "----------------------------------------\r\n============= Стопе пореза =============\r\n" + "Стопа              Укупно          Порез\r\n" + "----------------------------------------\r\n";
                 if (isProductionUrl)
                 {
-                    reportFinal.Journal = reportFinal.Journal + labelGRefund + createJournalRow2(labelGSale, 6) + "%" + createJournalRow2((AmountWithTaxG).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxG).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((AmountWithTaxA).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelDhRefund + createJournalRow2(labelDhSale, 6) + "%" + createJournalRow2((AmountWithTaxDh).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxDh).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((AmountWithTaxE).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelG + createJournalRow2(rateG, 6) + "%" + createJournalRow2((RefundAmountG).ToString("F2"), 17) + createJournalRow2((RefundTaxG).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelA + createJournalRow2(rateA, 6) + "%" + createJournalRow2((RefundAmountA).ToString("F2"), 17) + createJournalRow2((RefundTaxA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelDh + createJournalRow2(rateDh, 6) + "%" + createJournalRow2((RefundAmountDh).ToString("F2"), 17) + createJournalRow2((RefundTaxDh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelE + createJournalRow2(rateE, 6) + "%" + createJournalRow2((RefundAmountE).ToString("F2"), 17) + createJournalRow2((RefundTaxE).ToString("F2"), 15) + "\r\n";
                 }
                 if (!isProductionUrl)
                 {
-                    reportFinal.Journal = reportFinal.Journal + labelFRefund + createJournalRow2(labelFSale, 6) + "%" + createJournalRow2((AmountWithTaxF).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxF).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelNRefund + createJournalRow2(labelNSale, 6) + "%" + createJournalRow2((AmountWithTaxN).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxN).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelPRefund + createJournalRow2(labelPSale, 6) + "%" + createJournalRow2((AmountWithTaxP).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxP).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelERefund + createJournalRow2(labelESale, 6) + "%" + createJournalRow2((AmountWithTaxE).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxE).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelTRefund + createJournalRow2(labelTSale, 6) + "%" + createJournalRow2((AmountWithTaxT).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxT).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelARefund + createJournalRow2(labelASale, 6) + "%" + createJournalRow2((AmountWithTaxA).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxA).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelBRefund + createJournalRow2(labelBSale, 6) + "%" + createJournalRow2((AmountWithTaxB).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxB).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelZhRefund + createJournalRow2(labelZhSale, 6) + "%" + createJournalRow2((AmountWithTaxZh).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxZh).ToString("F2"), 15) + "\r\n";
-                    reportFinal.Journal = reportFinal.Journal + labelCRefund + createJournalRow2(labelCSale, 6) + "%" + createJournalRow2((AmountWithTaxC).ToString("F2"), 17) + createJournalRow2((AmountWithoutTaxC).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelF + createJournalRow2(rateF, 6) + "%" + createJournalRow2((RefundAmountF).ToString("F2"), 17) + createJournalRow2((RefundTaxF).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelN + createJournalRow2(rateN, 6) + "%" + createJournalRow2((RefundAmountN).ToString("F2"), 17) + createJournalRow2((RefundTaxN).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelP + createJournalRow2(rateP, 6) + "%" + createJournalRow2((RefundAmountP).ToString("F2"), 17) + createJournalRow2((RefundTaxP).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelE + createJournalRow2(rateE, 6) + "%" + createJournalRow2((RefundAmountE).ToString("F2"), 17) + createJournalRow2((RefundTaxE).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelT + createJournalRow2(rateT, 6) + "%" + createJournalRow2((RefundAmountT).ToString("F2"), 17) + createJournalRow2((RefundTaxT).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelA + createJournalRow2(rateA, 6) + "%" + createJournalRow2((RefundAmountA).ToString("F2"), 17) + createJournalRow2((RefundTaxA).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelB + createJournalRow2(rateB, 6) + "%" + createJournalRow2((RefundAmountB).ToString("F2"), 17) + createJournalRow2((RefundTaxB).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelZh + createJournalRow2(rateZh, 6) + "%" + createJournalRow2((RefundAmountZh).ToString("F2"), 17) + createJournalRow2((RefundTaxZh).ToString("F2"), 15) + "\r\n";
+                    reportFinal.Journal = reportFinal.Journal + labelC + createJournalRow2(rateC, 6) + "%" + createJournalRow2((RefundAmountC).ToString("F2"), 17) + createJournalRow2((RefundTaxC).ToString("F2"), 15) + "\r\n";
                 }
-                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((AmountWithoutTaxF + AmountWithoutTaxN + AmountWithoutTaxP + AmountWithoutTaxE + AmountWithoutTaxT + AmountWithoutTaxA + AmountWithoutTaxB +
-                    AmountWithoutTaxZh + AmountWithoutTaxC + AmountWithoutTaxG + AmountWithoutTaxDh).ToString("F2"), 21) + "\r\n";
+                reportFinal.Journal = reportFinal.Journal + "----------------------------------------\r\n" + "Укупан износ пореза" + createJournalRow2((RefundTaxF + RefundTaxN + RefundTaxP + RefundTaxE + RefundTaxT + RefundTaxA + RefundTaxB +
+                    RefundTaxZh + RefundTaxC + RefundTaxG + RefundTaxDh).ToString("F2"), 21) + "\r\n";
             }
             reportFinal.Journal = reportFinal.Journal + "========================================\r\n";
             return reportFinal;
