@@ -1188,18 +1188,16 @@ namespace ESDC.Controllers
             if (promet.Count == 0)
             {
                 double countOtherSale = 0;
-                double countOtherSaleOut = 0;
+                double countCashSale = 0;
                 double countCardSale = 0;
-                double countCardSaleOut = 0;
-                double countTransferSale = 0;
-                double countTransferSaleOut = 0;
-                double countVoucherSale = 0;
+                double countCheckSale = 0;
+                double countWireTraSale = 0;
                 Payment paymentCash = new Payment();
                 paymentCash.PaymentType = 1;
-                paymentCash.Amount = countOtherSaleOut;
+                paymentCash.Amount = countCashSale;
                 if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 1) != null)
                 {
-                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + countOtherSaleOut;
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + countCashSale;
                 }
                 else
                 {
@@ -1215,10 +1213,10 @@ namespace ESDC.Controllers
                 paymentsReturn.Add(paymentOtherPayment);
                 Payment paymentCard = new Payment();
                 paymentCard.PaymentType = 2;
-                paymentCard.Amount = countCardSaleOut;
+                paymentCard.Amount = countCardSale;
                 if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 2) != null)
                 {
-                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSaleOut;
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSale;
                 }
                 else
                 {
@@ -1226,10 +1224,10 @@ namespace ESDC.Controllers
                 }
                 Payment paymentCheck = new Payment();
                 paymentCheck.PaymentType = 3;
-                paymentCheck.Amount = countTransferSaleOut;
+                paymentCheck.Amount = countCheckSale;
                 if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 3) != null)
                 {
-                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount + countTransferSaleOut;
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 3).Amount + countCheckSale;
                 }
                 else
                 {
@@ -1237,10 +1235,10 @@ namespace ESDC.Controllers
                 }
                 Payment paymentWireTransfer = new Payment();
                 paymentWireTransfer.PaymentType = 4;
-                paymentWireTransfer.Amount = countVoucherSale;
+                paymentWireTransfer.Amount = countWireTraSale;
                 if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 4) != null)
                 {
-                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount + countVoucherSale;
+                    paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 4).Amount + countWireTraSale;
                 }
                 else
                 {
@@ -1390,11 +1388,11 @@ namespace ESDC.Controllers
                 else
                 {
                     double countOtherSale = 0;
+                    double countCashSale = 0;
                     double countCardSale = 0;
-                    double countVoucherSale = 0;
                     double countCheckSale = 0;
                     double countWireTraSale = 0;
-                    double countStVoucherSale = 0;
+                    double countVoucherSale = 0;
                     double countMobileSale = 0;
                     PaymentTypeEnum paymentType = item.Request.payment[0].paymentType;
                     switch (item.Request.payment[0].paymentType)
@@ -1403,10 +1401,10 @@ namespace ESDC.Controllers
                             countOtherSale = item.Request.payment[0].amount;
                             break;
                         case PaymentTypeEnum.Cash:
-                            countCardSale = item.Request.payment[0].amount;
+                            countCashSale = item.Request.payment[0].amount;
                             break;
                         case PaymentTypeEnum.Card:
-                            countVoucherSale = item.Request.payment[0].amount;
+                            countCardSale = item.Request.payment[0].amount;
                             break;
                         case PaymentTypeEnum.Check:
                             countCheckSale = item.Request.payment[0].amount;
@@ -1415,7 +1413,7 @@ namespace ESDC.Controllers
                             countWireTraSale = item.Request.payment[0].amount;
                             break;
                         case PaymentTypeEnum.Voucher:
-                            countStVoucherSale = item.Request.payment[0].amount;
+                            countVoucherSale = item.Request.payment[0].amount;
                             break;
                         case PaymentTypeEnum.MobileMoney:
                             countMobileSale = item.Request.payment[0].amount;
@@ -1423,10 +1421,10 @@ namespace ESDC.Controllers
                     }
                     Payment paymentCash = new Payment();
                     paymentCash.PaymentType = 1;
-                    paymentCash.Amount = countCardSale;
+                    paymentCash.Amount = countCashSale;
                     if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 1) != null)
                     {
-                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + countCardSale;
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount + countCashSale;
                     }
                     else
                     {
@@ -1445,10 +1443,10 @@ namespace ESDC.Controllers
                     }
                     Payment paymentCard = new Payment();
                     paymentCard.PaymentType = 2;
-                    paymentCard.Amount = countVoucherSale;
+                    paymentCard.Amount = countCardSale;
                     if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 2) != null)
                     {
-                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + countVoucherSale;
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSale;
                     }
                     else
                     {
@@ -1478,10 +1476,10 @@ namespace ESDC.Controllers
                     }
                     Payment paymentVoucher = new Payment();
                     paymentVoucher.PaymentType = 5;
-                    paymentVoucher.Amount = countStVoucherSale;
+                    paymentVoucher.Amount = countVoucherSale;
                     if (paymentsReturn.SingleOrDefault(x => x.PaymentType == 5) != null)
                     {
-                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount + countStVoucherSale;
+                        paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount = paymentsReturn.SingleOrDefault(x => x.PaymentType == 5).Amount + countVoucherSale;
                     }
                     else
                     {
@@ -1504,18 +1502,16 @@ namespace ESDC.Controllers
             if (refundInvoices.Count == 0)
             {
                 double countOtherSale = 0;
-                double countOtherSaleOut = 0;
+                double countCashSale = 0;
                 double countCardSale = 0;
-                double countCardSaleOut = 0;
-                double countTransferSale = 0;
-                double countTransferSaleOut = 0;
-                double countVoucherSale = 0;
+                double countCheckSale = 0;
+                double countWireTraSale = 0;
                 Payment paymentCash = new Payment();
                 paymentCash.PaymentType = 1;
-                paymentCash.Amount = countOtherSaleOut;
+                paymentCash.Amount = countCashSale;
                 if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 1) != null)
                 {
-                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount + countOtherSaleOut;
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 1).Amount + countCashSale;
                 }
                 else
                 {
@@ -1534,10 +1530,10 @@ namespace ESDC.Controllers
                 }
                 Payment paymentCard = new Payment();
                 paymentCard.PaymentType = 2;
-                paymentCard.Amount = countCardSaleOut;
+                paymentCard.Amount = countCardSale;
                 if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 2) != null)
                 {
-                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSaleOut;
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 2).Amount + countCardSale;
                 }
                 else
                 {
@@ -1545,10 +1541,10 @@ namespace ESDC.Controllers
                 }
                 Payment paymentCheck = new Payment();
                 paymentCheck.PaymentType = 3;
-                paymentCheck.Amount = countTransferSaleOut;
+                paymentCheck.Amount = countCheckSale;
                 if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 3) != null)
                 {
-                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount + countTransferSaleOut;
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 3).Amount + countCheckSale;
                 }
                 else
                 {
@@ -1556,10 +1552,10 @@ namespace ESDC.Controllers
                 }
                 Payment paymentWireTransfer = new Payment();
                 paymentWireTransfer.PaymentType = 4;
-                paymentWireTransfer.Amount = countVoucherSale;
+                paymentWireTransfer.Amount = countWireTraSale;
                 if (paymentsRefund.SingleOrDefault(x => x.PaymentType == 4) != null)
                 {
-                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount + countVoucherSale;
+                    paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount = paymentsRefund.SingleOrDefault(x => x.PaymentType == 4).Amount + countWireTraSale;
                 }
                 else
                 {
@@ -1659,11 +1655,11 @@ namespace ESDC.Controllers
                 else
                 {
                     double countOtherSale = 0;
+                    double countCashSale = 0;
                     double countCardSale = 0;
-                    double countVoucherSale = 0;
                     double countCheckSale = 0;
                     double countWireTraSale = 0;
-                    double countStVoucherSale = 0;
+                    double countVoucherSale = 0;
                     double countMobileSale = 0;
                     PaymentTypeEnum paymentType = item.Request.payment[0].paymentType;
                     switch (item.Request.payment[0].paymentType)
@@ -1672,10 +1668,10 @@ namespace ESDC.Controllers
                             countOtherSale = (item.Request.payment[0].amount * -1);
                             break;
                         case PaymentTypeEnum.Cash:
-                            countCardSale = (item.Request.payment[0].amount * -1);
+                            countCashSale = (item.Request.payment[0].amount * -1);
                             break;
                         case PaymentTypeEnum.Card:
-                            countVoucherSale = (item.Request.payment[0].amount * -1);
+                            countCardSale = (item.Request.payment[0].amount * -1);
                             break;
                         case PaymentTypeEnum.Check:
                             countCheckSale = (item.Request.payment[0].amount * -1);
@@ -1684,7 +1680,7 @@ namespace ESDC.Controllers
                             countWireTraSale = (item.Request.payment[0].amount * -1);
                             break;
                         case PaymentTypeEnum.Voucher:
-                            countStVoucherSale = (item.Request.payment[0].amount * -1);
+                            countVoucherSale = (item.Request.payment[0].amount * -1);
                             break;
                         case PaymentTypeEnum.MobileMoney:
                             countMobileSale = (item.Request.payment[0].amount * -1);
@@ -1692,7 +1688,7 @@ namespace ESDC.Controllers
                     }
                     Payment paymentCash = new Payment();
                     paymentCash.PaymentType = 1;
-                    paymentCash.Amount = countCardSale;
+                    paymentCash.Amount = countCashSale;
                     paymentsRefund.Add(paymentCash);
                     Payment paymentOtherPayment = new Payment();
                     paymentOtherPayment.PaymentType = 0;
@@ -1700,7 +1696,7 @@ namespace ESDC.Controllers
                     paymentsRefund.Add(paymentOtherPayment);
                     Payment paymentCard = new Payment();
                     paymentCard.PaymentType = 2;
-                    paymentCard.Amount = countVoucherSale;
+                    paymentCard.Amount = countCardSale;
                     paymentsRefund.Add(paymentCard);
                     Payment paymentCheck = new Payment();
                     paymentCheck.PaymentType = 3;
@@ -1712,7 +1708,7 @@ namespace ESDC.Controllers
                     paymentsRefund.Add(paymentWireTransfer);
                     Payment paymentVoucher = new Payment();
                     paymentVoucher.PaymentType = 5;
-                    paymentVoucher.Amount = countStVoucherSale;
+                    paymentVoucher.Amount = countVoucherSale;
                     paymentsRefund.Add(paymentVoucher);
                     Payment paymentMobile = new Payment();
                     paymentMobile.PaymentType = 6;
