@@ -191,8 +191,8 @@ namespace ESDC.Controllers
             var status = StatusService.GetStatusAsync().Result;
             var licenseInfo = getLicenseInfoF().Result;
             var sl = APDUCommands.GetStatusAmount();
-            var invoicesCount = StoreInvoices.ReadFromDBTest("");
-            var auditInform = invoicesCount == null ? new InvoiceResult() : invoicesCount;
+            var lastInvoice = StoreInvoices.ReadFromDBTest("");
+            var auditInform = lastInvoice == null ? new InvoiceResult() : lastInvoice;
             int pendingPackages = Audit.PendingPackages();
             var result = new { statusModel = status,
                 licenseInfoTime = licenseInfo,
@@ -215,7 +215,7 @@ namespace ESDC.Controllers
         [HttpGet("PrinterDeleteAllJobs")]
         public async Task<IActionResult> PrinterDeleteAllJobs()
         {
-            List<string> josbs = new List<string>();
+            List<string> jobs = new List<string>();
             try
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob"))
@@ -223,7 +223,7 @@ namespace ESDC.Controllers
                     foreach (ManagementObject job in searcher.Get())
                     {
                         Console.WriteLine($"Brisanje dokumenta: {job["Document"]}");
-                        josbs.Add($"Brisanje dokumenta: {job["Document"]}");
+                        jobs.Add($"Brisanje dokumenta: {job["Document"]}");
                         job.Delete();
                     }
                 }
@@ -237,7 +237,7 @@ namespace ESDC.Controllers
             }
 
             await GetPCInfoFAsync();
-            return Ok(josbs);
+            return Ok(jobs);
         }
 
         [ApiExplorerSettings(IgnoreApi = true)]
@@ -430,9 +430,9 @@ namespace ESDC.Controllers
             }
 
             Console.WriteLine($"Ukupan broj dokumenata u redu za štampanje: {totalPendingJobs}");
-            var jid = await StatusService.GetStatusAsync().
+            var status = await StatusService.GetStatusAsync().
                     ConfigureAwait(false);
-            pCInfo.JID = jid.uid;
+            pCInfo.JID = status.uid;
 
             Console.WriteLine("--------------------------------PC INFO--------------------------------");
 
@@ -687,13 +687,13 @@ namespace ESDC.Controllers
             {
                 if (System.IO.File.Exists(StoreInvoices.returnDBFolder() + "printerSettings.db"))
                 {
-                    using (var test = new PrinterSettingsDbContext())
+                    using (var db = new PrinterSettingsDbContext())
                     {
-                        if (test == null)
+                        if (db == null)
                         {
                             return null;
                         }
-                        var myPrintConfig = test.PrinterSettings.FirstOrDefault();
+                        var myPrintConfig = db.PrinterSettings.FirstOrDefault();
 
                         return myPrintConfig;
                     }
@@ -717,14 +717,14 @@ namespace ESDC.Controllers
             {
                 if (System.IO.File.Exists(StoreInvoices.returnDBFolder() + "printerSettings.db"))
                 {
-                    using (var test = new PrinterSettingsDbContext())
+                    using (var db = new PrinterSettingsDbContext())
                     {
-                        var myPrintConfig = test.PrinterSettings.FirstOrDefault();
+                        var myPrintConfig = db.PrinterSettings.FirstOrDefault();
                         if (myPrintConfig == null)
                         {
-                            test.PrinterSettings.Add(printerSettings);
-                            test.SaveChanges();
-                            test.Dispose();
+                            db.PrinterSettings.Add(printerSettings);
+                            db.SaveChanges();
+                            db.Dispose();
                         }
                         else
                         {
@@ -734,8 +734,8 @@ namespace ESDC.Controllers
                             myPrintConfig.PrinterName = printerSettings.PrinterName;
                             myPrintConfig.PageSettings = printerSettings.PageSettings;
                             myPrintConfig.SizeFont = printerSettings.SizeFont;
-                            test.SaveChanges();
-                            test.Dispose();
+                            db.SaveChanges();
+                            db.Dispose();
 
 
                         }
@@ -744,13 +744,13 @@ namespace ESDC.Controllers
                 }
                 else
                 {
-                    var test = new PrinterSettingsDbContext();
-                    test.Database.EnsureCreated();
-                    using (test)
+                    var db = new PrinterSettingsDbContext();
+                    db.Database.EnsureCreated();
+                    using (db)
                     {
-                        test.PrinterSettings.Add(printerSettings);
-                        test.SaveChanges();
-                        test.Dispose();
+                        db.PrinterSettings.Add(printerSettings);
+                        db.SaveChanges();
+                        db.Dispose();
                     }
                 }
             }
@@ -1271,7 +1271,7 @@ namespace ESDC.Controllers
             {
                 if (item.Request.payment.Count > 1)
                 {
-                    decimal test = item.Request.items.Sum(x => x.totalAmount);
+                    decimal itemsTotal = item.Request.items.Sum(x => x.totalAmount);
                     double otherAmount = 0;
                     double cashAmount = 0;
                     double cardAmount = 0;
@@ -1279,34 +1279,34 @@ namespace ESDC.Controllers
                     double wireTransferAmount = 0;
                     double voucherAmount = 0;
                     double mobileMoneyAmount = 0;
-                    foreach (var face in item.Request.payment)
+                    foreach (var payment in item.Request.payment)
                     {
-                        switch (face.paymentType)
+                        switch (payment.paymentType)
                         {
                             case PaymentTypeEnum.Other:
-                                otherAmount += face.amount;
+                                otherAmount += payment.amount;
                                 break;
                             case PaymentTypeEnum.Cash:
-                                cashAmount += face.amount;
+                                cashAmount += payment.amount;
                                 break;
                             case PaymentTypeEnum.Card:
-                                cardAmount += face.amount;
+                                cardAmount += payment.amount;
                                 break;
                             case PaymentTypeEnum.Check:
-                                checkAmount += face.amount;
+                                checkAmount += payment.amount;
                                 break;
                             case PaymentTypeEnum.WireTransfer:
-                                wireTransferAmount += face.amount;
+                                wireTransferAmount += payment.amount;
                                 break;
                             case PaymentTypeEnum.Voucher:
-                                voucherAmount += face.amount;
+                                voucherAmount += payment.amount;
                                 break;
                             case PaymentTypeEnum.MobileMoney:
-                                mobileMoneyAmount += face.amount;
+                                mobileMoneyAmount += payment.amount;
                                 break;
                         }
                     }
-                    cashAmount = (double)test - (otherAmount + cardAmount + checkAmount + wireTransferAmount + voucherAmount + mobileMoneyAmount);
+                    cashAmount = (double)itemsTotal - (otherAmount + cardAmount + checkAmount + wireTransferAmount + voucherAmount + mobileMoneyAmount);
                     Payment paymentCash = new Payment();
                     paymentCash.PaymentType = 1;
                     paymentCash.Amount = cashAmount;
@@ -1588,7 +1588,7 @@ namespace ESDC.Controllers
             {
                 if (item.Request.payment.Count > 1)
                 {
-                    decimal test = item.Request.items.Sum(x => x.totalAmount);
+                    decimal itemsTotal = item.Request.items.Sum(x => x.totalAmount);
                     double otherAmount = 0;
                     double cashAmount = 0;
                     double cardAmount = 0;
@@ -1596,30 +1596,30 @@ namespace ESDC.Controllers
                     double wireTransferAmount = 0;
                     double voucherAmount = 0;
                     double mobileMoneyAmount = 0;
-                    foreach (var face in item.Request.payment)
+                    foreach (var payment in item.Request.payment)
                     {
-                        switch (face.paymentType)
+                        switch (payment.paymentType)
                         {
                             case PaymentTypeEnum.Other:
-                                otherAmount -= face.amount;
+                                otherAmount -= payment.amount;
                                 break;
                             case PaymentTypeEnum.Cash:
-                                cashAmount -= face.amount;
+                                cashAmount -= payment.amount;
                                 break;
                             case PaymentTypeEnum.Card:
-                                cardAmount -= face.amount;
+                                cardAmount -= payment.amount;
                                 break;
                             case PaymentTypeEnum.Check:
-                                checkAmount -= face.amount;
+                                checkAmount -= payment.amount;
                                 break;
                             case PaymentTypeEnum.WireTransfer:
-                                wireTransferAmount -= face.amount;
+                                wireTransferAmount -= payment.amount;
                                 break;
                             case PaymentTypeEnum.Voucher:
-                                voucherAmount -= face.amount;
+                                voucherAmount -= payment.amount;
                                 break;
                             case PaymentTypeEnum.MobileMoney:
-                                mobileMoneyAmount -= face.amount;
+                                mobileMoneyAmount -= payment.amount;
                                 break;
                         }
                     }
@@ -1718,10 +1718,10 @@ namespace ESDC.Controllers
             }
             paymentsRefund = paymentsRefund.GroupBy(x => x.PaymentType).Select(g => new Payment { PaymentType = g.Key, Amount = g.Sum(x => x.Amount) }).ToList();
             using CertificateDbContext context = new CertificateDbContext();
-            var strSubjectNameDePD = context.CertificateModels.FirstOrDefault();
-            reportFinal.Journal = "========================================\r\n" + createJournalRow(CertificateOperations.GetVATFromCertificate(strSubjectNameDePD.CN, StoreName.My)) + "\r\n" +
-                createJournalRow(strSubjectNameDePD.O) + "\r\n" + createJournalRow(strSubjectNameDePD.S) + "\r\n" +
-                createJournalRow(strSubjectNameDePD.STREET) + "\r\n" + createJournalRow(strSubjectNameDePD.L) + "\r\n\r\n" +
+            var certificate = context.CertificateModels.FirstOrDefault();
+            reportFinal.Journal = "========================================\r\n" + createJournalRow(CertificateOperations.GetVATFromCertificate(certificate.CN, StoreName.My)) + "\r\n" +
+                createJournalRow(certificate.O) + "\r\n" + createJournalRow(certificate.S) + "\r\n" +
+                createJournalRow(certificate.STREET) + "\r\n" + createJournalRow(certificate.L) + "\r\n\r\n" +
                 "----------------------------------------\r\n\r\n";
             bool parsedBool = bool.TryParse(CloseDay.ToString(), out bool closeDayResultParsed);
             if (parsedBool == true)
@@ -1767,7 +1767,7 @@ namespace ESDC.Controllers
                 }
             }
             aContext.Dispose();
-            reportFinal.Journal = reportFinal.Journal + "ЈИД                             " + strSubjectNameDePD.SERIALNUMBER + "\r\nПФР време           " + DateTime.Now.ToString("dd.MM.yyyy. HH:mm:ss") +
+            reportFinal.Journal = reportFinal.Journal + "ЈИД                             " + certificate.SERIALNUMBER + "\r\nПФР време           " + DateTime.Now.ToString("dd.MM.yyyy. HH:mm:ss") +
             "\r\n----------------------------------------\r\n             УКУПАН ПРОМЕТ              \r\n----------------------------------------\r\nБрој издатих рачуна" + createJournalRow2((countSale + countRefund).ToString(), 21) + "\r\n=============== Уплаћено ===============\r\n";
             double TotalAmountOS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 0).Amount;
             double TotalAmountCS = paymentsReturn.SingleOrDefault(x => x.PaymentType == 1).Amount;
@@ -1933,11 +1933,11 @@ namespace ESDC.Controllers
         public async static Task<string> doLocalAudit()
         {
             var sl = APDUCommands.GetStatusAmount();
-            double intSale = sl.sale;
-            Serilog.Log.Information("+Sale: " + intSale.ToString());
-            double intLimit = sl.limit;
-            Serilog.Log.Information("+Limit: " + intLimit.ToString());
-            string hexStartAudit = Convert.ToBase64String(await APDUCommands.StartAudit());
+            double sale = sl.sale;
+            Serilog.Log.Information("+Sale: " + sale.ToString());
+            double limit = sl.limit;
+            Serilog.Log.Information("+Limit: " + limit.ToString());
+            string auditRequestPayload = Convert.ToBase64String(await APDUCommands.StartAudit());
             string sn = CertificateOperations.GetCertificateUid().ToString();
             var partitions = Helper.GetAllUsbFlashDrives();
             if (partitions == null)
@@ -1954,7 +1954,7 @@ namespace ESDC.Controllers
                 {
                     System.IO.Directory.CreateDirectory(partitions[0] + "\\" + sn);
                     StoreInvoices.createInvoiceFromDB(sn, partitions[0]);
-                    CreateARPFile(sn, partitions[0], hexStartAudit, intSale, intLimit);
+                    CreateARPFile(sn, partitions[0], auditRequestPayload, sale, limit);
                 }
                 catch (Exception ex)
                 {
@@ -2043,8 +2043,8 @@ namespace ESDC.Controllers
                             else if (item.Type == 5 && item.Uid == sn)
                             {
                                 Serilog.Log.Information("+ForwardProofOfAudit");
-                                var xdHexaAuditResp = Convert.FromBase64String(item.Payload);
-                                if (APDUCommands.EndAudit(xdHexaAuditResp))
+                                var proofOfAudit = Convert.FromBase64String(item.Payload);
+                                if (APDUCommands.EndAudit(proofOfAudit))
                                 {
                                     results.resultsArray.Add(new CommandResult()
                                     {
@@ -2130,15 +2130,15 @@ namespace ESDC.Controllers
             }
             return "NoData";
         }
-        private static void CreateARPFile(string sn, string partition, string hexStartAudit, double intSale, double intLimit)
+        private static void CreateARPFile(string sn, string partition, string auditRequestPayload, double sale, double limit)
         {
             string folder = partition + sn;
             string savefile = folder + "\\" + sn + ".arp";
             using System.IO.StreamWriter file = new System.IO.StreamWriter(savefile);
             file.WriteLine("{");
-            file.WriteLine("  \"auditRequestPayload\": " + "\"" + hexStartAudit + "\"" + ",");
-            file.WriteLine("  \"sum\": " + intSale.ToString() + ",");
-            file.WriteLine("  \"limit\": " + intLimit.ToString());
+            file.WriteLine("  \"auditRequestPayload\": " + "\"" + auditRequestPayload + "\"" + ",");
+            file.WriteLine("  \"sum\": " + sale.ToString() + ",");
+            file.WriteLine("  \"limit\": " + limit.ToString());
             file.WriteLine("}");
             file.Close();
         }
