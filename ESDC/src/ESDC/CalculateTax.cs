@@ -201,10 +201,10 @@ namespace ESDC
                         {
                             label = labelAmount.label,
                             amount = RoundTo4DecimalPlaces(labelAmount.amount),
-                            orderId = labelAmount.orederId,
+                            orderId = labelAmount.orderId,
                             rate = labelAmount.rate,
                             categoryName = labelAmount.name,
-                            categoryType = labelAmount.cateoryType
+                            categoryType = labelAmount.categoryType
                         });
                         totalTaxGroupId = new TotalTaxGroupId
                         {
@@ -298,8 +298,8 @@ namespace ESDC
                                     itemTaxAmountPerLabel.rate = taxRate.rate;
                                     itemTaxAmountPerLabel.label = taxRate.label;
                                     itemTaxAmountPerLabel.amount = taxAmountForQuantity;
-                                    itemTaxAmountPerLabel.orederId = taxRate.orderId;
-                                    itemTaxAmountPerLabel.cateoryType = taxRate.categoryType;
+                                    itemTaxAmountPerLabel.orderId = taxRate.orderId;
+                                    itemTaxAmountPerLabel.categoryType = taxRate.categoryType;
                                     itemTaxAmountPerLabel.name = taxRate.name;
                                     itemTaxAmountPerLabels.Add(itemTaxAmountPerLabel);
                                     Log.Information("+Quantity tax "+ taxAmountForQuantity);
@@ -331,8 +331,8 @@ namespace ESDC
                                 itemTaxAmountPerLabel.rate = taxRate.rate;
                                 itemTaxAmountPerLabel.label = taxRate.label;
                                 itemTaxAmountPerLabel.amount = taxAmountForSum;
-                                itemTaxAmountPerLabel.orederId = taxRate.orderId;
-                                itemTaxAmountPerLabel.cateoryType = taxRate.categoryType;
+                                itemTaxAmountPerLabel.orderId = taxRate.orderId;
+                                itemTaxAmountPerLabel.categoryType = taxRate.categoryType;
                                 itemTaxAmountPerLabel.name = taxRate.name;
                                 itemTaxAmountPerLabels.Add(itemTaxAmountPerLabel);
                                 Log.Information("+Tax for sum ct0 " + taxAmountForSum);
@@ -356,8 +356,8 @@ namespace ESDC
                                 itemTaxAmountPerLabel.rate = taxRate.rate;
                                 itemTaxAmountPerLabel.label = taxRate.label;
                                 itemTaxAmountPerLabel.amount = taxAmountForSum;
-                                itemTaxAmountPerLabel.orederId = taxRate.orderId;
-                                itemTaxAmountPerLabel.cateoryType = taxRate.categoryType;
+                                itemTaxAmountPerLabel.orderId = taxRate.orderId;
+                                itemTaxAmountPerLabel.categoryType = taxRate.categoryType;
                                 itemTaxAmountPerLabel.name = taxRate.name;
                                 itemTaxAmountPerLabels.Add(itemTaxAmountPerLabel);
                             }
@@ -369,8 +369,8 @@ namespace ESDC
                                 itemTaxAmountPerLabel.rate = taxRate.rate;
                                 itemTaxAmountPerLabel.label = taxRate.label;
                                 itemTaxAmountPerLabel.amount = taxAmountForSum;
-                                itemTaxAmountPerLabel.orederId = taxRate.orderId;
-                                itemTaxAmountPerLabel.cateoryType = taxRate.categoryType;
+                                itemTaxAmountPerLabel.orderId = taxRate.orderId;
+                                itemTaxAmountPerLabel.categoryType = taxRate.categoryType;
                                 itemTaxAmountPerLabel.name = taxRate.name;
                                 itemTaxAmountPerLabels.Add(itemTaxAmountPerLabel);
                             }

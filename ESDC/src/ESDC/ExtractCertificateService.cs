@@ -42,7 +42,7 @@ namespace ESDC
                 _logger.LogInformation("Pocetak izvrsavanja u stanju: " + StateManager.GetCurrentState().ToString());
                 try
                 {
-                    if (APDUCommands.SellectApplet())
+                    if (APDUCommands.SelectApplet())
                     {
                         X509Certificate2 cert = APDUCommands.ExportCertificate();
                         CertificateManager.Instance.SetCertificate(cert);

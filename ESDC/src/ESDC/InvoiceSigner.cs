@@ -43,7 +43,7 @@ namespace ESDC
                 return null;
             }
 
-            if (StateManager.GetCurrentState() != State.ProcessState.Unlocked || !APDUCommands.SellectApplet()
+            if (StateManager.GetCurrentState() != State.ProcessState.Unlocked || !APDUCommands.SelectApplet()
                 || !APDUCommands.VerifyPin(PinManager.Instance.StoredPin))
             {
                 throw new InvalidOperationException("-The secure element is not unlocked.");

@@ -17,7 +17,7 @@ namespace ESDC
             }
         }
 
-        public bool InvoicesSent
+        public bool ApduLocked
         {
             get => lockApdu;
             set => lockApdu = value;

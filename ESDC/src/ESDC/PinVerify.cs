@@ -10,7 +10,7 @@ namespace ESDC
         public static async Task<string> VerifyPinAsync(JsonElement pin)
         {
             string enteredPin = pin.ValueKind == JsonValueKind.String ? pin.GetString() : pin.GetRawText();
-            APDUCommands.SellectApplet();
+            APDUCommands.SelectApplet();
             if (APDUCommands.VerifyPin(enteredPin))
             {
                 PinManager.Instance.StoredPin = enteredPin;

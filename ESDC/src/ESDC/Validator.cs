@@ -21,7 +21,7 @@ namespace ESDC
                 var requiredAttr = prop.GetCustomAttributes(typeof(RequiredAttribute), true).FirstOrDefault() as RequiredAttribute;
                 if (requiredAttr != null && value == null)
                 {
-                    AddErrorAndThrow(prop.Name, "2800");
+                    AddError(prop.Name, "2800");
                     return;
                 }
 
@@ -32,7 +32,7 @@ namespace ESDC
                     {
                         if (prop.Name != "cashier")
                         {
-                            AddErrorAndThrow(prop.Name, "2805");
+                            AddError(prop.Name, "2805");
                             return;
                         }
                     }
@@ -44,7 +44,7 @@ namespace ESDC
                         {
                             if (value is string maxLengthString && maxLengthString.Length > maxLengthAttr.Length)
                             {
-                                AddErrorAndThrow(prop.Name, "2801");
+                                AddError(prop.Name, "2801");
                                 return;
                             }
                         }
@@ -55,7 +55,7 @@ namespace ESDC
                         {
                             if (value is string minLengthString && minLengthString.Length < minLengthAttr.Length)
                             {
-                                AddErrorAndThrow(prop.Name, "2802");
+                                AddError(prop.Name, "2802");
                                 return;
                             }
                         }
@@ -68,7 +68,7 @@ namespace ESDC
                             {
                                 if (comparableValue.CompareTo(rangeAttr.Minimum) < 0 || comparableValue.CompareTo(rangeAttr.Maximum) > 0)
                                 {
-                                    AddErrorAndThrow(prop.Name, "2804");
+                                    AddError(prop.Name, "2804");
                                     return;
                                 }
                             }
@@ -87,7 +87,7 @@ namespace ESDC
             }
         }
 
-        public void AddErrorAndThrow(string propertyName, string errorCode)
+        public void AddError(string propertyName, string errorCode)
         {
             ErrorLog.Instance.AddError(new Error
             {

@@ -139,7 +139,7 @@ public class EsdcController : Controller
             Log.Information("-----------------------------Invoices " + requestId + "-----------------------------");
             System.Diagnostics.Trace.WriteLine("Sa req id");
             Response.Headers.Add("RequestId", requestId);
-            var invoiceResult = StoreInvoices.ReadFromDBTest(requestId);
+            var invoiceResult = StoreInvoices.ReadFromDB(requestId);
             Log.Information(JsonSerializer.Serialize(invoiceResult, new JsonSerializerOptions
             {
                 Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
@@ -262,7 +262,7 @@ public class EsdcController : Controller
             var fileName = StoreInvoices.ReturnFileName();
             Response.Headers.Add("RequestId", fileName);
             Log.Information(fileName);
-            var invoiceResult = StoreInvoices.ReadFromDBTest("");
+            var invoiceResult = StoreInvoices.ReadFromDB("");
             Log.Information(JsonSerializer.Serialize(invoiceResult, new JsonSerializerOptions
             { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, WriteIndented = true }));
             Log.Information("-----------------------------Invoices-----------------------------");

@@ -191,7 +191,7 @@ namespace ESDC.Controllers
             var status = StatusService.GetStatusAsync().Result;
             var licenseInfo = getLicenseInfoF().Result;
             var sl = APDUCommands.GetStatusAmount();
-            var lastInvoice = StoreInvoices.ReadFromDBTest("");
+            var lastInvoice = StoreInvoices.ReadFromDB("");
             var auditInform = lastInvoice == null ? new InvoiceResult() : lastInvoice;
             int pendingPackages = Audit.PendingPackages();
             var result = new { statusModel = status,

@@ -237,7 +237,7 @@ namespace ESDC.TaxCoreApi
                 return false;
             }
         }
-        public static bool SellectApplet()
+        public static bool SelectApplet()
         {
             using IsoReader reader = InitializeReader();
 
@@ -255,7 +255,7 @@ namespace ESDC.TaxCoreApi
             {
                 Log.Information("+Select applet 9000=" + response.StatusWord.ToString("X") + ": True");
                 if (VersionCardManager.Instance.VersionCard == 0)
-                    VersionCardManager.Instance.VersionCard = int.Parse(StatusService.GetSercureElementVersion().Replace(".", ""));
+                    VersionCardManager.Instance.VersionCard = int.Parse(StatusService.GetSecureElementVersion().Replace(".", ""));
                 return true;
             }
             else
@@ -265,7 +265,7 @@ namespace ESDC.TaxCoreApi
             }
         }
 
-        public static byte[] GetSecurElementVersion()
+        public static byte[] GetSecureElementVersion()
         {
             IsoReader reader = InitializeReader();
             CommandApdu command = new CommandApdu(IsoCase.Case2Short, SCardProtocol.T1)
@@ -282,7 +282,7 @@ namespace ESDC.TaxCoreApi
             if (response == null)
             {
                 reader.Dispose();
-                SellectApplet();
+                SelectApplet();
                 reader = InitializeReader();
                 response = reader.Transmit(command);
                 data = response.GetData();
@@ -311,7 +311,7 @@ namespace ESDC.TaxCoreApi
             if (data == null)
             {
                 reader.Dispose();
-                SellectApplet();
+                SelectApplet();
                 reader = InitializeReader();
                 response = reader.Transmit(command);
                 data = response.GetData();

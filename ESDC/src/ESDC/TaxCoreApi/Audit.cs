@@ -186,7 +186,7 @@ namespace ESDC.TaxCoreApi
                         {
                             try
                             {
-                                if (APDUCommands.SellectApplet()) // The method will check if the applet is selected, if not, it will return false
+                                if (APDUCommands.SelectApplet()) // The method will check if the applet is selected, if not, it will return false
                                 {
                                     if (auditDb.Database.CanConnect())
                                     {   // Check if the database table exists
@@ -397,7 +397,7 @@ namespace ESDC.TaxCoreApi
             {
                 try
                 {
-                    if (APDUCommands.SellectApplet()) // The method will check if the applet is selected, if not, it will return false
+                    if (APDUCommands.SelectApplet()) // The method will check if the applet is selected, if not, it will return false
                     {
                         if (auditDb.Database.CanConnect())
                         {// Check if the database table exists

@@ -38,7 +38,7 @@ namespace ESDC.TaxCoreApi
                 string firstUrl = certificateDbContext.CertificateModels.Select(x => x.TaxCoreApiUrl).FirstOrDefault();
 
                 List<string> gsc = new List<string>();
-                var invoice = StoreInvoices.ReadFromDBTest("");
+                var invoice = StoreInvoices.ReadFromDB("");
                 string lastInvoice = "Nema potpisanih računa na ovom uređaju";
                 if (invoice != null)
                     lastInvoice = invoice?.invoiceNumber;
@@ -75,7 +75,7 @@ namespace ESDC.TaxCoreApi
                     hardwareVersion = "1.1.1.30",
                     protocolVersion = "1.0.0.0",
                     sdcDateTime = DateTime.Now.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ssK"),
-                    secureElementVersion = GetSercureElementVersion(),
+                    secureElementVersion = GetSecureElementVersion(),
                     softwareVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
                     supportedLanguages = table,
                     uid = uid,
@@ -151,9 +151,9 @@ namespace ESDC.TaxCoreApi
             }
             return allTaxRates;
         }
-        public static string GetSercureElementVersion()
+        public static string GetSecureElementVersion()
         {
-            var version = APDUCommands.GetSecurElementVersion();
+            var version = APDUCommands.GetSecureElementVersion();
             uint major = Convert.ToUInt32((BitConverter.ToString(version.Take(4).ToArray()).Replace("-", string.Empty)), 16);
             uint minor = Convert.ToUInt32((BitConverter.ToString(version.Take(8).TakeLast(4).ToArray()).Replace("-", string.Empty)), 16);
             uint patch = Convert.ToUInt32((BitConverter.ToString(version.TakeLast(4).ToArray()).Replace("-", string.Empty)), 16);
@@ -171,7 +171,7 @@ namespace ESDC.TaxCoreApi
                     PCSC.SCardProtocol.T1,
                     releaseContextOnDispose: false))
                 {
-                    if (APDUCommands.SellectApplet()) {
+                    if (APDUCommands.SelectApplet()) {
                         if (PinManager.Instance.StoredPin != null)
                         {
                             if (APDUCommands.VerifyPin(PinManager.Instance.StoredPin))
@@ -215,7 +215,7 @@ namespace ESDC.TaxCoreApi
                     PCSC.SCardProtocol.T1,
                     releaseContextOnDispose: false))
                 {
-                    if (APDUCommands.SellectApplet()) {
+                    if (APDUCommands.SelectApplet()) {
                         if (PinManager.Instance.StoredPin != null)
                         {
                             if (APDUCommands.VerifyPin(PinManager.Instance.StoredPin))

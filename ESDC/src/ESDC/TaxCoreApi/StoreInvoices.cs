@@ -87,7 +87,7 @@ namespace ESDC.TaxCoreApi
 
         }
 
-        public static InvoiceResult ReadFromDBTest(string id)
+        public static InvoiceResult ReadFromDB(string id)
         {
 
             InvoiceResult invoiceResult = new InvoiceResult();
