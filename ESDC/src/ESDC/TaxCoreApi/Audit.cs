@@ -64,11 +64,6 @@ namespace ESDC.TaxCoreApi
                     }
                 }
 
-                string publicKeyBase64 = Convert.ToBase64String(publicKeyBytes);
-                byte[] publicKeyB = Convert.FromBase64String(publicKeyBase64);
-                bool identical = publicKeyBytes.SequenceEqual(publicKeyB);
-
-
                 byte[] symmetricKey = GenerateRandomKey(32);
                 byte[] encryptedSymmetricKey = EncryptSymmetricKeyUsingRSA(symmetricKey, publicKeyBytes);
                 string key = Convert.ToBase64String(encryptedSymmetricKey);
@@ -97,7 +92,7 @@ namespace ESDC.TaxCoreApi
 
                 using (var auditDb = new AuditPackageContext(dbOptions))
                 {
-                    using (var auditDb2 = new AuditPackageContext(dbOptionsStorage))     
+                    using (var auditDbStorage = new AuditPackageContext(dbOptionsStorage))     
                     {  
 
                     await DatabaseAccessManager.UpisSemaphore.WaitAsync();
@@ -108,7 +103,7 @@ namespace ESDC.TaxCoreApi
 
                             // Ensure the database context is ready
                             auditDb.Database.EnsureCreated();
-                            auditDb2.Database.EnsureCreated();
+                            auditDbStorage.Database.EnsureCreated();
                             // Enter the payload into the database
                             var auditPackage = new AuditDbPackages
                             {
@@ -123,10 +118,10 @@ namespace ESDC.TaxCoreApi
                             };
 
                             auditDb.AuditDbPackages.Add(auditPackage);
-                            int p =await auditDb.SaveChangesAsync();
+                            await auditDb.SaveChangesAsync();
 
-                            auditDb2.AuditDbPackages.Add(auditPackage);
-                            int l =await auditDb2.SaveChangesAsync();
+                            auditDbStorage.AuditDbPackages.Add(auditPackage);
+                            await auditDbStorage.SaveChangesAsync();
 
 
                         Console.ForegroundColor = ConsoleColor.Yellow;
@@ -178,7 +173,7 @@ namespace ESDC.TaxCoreApi
 
                 using (var auditDb = new AuditPackageContext(dbOptions))
                 {
-                    using (var auditDb2 = new AuditPackageContext(dbOptionsStorage))
+                    using (var auditDbStorage = new AuditPackageContext(dbOptionsStorage))
                     {
                         await DatabaseAccessManager.SendSemaphore.WaitAsync();
 
@@ -196,7 +191,7 @@ namespace ESDC.TaxCoreApi
                                             if (auditDb.AuditDbPackages.Any())
                                             {   // Check if the database is not empty
                                                 var auditPackages = auditDb.AuditDbPackages.Where(obj => obj.status == -1).Take(5).ToList();
-                                                var auditPackages2 = auditPackages.Select(obj => auditDb2.AuditDbPackages.Find(obj.id)).ToList();   // the same packages in the storage database
+                                                var auditPackagesStorage = auditPackages.Select(obj => auditDbStorage.AuditDbPackages.Find(obj.id)).ToList();   // the same packages in the storage database
 
                                                 int counterSentInvoice = 0;
                                                 int counterFailedSent = 0;
@@ -233,8 +228,7 @@ namespace ESDC.TaxCoreApi
                                                         Log.Information("+Data successfully sent to API. Response: " + response);
 
 
-                                                        var response2 = await response.Content.ReadAsStringAsync();
-                                                        string msg = response2;
+                                                        string msg = await response.Content.ReadAsStringAsync();
 
                                                         Log.Information(msg);
 
@@ -248,68 +242,68 @@ namespace ESDC.TaxCoreApi
                                                         switch (status)
                                                         {
                                                             // code of a case where the package was sent successfully
-                                                            case 1 when true:
+                                                            case 1:
                                                                 auditPackages[i].status = status;
-                                                                auditPackages2[i].status = status;
+                                                                auditPackagesStorage[i].status = status;
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                             // code of a case where the package was no sent successfully
-                                                            case 99 when true:
+                                                            case 99:
                                                                 auditPackages[i].status = status;
-                                                                auditPackages2[i].status = status;
+                                                                auditPackagesStorage[i].status = status;
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                             //code of a case where the package is accepted for further processing
-                                                            case 3 when true:
+                                                            case 3:
                                                                 auditPackages[i].status = status;
-                                                                auditPackages2[i].status = status;
+                                                                auditPackagesStorage[i].status = status;
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                             // code of a case where the package can be deleted from the database
-                                                            case 4 when true:
-                                                                auditPackages[i].status = 4; // 4 means that the package was sent successfully and we can delete it from the database
-                                                                auditPackages2[i].status = 4; // 4 means that the package was sent successfully and we can delete it from the database
+                                                            case 4:
+                                                                auditPackages[i].status = status; // 4 means that the package was sent successfully and we can delete it from the database
+                                                                auditPackagesStorage[i].status = status; // 4 means that the package was sent successfully and we can delete it from the database
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 InvoiceManager.Instance.InvoicesSent = true;
                                                                 counterSentInvoice++;
                                                                 break;
                                                             // code of a case where the package has invalid data - logs, storage, audit packages, incorrect results - counter (ignore while checking the schema)
-                                                            case 6 when true:
-                                                                auditPackages[i].status = 6; // 6 means that the package has invalid data
-                                                                auditPackages2[i].status = 6; // 6 means that the package has invalid data
+                                                            case 6:
+                                                                auditPackages[i].status = status; // 6 means that the package has invalid data
+                                                                auditPackagesStorage[i].status = status; // 6 means that the package has invalid data
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                             // code of a case where the device is set to test mode but it tries to send the package to the production server
-                                                            case 7 when true:
-                                                                auditPackages[i].status = 7; // 7 means that the device is set to test mode but it tries to send the package to the production server
-                                                                auditPackages2[i].status = 7; // 7 means that the device is set to test mode but it tries to send the package to the production server
+                                                            case 7:
+                                                                auditPackages[i].status = status; // 7 means that the device is set to test mode but it tries to send the package to the production server
+                                                                auditPackagesStorage[i].status = status; // 7 means that the device is set to test mode but it tries to send the package to the production server
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                             // code of a case where the device is set to production mode but it tries to send the package to the test server
-                                                            case 8 when true:
-                                                                auditPackages[i].status = 8; // 8 means that the device is set to production mode but it tries to send the package to the test server
-                                                                auditPackages2[i].status = 8; // 8 means that the device is set to production mode but it tries to send the package to the test server
+                                                            case 8:
+                                                                auditPackages[i].status = status; // 8 means that the device is set to production mode but it tries to send the package to the test server
+                                                                auditPackagesStorage[i].status = status; // 8 means that the device is set to production mode but it tries to send the package to the test server
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
-                                                            case 5 when true:
-                                                                auditPackages[i].status = 5; // 5 means that it's still in the process of sending the package to the sdc server or it has not yet received a response from the sdc server
-                                                                auditPackages2[i].status = 5; // 5 means that it's still in the process of sending the package to the sdc server or it has not yet received a response from the sdc server
+                                                            case 5:
+                                                                auditPackages[i].status = status; // 5 means that it's still in the process of sending the package to the sdc server or it has not yet received a response from the sdc server
+                                                                auditPackagesStorage[i].status = status; // 5 means that it's still in the process of sending the package to the sdc server or it has not yet received a response from the sdc server
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                             // any other status is stored as received
                                                             default:
                                                                 auditPackages[i].status = status;
-                                                                auditPackages2[i].status = status;
+                                                                auditPackagesStorage[i].status = status;
                                                                 auditDb.SaveChanges();
-                                                                auditDb2.SaveChanges();
+                                                                auditDbStorage.SaveChanges();
                                                                 break;
                                                         }
                                                         await Commands.setCommands(commands);
