@@ -31,12 +31,12 @@ namespace CYRERO
                 {
                     if (await response.Content.ReadAsStringAsync() == "1500")
                     {
-                            var warningPopup = new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
+                            new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
                     }
 
                     if (await response.Content.ReadAsStringAsync() == "1300")
                     {
-                          var warningPopup = new Message("BEZBEDONOSNI ELEMENT", $"Bezbedonosni element nije prisutan.", "Warning", 7000);
+                          new Message("BEZBEDONOSNI ELEMENT", $"Bezbedonosni element nije prisutan.", "Warning", 7000);
                     }
 
                     if (await response.Content.ReadAsStringAsync() != "1300" && await response.Content.ReadAsStringAsync() != "1500")
@@ -51,7 +51,7 @@ namespace CYRERO
             {
                 if (ex.Message == "1500")
                 {
-                        var warningPopup = new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
                     }
                 else lblResult.Content = ex.Message;
             }
@@ -85,13 +85,13 @@ namespace CYRERO
                     if (await response.Content.ReadAsStringAsync() == "1500")
                     {
                         lblResult.Content = $"Uvezi komande. Neophodan unos pina.";
-                        var warningPopup = new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
                     }
 
                     if (await response.Content.ReadAsStringAsync() == "1300")
                     {
                         lblResult.Content = $"Uvezi komande. Bezbedonosni element nije prisutan.";
-                        var warningPopup = new Message("BEZBEDONOSNI ELEMENT", $"Bezbedonosni element nije prisutan.", "Warning", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", $"Bezbedonosni element nije prisutan.", "Warning", 7000);
                     }
                 }
                 else
@@ -103,7 +103,7 @@ namespace CYRERO
             {
                 if (ex.Message == "1500")
                 {
-                    var warningPopup = new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
+                    new Message("BEZBEDONOSNI ELEMENT", $"Neophodan unos pina.", "Warning", 7000);
                 }
                 else lblResult.Content = ex.Message;
             }

@@ -34,23 +34,23 @@ namespace CYRERO.Behaviors
         {
             foreach (Window w in System.Windows.Application.Current.Windows)
             {
-                if (w is Reporting && ((UIElement)w).IsVisible && pageId == 1)
+                if (w is Reporting && w.IsVisible && pageId == 1)
                 {
                     return true;
                 }
-                else if (w is Status && ((UIElement)w).IsVisible && pageId == 2)
+                else if (w is Status && w.IsVisible && pageId == 2)
                 {
                     return true;
                 }
-                else if (w is LocalReading && ((UIElement)w).IsVisible && pageId == 3)
+                else if (w is LocalReading && w.IsVisible && pageId == 3)
                 {
                     return true;
                 }
-                else if (w is MainWindow && ((UIElement)w).IsVisible && pageId == 4)
+                else if (w is MainWindow && w.IsVisible && pageId == 4)
                 {
                     return true;
                 }
-                else if (w is AllInvoices && ((UIElement)w).IsVisible && pageId == 5)
+                else if (w is AllInvoices && w.IsVisible && pageId == 5)
                 {
                     return true;
                 }
@@ -111,22 +111,22 @@ namespace CYRERO.Behaviors
 
 			var contextMenu = new System.Windows.Forms.ContextMenuStrip();
 			var exitMenuItem = new System.Windows.Forms.ToolStripMenuItem { Text = "Izlaz" };
-			var exitStatus = new System.Windows.Forms.ToolStripMenuItem { Text = "Status" };
-			var enableReporting = new System.Windows.Forms.ToolStripMenuItem { Text = "Izveštaji" };
+			var statusMenuItem = new System.Windows.Forms.ToolStripMenuItem { Text = "Status" };
+			var reportingMenuItem = new System.Windows.Forms.ToolStripMenuItem { Text = "Izveštaji" };
 			var localReading = new System.Windows.Forms.ToolStripMenuItem { Text = "Lokalno iščitavanje" };
 			var mainWindow = new System.Windows.Forms.ToolStripMenuItem { Text = "RETAIL STORES SOFTWARE" };
 			var allInvoices = new System.Windows.Forms.ToolStripMenuItem { Text = "Računi" };
 			mainWindow.Click += MainWindow_Click;
-			exitStatus.Click += OpenMenuItem_Click;
+			statusMenuItem.Click += OpenMenuItem_Click;
 			exitMenuItem.Click += ExitMenuItem_Click;
-			enableReporting.Click += reportingMenu_Click;
+			reportingMenuItem.Click += reportingMenu_Click;
 			localReading.Click += localReading_Click;
 			allInvoices.Click += allInvoices_Click;
 
 			contextMenu.Items.Add(mainWindow);
 			contextMenu.Items.Add(allInvoices);
-			contextMenu.Items.Add(exitStatus);
-			contextMenu.Items.Add(enableReporting);
+			contextMenu.Items.Add(statusMenuItem);
+			contextMenu.Items.Add(reportingMenuItem);
 			contextMenu.Items.Add(localReading);
 			contextMenu.Items.Add(exitMenuItem);
 
@@ -164,8 +164,7 @@ namespace CYRERO.Behaviors
 
 		private void reportingMenu_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
-			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(1))
+			if (!ShowTrayNotificationIfOpen(1))
 			{
                 Reporting reporting = new Reporting();
 				reporting.Show();
@@ -174,8 +173,7 @@ namespace CYRERO.Behaviors
 
 		private void localReading_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
-			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(3))
+			if (!ShowTrayNotificationIfOpen(3))
 			{
 				LocalReading _localReading = new LocalReading();
 				_localReading.Show();
@@ -183,8 +181,7 @@ namespace CYRERO.Behaviors
 		}
 		private void allInvoices_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
-			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(5))
+			if (!ShowTrayNotificationIfOpen(5))
 			{
 				AllInvoices _allInvoices = new AllInvoices();
 				_allInvoices.Show();
@@ -192,8 +189,7 @@ namespace CYRERO.Behaviors
 		}
 		private void MainWindow_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
-			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(4))
+			if (!ShowTrayNotificationIfOpen(4))
 			{
 				MainWindow _mainWindow = new MainWindow();
 				_mainWindow.Show();
@@ -210,8 +206,7 @@ namespace CYRERO.Behaviors
 		}
 		private void OpenMenuItem_Click(object sender, EventArgs e)
 		{
-			NotifyTrayIconBehavior _notifyTrayIconBehavior = this;
-			if (!_notifyTrayIconBehavior.ShowTrayNotificationIfOpen(2))
+			if (!ShowTrayNotificationIfOpen(2))
 			{
 				Status _status = new Status();
 				_status.Show();

@@ -27,14 +27,13 @@ namespace ESDC
                     X509Store appStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     appStore.Open(OpenFlags.OpenExistingOnly);
                     X509Certificate2 cer = CertificateManager.Instance.GetCertificate();
-                    string subjectEmail = string.Empty;
+                    string subjectCN = string.Empty;
                     try
                     {
-                        var msg = cer.Subject;
-                        foreach (var item in msg.Split(','))
+                        foreach (var item in cer.Subject.Split(','))
                         {
                             if (item.Trim().Split('=')[0] == "CN")
-                                subjectEmail = item.Split('=')[1];
+                                subjectCN = item.Split('=')[1];
                         }
                     }
                     catch (Exception e)
@@ -42,7 +41,7 @@ namespace ESDC
                         Log.Information("-Exception: Get auth token error: " + e.Message);
                     }
                     var certificates = appStore.Certificates;
-                    var filtered = certificates.Find(X509FindType.FindBySubjectName, subjectEmail, true);
+                    var filtered = certificates.Find(X509FindType.FindBySubjectName, subjectCN, true);
                     X509Certificate2 certificate = filtered[0];
 
 
@@ -70,11 +69,10 @@ namespace ESDC
                             rsaCng.Key.SetProperty(passProperty);
                         }
                     }
-                    bool testInternet = TaxCoreApi.Helper.IsInternetAvailable();
-                    if (testInternet == true)
+                    if (TaxCoreApi.Helper.IsInternetAvailable())
                     {
                         var urlCertificate = SandboxUrlOperations.getCertificateUrl(certificate);
-                        string uri = @urlCertificate + "/api/v3/sdc/token";
+                        string uri = urlCertificate + "/api/v3/sdc/token";
 
                         Log.Information(uri);
                         var handler = new HttpClientHandler

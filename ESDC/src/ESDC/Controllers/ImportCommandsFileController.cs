@@ -40,10 +40,7 @@ namespace ESDC.Controllers
             Serilog.Log.Information("-----------------------------Card usage-----------------------------");
 
             SaleLimit sl = APDUCommands.GetStatusAmount();
-            double iSale = sl.sale;
-            double iLimit = sl.limit;
-
-            Serilog.Log.Information("+Sale: " + iSale.ToString() + " /Limit: " + iLimit.ToString());
+            Serilog.Log.Information("+Sale: " + sl.sale.ToString() + " /Limit: " + sl.limit.ToString());
 
             Serilog.Log.Information("-----------------------------Card usage-----------------------------");
             return Ok(sl);
@@ -68,7 +65,6 @@ namespace ESDC.Controllers
             try
             {
                 Serilog.Log.Information("-----------------------------" + "Local audit" + "-----------------------------");
-                string strPin = PinManager.Instance.StoredPin;
 
                 Serilog.Log.Information("+Local audit");
                 var auditResult = await doLocalAudit();
@@ -252,7 +248,6 @@ namespace ESDC.Controllers
         private async Task<PCInfoVM> GetPCInfoFAsync()
         {
 
-            Process proces = Process.GetCurrentProcess();
             PCInfoVM pCInfo = new PCInfoVM();
             pCInfo.ListHDDInfoVM = new List<ListHDDInfoVM>();
             var cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
@@ -920,59 +915,48 @@ namespace ESDC.Controllers
                         {
                             case 'F':
                                 labelF = taxRate.Label;
-                                var numberF = taxRate.Rate;
-                                rateF = numberF.ToString("F2");
+                                rateF = taxRate.Rate.ToString("F2");
                                 break;
                             case 'N':
                                 labelN = taxRate.Label;
-                                var numberN = taxRate.Rate;
-                                rateN = numberN.ToString("F2");
+                                rateN = taxRate.Rate.ToString("F2");
                                 break;
                             case 'P':
                                 labelP = taxRate.Label;
-                                var numberP = taxRate.Rate;
-                                rateP = numberP.ToString("F2");
+                                rateP = taxRate.Rate.ToString("F2");
                                 break;
                             case 'E':
                             case 'Е':
                                 labelE = taxRate.Label;
-                                var numberE = taxRate.Rate;
-                                rateE = numberE.ToString("F2");
+                                rateE = taxRate.Rate.ToString("F2");
                                 break;
                             case 'T':
                                 labelT = taxRate.Label;
-                                var numberT = taxRate.Rate;
-                                rateT = numberT.ToString("F2");
+                                rateT = taxRate.Rate.ToString("F2");
                                 break;
                             case 'A':
                                 labelA = taxRate.Label;
-                                var numberA = taxRate.Rate;
-                                rateA = numberA.ToString("F2");
+                                rateA = taxRate.Rate.ToString("F2");
                                 break;
                             case 'B':
                                 labelB = taxRate.Label;
-                                var numberB = taxRate.Rate;
-                                rateB = numberB.ToString("F2");
+                                rateB = taxRate.Rate.ToString("F2");
                                 break;
                             case 'Ж':
                                 labelZh = taxRate.Label;
-                                var numberZh = taxRate.Rate;
-                                rateZh = numberZh.ToString("F2");
+                                rateZh = taxRate.Rate.ToString("F2");
                                 break;
                             case 'C':
                                 labelC = taxRate.Label;
-                                var numberC = taxRate.Rate;
-                                rateC = numberC.ToString("F2");
+                                rateC = taxRate.Rate.ToString("F2");
                                 break;
                             case 'Г':
                                 labelG = taxRate.Label;
-                                var numberG = taxRate.Rate;
-                                rateG = numberG.ToString("F2");
+                                rateG = taxRate.Rate.ToString("F2");
                                 break;
                             case 'Ђ':
                                 labelDh = taxRate.Label;
-                                var numberDh = taxRate.Rate;
-                                rateDh = numberDh.ToString("F2");
+                                rateDh = taxRate.Rate.ToString("F2");
                                 break;
                         }
                     }
@@ -1004,7 +988,7 @@ namespace ESDC.Controllers
             {
                 foreach (var item1 in item.Request.items)
                 {
-                    var labelTemp = item1.labels[0].ToString();
+                    var labelTemp = item1.labels[0];
                     if (labelTemp.Contains("F"))
                     {
                         SaleAmountF += item1.totalAmount;
@@ -1394,7 +1378,6 @@ namespace ESDC.Controllers
                     double countWireTraSale = 0;
                     double countVoucherSale = 0;
                     double countMobileSale = 0;
-                    PaymentTypeEnum paymentType = item.Request.payment[0].paymentType;
                     switch (item.Request.payment[0].paymentType)
                     {
                         case PaymentTypeEnum.Other:
@@ -1661,7 +1644,6 @@ namespace ESDC.Controllers
                     double countWireTraSale = 0;
                     double countVoucherSale = 0;
                     double countMobileSale = 0;
-                    PaymentTypeEnum paymentType = item.Request.payment[0].paymentType;
                     switch (item.Request.payment[0].paymentType)
                     {
                         case PaymentTypeEnum.Other:
@@ -1911,7 +1893,7 @@ namespace ESDC.Controllers
         {
             if (txt.Length <= 40)
             {
-                return new string(' ', (40 - txt.Length) / 2).ToString() + txt;
+                return new string(' ', (40 - txt.Length) / 2) + txt;
             }
             return txt.Substring(0, 39);
         }
@@ -1919,7 +1901,7 @@ namespace ESDC.Controllers
         {
             if (txt.Length <= 40)
             {
-                return new string(' ', length - txt.Length).ToString() + txt;
+                return new string(' ', length - txt.Length) + txt;
             }
             return txt.Substring(0, length - 1);
         }
@@ -1938,7 +1920,7 @@ namespace ESDC.Controllers
             double limit = sl.limit;
             Serilog.Log.Information("+Limit: " + limit.ToString());
             string auditRequestPayload = Convert.ToBase64String(await APDUCommands.StartAudit());
-            string sn = CertificateOperations.GetCertificateUid().ToString();
+            string sn = CertificateOperations.GetCertificateUid();
             var partitions = Helper.GetAllUsbFlashDrives();
             if (partitions == null)
             {
@@ -1971,7 +1953,7 @@ namespace ESDC.Controllers
             bool success = false;
             Console.OutputEncoding = Encoding.UTF8;
 
-            string sn = CertificateOperations.GetCertificateUid().ToString();
+            string sn = CertificateOperations.GetCertificateUid();
             var partitions = Helper.GetAllUsbFlashDrives();
             if (partitions == null)
             {
@@ -1984,10 +1966,9 @@ namespace ESDC.Controllers
                 results.resultsArray = new List<CommandResult>();
                 Serilog.Log.Information("+Before partition part");
                 Serilog.Log.Information(string.Join("\n", partitions));
-                foreach (var i in partitions)
+                foreach (var partition in partitions)
                 {
-                    var partition = i.ToString();
-                    Serilog.Log.Information(i.ToString());
+                    Serilog.Log.Information(partition);
                     bool hasImportCommands = CheckForRootFiles(partition, sn, ".commands");
 
                     Serilog.Log.Information("+ImportCommandsFile: {Value}", hasImportCommands);

@@ -30,14 +30,14 @@ namespace ESDC.Controllers
                 switch (state)
                 {
                     case State.ProcessState.CardRequest:
-                        Message message3 = new Message("BEZBEDONOSNI ELEMENT", "Bezbedonosni element nije prisutan", "Error", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", "Bezbedonosni element nije prisutan", "Error", 7000);
                         return Ok(1300);
                     case State.ProcessState.PinRequest:
-                        Message message = new Message("BEZBEDONOSNI ELEMENT", "Potreban unos PIN-a", "Error", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", "Potreban unos PIN-a", "Error", 7000);
                         return Ok(1500);
 
                     case State.ProcessState.PowerOff:
-                        Message message4 = new Message("BEZBEDONOSNI ELEMENT", "DALREVO LPFR Ugašen", "Error", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", "DALREVO LPFR Ugašen", "Error", 7000);
                         break;
 
                     case State.ProcessState.PowerOn:
@@ -45,7 +45,7 @@ namespace ESDC.Controllers
                     case State.ProcessState.Unlocked:
                         break;
                     default:
-                        Message message2 = new Message("BEZBEDONOSNI ELEMENT", "Nepoznata greška: " + ex.Message, "Error", 7000);
+                        new Message("BEZBEDONOSNI ELEMENT", "Nepoznata greška: " + ex.Message, "Error", 7000);
                         break;
                 }
 

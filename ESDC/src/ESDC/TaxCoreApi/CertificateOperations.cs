@@ -70,30 +70,27 @@ namespace ESDC.TaxCoreApi
 
         public static string GetTaxCoreApiFromCertificate(string CN, StoreName storeName = StoreName.My)
         {
-            var _CN = CN;
             X509Store _store = new X509Store(storeName, StoreLocation.CurrentUser);
             _store.Open(OpenFlags.IncludeArchived);
-            X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == _CN).First();
+            X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == CN).First();
             var bytes = _certificate.Extensions.OfType<X509Extension>().Where(x => x.Oid.Value.EndsWith(".5")).Select(x => x.RawData).First();
 
             return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
         }
         public static string GetVATFromCertificate(string CN, StoreName storeName = StoreName.My)
         {
-            var _CN = CN;
             X509Store _store = new X509Store(storeName, StoreLocation.CurrentUser);
             _store.Open(OpenFlags.IncludeArchived);
-            X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == _CN).First();
+            X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == CN).First();
             var bytes = _certificate.Extensions.OfType<X509Extension>().Where(x => x.Oid.Value.EndsWith(".6")).Select(x => x.RawData).First();
 
             return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
         }
         public static string GetCertificateExpirationDate(string CN, StoreName storeName = StoreName.My)
         {
-            var _CN = CN;
             X509Store _store = new X509Store(storeName, StoreLocation.CurrentUser);
             _store.Open(OpenFlags.IncludeArchived);
-            X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == _CN).First();
+            X509Certificate2 _certificate = _store.Certificates.Where(x => new string(x.Subject.Substring(3).TakeWhile(a => a != ',').ToArray()) == CN).First();
 
             return _certificate.GetExpirationDateString();
         }

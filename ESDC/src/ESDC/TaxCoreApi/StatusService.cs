@@ -32,9 +32,6 @@ namespace ESDC.TaxCoreApi
                 {
                     Console.WriteLine("No data found in CertificateModels.");
                 }
-                string? firstValue = certificateDbContext.CertificateModels
-                    .Select(x => x.O)  // Project the column you're interested in
-                    .FirstOrDefault();
                 string firstUrl = certificateDbContext.CertificateModels.Select(x => x.TaxCoreApiUrl).FirstOrDefault();
 
                 List<string> gsc = new List<string>();
@@ -92,8 +89,6 @@ namespace ESDC.TaxCoreApi
                         status.currentTaxRates = status.allTaxRates.FirstOrDefault(x => x.GroupId == groupId.ToString());
                     }
                 }
-                var value = JsonSerializer.Serialize(status);
-
                 return status;
             }
         }
@@ -190,11 +185,7 @@ namespace ESDC.TaxCoreApi
                     }
 
                     var value = APDUCommands.GetStatusAmount();
-
-                    double a = value.sale;
-                    double b = value.limit;
-                    double zip = b * 0.75;
-                    if (a >= zip)
+                    if (value.sale >= value.limit * 0.75)
                     {
                         return "1400";
                     }
@@ -233,11 +224,7 @@ namespace ESDC.TaxCoreApi
                         }
                     }
                     var value = APDUCommands.GetStatusAmount();
-
-                    double a = value.sale;
-                    double b = value.limit;
-                    double zip = b * 0.75;
-                    if (a >= zip)
+                    if (value.sale >= value.limit * 0.75)
                     {
                         return true;
                     }

@@ -194,8 +194,6 @@ namespace ESDC.TaxCoreApi
         public static void createInvoiceFromDB(string sn, string partition)
         {
 
-            string baseDir = Environment.CurrentDirectory;
-
             System.IO.Directory.CreateDirectory(partition + "\\" + sn + "\\");
 
             // Creating auditpackage
@@ -208,12 +206,12 @@ namespace ESDC.TaxCoreApi
                 if (context.AuditDbPackages.Any())
                 {
 
-                    List<AuditDbPackages> OvjerenaReorganizovana = context.AuditDbPackages.Where(obj => obj.status == -1).ToList();
+                    List<AuditDbPackages> unsentPackages = context.AuditDbPackages.Where(obj => obj.status == -1).ToList();
 
 
-                    if (OvjerenaReorganizovana != null && OvjerenaReorganizovana.Count() > 0)
+                    if (unsentPackages != null && unsentPackages.Count() > 0)
                     {
-                        foreach (var invoice in OvjerenaReorganizovana)
+                        foreach (var invoice in unsentPackages)
                         {
                             AuditPackage auditPackage = new AuditPackage(
                                          invoice.Key,
@@ -241,10 +239,10 @@ namespace ESDC.TaxCoreApi
                 if (context.AuditDbPackages.Any())
                 {
 
-                    List<AuditDbPackages> OvjerenaReorganizovana = context.AuditDbPackages.Where(obj => obj.status == -1).ToList();
+                    List<AuditDbPackages> unsentPackages = context.AuditDbPackages.Where(obj => obj.status == -1).ToList();
 
 
-                    if (OvjerenaReorganizovana != null && OvjerenaReorganizovana.Count() > 0)
+                    if (unsentPackages != null && unsentPackages.Count() > 0)
                     {
                         context.Database.CloseConnection();
                         return true;
