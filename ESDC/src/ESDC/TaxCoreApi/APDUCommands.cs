@@ -15,8 +15,8 @@ namespace ESDC.TaxCoreApi
     {
         public static IsoReader InitializeReader()
         {
-            var contexFactory = ContextFactory.Instance;
-            ISCardContext context = contexFactory.Establish(SCardScope.System);
+            var contextFactory = ContextFactory.Instance;
+            ISCardContext context = contextFactory.Establish(SCardScope.System);
             // Dohvati imena svih dostupnih čitača pametnih kartica
             string[] readerNames = context.GetReaders();
             if (readerNames == null || readerNames.Length == 0)
